@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.Serialization.Json;
+using System.IO;
+using System.Web;
+using System.Security.Cryptography;
+using System.Net.Http;
+using DBUtil;
+using ClientSys;
+using Newtonsoft.Json;
+using StackExchange.Redis;
+using RemotingUtility;
+using SqlSugar;
+using System.Data.SqlClient;
+
+
+using AppWebService.Comm;
+using AppWebService.Model;
+using AppWebService.DAO;
+using System.Net.Mail;
+
+
+namespace AppWebService
+{
+    public partial class AppWebService : IHttpHandler
+    {
+        /// <summary>
+        /// 抖音验券
+        /// </summary>
+        /// <param name="context"></param>
+        public void DouyinCouponStatus(HttpContext context)
+        {
+            //初始化
+            StreamReader sr = new StreamReader(context.Request.InputStream);
+            string streamString = sr.ReadToEnd();
+
+
+            // Deserialized outside the try, so a malformed body throws out of the handler instead
+            // of producing the JSON error reply; a body of "null" leaves doyinParam null and fails
+            // on its first use inside the try.
+            DouyinParam doyinParam = JsonConvert.DeserializeObject<DouyinParam>(streamString);
+
+            try
+            {
+                DouyinService doyinService = new DouyinService();
+                //1、先获取access_token
+                string access_token = doyinService.GetTokenAsync();
+                if (access_token == null)
+                {
+                    context.Response.Write("{\"Status\":-1,\"Msg\":\"获取Token失败！\",\"CouponStatusResult\":\"\"}");
+                    return;
+                }
+
+                //2、验券准备
+                string verifyPrepareResult = DouyinPrepare(doyinService, access_token, doyinParam.QuanCode, doyinParam.AccountID, doyinParam.poi_id);
+                if (verifyPrepareResult == "")
+                {
+                    context.Response.Write("{\"Status\":-1,\"Msg\":\"验券准备失败！\",\"CouponStatusResult\":\"\"}");
+                    return;
+                }
+
+                dynamic verifyPrepareResultObj = Comm.Common.ParseJson<dynamic>(verifyPrepareResult);
+                // The prepare response carries error_code as a string here, while the
+                // per-certificate status response is compared against the number 0.
+                if ((verifyPrepareResultObj.data).error_code != "0")
+                {
+                    context.Response.Write("{\"Status\":-1,\"Msg\":\"验券准备失败!\",\"CouponStatusResult\":\"\"}");
+                    return;
+                }
+
+                int CouponsNum = 0;
+                string CouponStatusResultStr = "";
+
+                //抖音的这个接口，返回的是整数，而不是Decimal，这里一定要注意。
+                Dictionary<string, int> dicSum = new Dictionary<string, int>();
+
+                // Certificates whose status call returns empty or reports an error are logged and
+                // skipped, so they add neither to the sums nor to CouponsNum.
+                foreach (dynamic c in verifyPrepareResultObj.data.certificates)
+                {
+
+                    //3、按加密券码获取券状态
+                    String encrypted_code = doyinService.GetStatus(access_token, doyinParam.AccountID, c.encrypted_code.ToString());
+
+                    if (encrypted_code == "")
+                    {
+                        Utils.WriteLog(typeof(Utils), c.encrypted_code.ToString(), "获取抖音券状态失败");
+                        continue;
+                    }
+
+                    //4、获取验券信息
+                    dynamic aa = Comm.Common.ParseJson<dynamic>(encrypted_code);
+                    if (aa.data.error_code != 0)
+                    {
+                        Utils.WriteLog(typeof(Utils), aa.data.description.ToString(), "获取抖音券状态失败");
+                        continue;
+                    }
+
+                    //5、获取状态结果
+                    int list_market_amount = aa.data.certificate.amount.list_market_amount;
+                    // A missing merchant_ticket_amount counts as 0; the other two amounts are read
+                    // directly and throw if absent.
+                    int merchant_ticket_amount = aa.data.certificate.amount.merchant_ticket_amount == null ? 0 : aa.data.certificate.amount.merchant_ticket_amount;
+                    int original_amount = aa.data.certificate.amount.original_amount;
+
+                    // Each key is added on the first certificate and accumulated after, e.g. list
+                    // amounts 1000 and 2500 give 3500.
+                    if (dicSum.ContainsKey("list_market_amount")) dicSum["list_market_amount"] = (dicSum.ContainsKey("list_market_amount") ? dicSum["list_market_amount"] : 0) + list_market_amount;
+                    else dicSum.Add("list_market_amount", list_market_amount);
+
+                    if (dicSum.ContainsKey("merchant_ticket_amount")) dicSum["merchant_ticket_amount"] = (dicSum.ContainsKey("merchant_ticket_amount") ? dicSum["merchant_ticket_amount"] : 0) + merchant_ticket_amount;
+                    else dicSum.Add("merchant_ticket_amount", merchant_ticket_amount);
+
+                    if (dicSum.ContainsKey("original_amount")) dicSum["original_amount"] = (dicSum.ContainsKey("original_amount") ? dicSum["original_amount"] : 0) + original_amount;
+                    else dicSum.Add("original_amount", original_amount);
+
+                    CouponsNum++;
+                    // The running totals overwrite this certificate's own amounts, so the last
+                    // counted certificate carries the sums for all of them, e.g. two coupons give
+                    // CouponsNum 2 and the combined amounts.
+                    aa.data.certificate.amount.list_market_amount = dicSum["list_market_amount"];
+                    aa.data.certificate.amount.merchant_ticket_amount = dicSum["merchant_ticket_amount"];
+                    aa.data.certificate.amount.original_amount = dicSum["original_amount"];
+                    aa.data.certificate.amount.CouponsNum = CouponsNum;
+                    // Only the last counted certificate's status is kept and returned; earlier
+                    // ones survive only through the totals.
+                    CouponStatusResultStr = aa.ToString();
+                }
+
+
+                // Status 0 means prepare succeeded but no certificate status could be read, as
+                // opposed to -1 for token, prepare or exception failures.
+                if (CouponsNum > 0)
+
+                    context.Response.Write(String.Format("{{\"Status\":1,\"Msg\":\"获取抖音券状态成功!\",\"CouponStatusResult\":{0}}}", CouponStatusResultStr));
+                else
+                    context.Response.Write("{\"Status\":0,\"Msg\":\"获取抖音券状态失败!\",\"CouponStatusResult\":\"\"}");
+            }
+            catch (Exception ex)
+            {
+                // ex.Message is inserted unescaped, so a quote or backslash in it makes the reply
+                // invalid JSON.
+                context.Response.Write(String.Format("{{\"Status\":-1,\"Msg\":\"{0}获取抖音券状态异常!\",\"CouponStatusResult\":\"\"}}", ex.Message));
+            }
+        }
+
+    }
+}
