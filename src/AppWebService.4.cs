@@ -108,7 +108,7 @@ namespace AppWebService
                     }
 
                     Comm.Utils.WriteLog(query, "SavePower");
-                    Data.DbHelperSQL.ExecuteSQL(query);
+                    Data.DbHelperSQL.ExecuteSql(query);
                     context.Response.Write("{\"Status\":1, \"Msg\":\"数据变更成功\"}");
                 }
                 else

@@ -231,10 +231,6 @@ namespace AppWebService
                 new SqlParameter("@Size", size ?? DBNull.Value));
         }
 
-        private static string SqlText(object value)
-        {
-            return value == null ? string.Empty : value.ToString().Replace("'", "''");
-        }
         #endregion
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.Script.Serialization;
 using AppWebService.Comm;
 using AppWebService.Model;
-using AppWebService.Logic;
 using System.Web.SessionState;
 using System.Collections.Generic;
 using ClientSys;
@@ -18,6 +17,16 @@ namespace AppWebService
     /// </summary>
     public partial class AppWebService : IHttpHandler
     {
+        private string token = "";
+        private string server_ip = "";
+        private Model.User user = new Model.User();
+        private string strMsg = "";
+
+        public bool IsReusable
+        {
+            get { return false; }
+        }
+
         public void ProcessRequest(HttpContext context)
         {
             string funName = context.Request.QueryString["action"];

@@ -16,7 +16,6 @@ using System.Data.SqlClient;
 
 using AppWebService.Comm;
 using AppWebService.Model;
-using AppWebService.DAO;
 using System.Net.Mail;
 
 

@@ -4,7 +4,6 @@ using ICSharpCode.SharpZipLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RemotingUtility;
-using ServiceStack.Redis;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,0 +1,58 @@
+#!/usr/bin/env bash
+# Starts the back end on 127.0.0.1: builds it, creates the databases when absent, starts
+# redis-server, the stand-in servers, fastcgi-mono-server4 and nginx, and prints the URL.
+# The PIDs go to .run/*.pid; stop.sh ends them.
+set -e
+cd "$(dirname "$0")"
+ROOT=$PWD
+RUN=$ROOT/.run
+mkdir -p "$RUN"
+export MONO_IOMAP=all
+
+dotnet build src/AppWebService.csproj -nologo -v q
+[ -f src/App_Data/AppUser.db ] || sqlite3 src/App_Data/AppUser.db < src/App_Data/AppUser.sql
+
+start() {
+    local name=$1; shift
+    "$@" > "$RUN/$name.log" 2>&1 &
+    echo $! > "$RUN/$name.pid"
+}
+wait_port() {
+    for _ in $(seq 1 100); do
+        (echo > "/dev/tcp/127.0.0.1/$1") 2>/dev/null && return 0
+        sleep 0.2
+    done
+    echo "port $1 did not open" >&2; return 1
+}
+
+start redis redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no
+start fastcgi fastcgi-mono-server4 --applications=/:"$ROOT/src" --socket=tcp:127.0.0.1:9000
+cat > "$RUN/nginx.conf" <<CONF
+worker_processes 1;
+error_log $RUN/nginx-error.log;
+pid $RUN/nginx.pid.nginx;
+events { worker_connections 64; }
+http {
+    access_log off;
+    client_body_temp_path $RUN/client_body;
+    fastcgi_temp_path $RUN/fastcgi_temp;
+    proxy_temp_path $RUN/proxy_temp;
+    uwsgi_temp_path $RUN/uwsgi_temp;
+    scgi_temp_path $RUN/scgi_temp;
+    client_max_body_size 20m;
+    server {
+        listen 127.0.0.1:8080;
+        root $ROOT/src;
+        location / {
+            include /etc/nginx/fastcgi_params;
+            fastcgi_param PATH_INFO "";
+            fastcgi_param SCRIPT_FILENAME \$document_root\$fastcgi_script_name;
+            fastcgi_pass 127.0.0.1:9000;
+        }
+    }
+}
+CONF
+start nginx nginx -c "$RUN/nginx.conf" -g "daemon off; user root;"
+wait_port 6379; wait_port 9000; wait_port 8080
+curl -s -o /dev/null "http://127.0.0.1:8080/AppWebService.ashx?action=getUpdateVersion" || true
+echo "http://127.0.0.1:8080/AppWebService.ashx"
