@@ -1,0 +1,8 @@
+#!/usr/bin/env bash
+# Builds and runs the tests against the started back end, then stops what start.sh started.
+cd "$(dirname "$0")"
+./start.sh || { ./stop.sh; exit 1; }
+dotnet test tests/AppWebService.Tests.csproj -nologo
+status=$?
+./stop.sh
+exit $status

@@ -1,0 +1,60 @@
+using System;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using SixLabors.ImageSharp;
+using SixLabors.ImageSharp.PixelFormats;
+using ZXing;
+
+namespace AppWebService.Tests
+{
+    /// <summary>Requests to the started handler, as the app sends them.</summary>
+    public static class Site
+    {
+        public const string Url = "http://127.0.0.1:8080/AppWebService.ashx";
+        public static readonly HttpClient Client = new HttpClient { Timeout = TimeSpan.FromSeconds(60) };
+
+        /// <summary>The site folder (src/) of this checkout.</summary>
+        public static string Root
+        {
+            get
+            {
+                var dir = new DirectoryInfo(AppContext.BaseDirectory);
+                while (!File.Exists(Path.Combine(dir.FullName, "src", "Web.config")))
+                    dir = dir.Parent;
+                return Path.Combine(dir.FullName, "src");
+            }
+        }
+
+        public static HttpResponseMessage Send(string query, string body = null, string token = null)
+        {
+            var request = new HttpRequestMessage(body == null ? HttpMethod.Get : HttpMethod.Post, Url + "?" + query);
+            if (body != null)
+                request.Content = new StringContent(body, Encoding.UTF8, "application/json");
+            if (token != null)
+                request.Headers.Add("Token", token);
+            return Client.Send(request);
+        }
+
+        public static string Text(string query, string body = null, string token = null)
+        {
+            return Send(query, body, token).Content.ReadAsStringAsync().Result;
+        }
+
+        public static JObject Json(string query, string body = null, string token = null)
+        {
+            return JObject.Parse(Text(query, body, token));
+        }
+
+        /// <summary>Decodes a QR or barcode PNG back to its text.</summary>
+        public static string Decode(byte[] png)
+        {
+            using var image = Image.Load<Rgb24>(png);
+            var bytes = new byte[image.Width * image.Height * 3];
+            image.CopyPixelDataTo(bytes);
+            var source = new RGBLuminanceSource(bytes, image.Width, image.Height, RGBLuminanceSource.BitmapFormat.RGB24);
+            return new BarcodeReaderGeneric { Options = { TryHarder = true } }.Decode(source)?.Text;
+        }
+    }
+}
