@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net.Http;
 using System.Text;
@@ -45,6 +46,16 @@ namespace AppWebService.Tests
         public static JObject Json(string query, string body = null, string token = null)
         {
             return JObject.Parse(Text(query, body, token));
+        }
+
+        /// <summary>Runs SQL on the AppUser database with the sqlite3 client and returns what it prints.</summary>
+        public static string AppUserDb(string sql)
+        {
+            var start = new ProcessStartInfo("sqlite3", new[] { Path.Combine(Root, "App_Data", "AppUser.db"), sql }) { RedirectStandardOutput = true };
+            using var process = Process.Start(start);
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            return output.Trim();
         }
 
         /// <summary>Decodes a QR or barcode PNG back to its text.</summary>

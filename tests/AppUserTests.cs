@@ -1,0 +1,48 @@
+using Xunit;
+
+namespace AppWebService.Tests
+{
+    public class AppUserTests
+    {
+        [Fact]
+        public void AppUserAddStoresANewNumberAndTellsServersApart()
+        {
+            Site.AppUserDb("delete from AppUser where Moblie='13900000001'");
+            Assert.Equal("1", Site.Text("action=AppUser_Add&Moblie=13900000001&UserCode=u1&UserPwd=p1&ServerIP=10.0.0.1:8085&DatabaseName=ERP"));
+            Assert.Equal("13900000001|u1|p1|10.0.0.1:8085|ERP", Site.AppUserDb("select Moblie,UserCode,UserPwd,ServerIP,DatabaseName from AppUser where Moblie='13900000001'"));
+            Assert.Equal("1", Site.Text("action=AppUser_Add&Moblie=13900000001&UserCode=u1&UserPwd=p1&ServerIP=10.0.0.1:8085&DatabaseName=ERP"));
+            Assert.Equal("2", Site.Text("action=AppUser_Add&Moblie=13900000001&UserCode=u1&UserPwd=p1&ServerIP=10.0.0.2:8085&DatabaseName=ERP"));
+            Assert.Equal("1", Site.AppUserDb("select count(*) from AppUser where Moblie='13900000001'"));
+        }
+
+        [Fact]
+        public void AppUserPwdEditChangesThePassword()
+        {
+            Site.AppUserDb("delete from AppUser where Moblie='13900000002'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('13900000002','u2','old','s','d')");
+            Assert.Equal("1", Site.Text("action=AppUser_PwdEdit&Moblie=13900000002&UserPwd=new"));
+            Assert.Equal("new", Site.AppUserDb("select UserPwd from AppUser where Moblie='13900000002'"));
+        }
+
+        [Fact]
+        public void AppUserDelRemovesOnlyForItsServer()
+        {
+            Site.AppUserDb("delete from AppUser where Moblie='13900000003'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('13900000003','u3','p','s1','d')");
+            Assert.Equal("2", Site.Text("action=AppUser_Del&Moblie=13900000003&ServerIP=s2"));
+            Assert.Equal("1", Site.AppUserDb("select count(*) from AppUser where Moblie='13900000003'"));
+            Assert.Equal("1", Site.Text("action=AppUser_Del&Moblie=13900000003&ServerIP=s1"));
+            Assert.Equal("0", Site.AppUserDb("select count(*) from AppUser where Moblie='13900000003'"));
+            Assert.Equal("0", Site.Text("action=AppUser_Del&Moblie=13900000003&ServerIP=s1"));
+        }
+
+        [Fact]
+        public void GetNoticeListsTheVersionsNoticesInUse()
+        {
+            Site.AppUserDb("delete from VersionNotice where versionID in (901,902); insert into VersionNotice(versionID,notice,isUsing) values(901,'in use',1),(901,'retired',0),(902,'other version',1)");
+            var json = Site.Json("action=getNotice&Version=901");
+            Assert.Equal("1", (string)json["Status"]);
+            var list = (Newtonsoft.Json.Linq.JArray)json["List"];
+            Assert.Single(list);
+            Assert.Equal("in use", (string)list[0]["notice"]);
+        }
+    }
+}
