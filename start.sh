@@ -10,7 +10,9 @@ mkdir -p "$RUN"
 export MONO_IOMAP=all
 
 dotnet build src/AppWebService.csproj -nologo -v q
+dotnet build stubs/DataServer/DataServer.csproj -nologo -v q -o "$RUN/DataServer"
 [ -f src/App_Data/AppUser.db ] || sqlite3 src/App_Data/AppUser.db < src/App_Data/AppUser.sql
+[ -f "$RUN/erp.db" ] || sqlite3 "$RUN/erp.db" < stubs/DataServer/erp.sql
 
 start() {
     local name=$1; shift
@@ -26,6 +28,7 @@ wait_port() {
 }
 
 start redis redis-server --bind 127.0.0.1 --port 6379 --save "" --appendonly no
+start dataserver mono "$RUN/DataServer/DataServer.exe" 127.0.0.1 8085 "$RUN/erp.db"
 start fastcgi fastcgi-mono-server4 --applications=/:"$ROOT/src" --socket=tcp:127.0.0.1:9000
 cat > "$RUN/nginx.conf" <<CONF
 worker_processes 1;
@@ -53,6 +56,6 @@ http {
 }
 CONF
 start nginx nginx -c "$RUN/nginx.conf" -g "daemon off; user root;"
-wait_port 6379; wait_port 9000; wait_port 8080
+wait_port 6379; wait_port 8085; wait_port 9000; wait_port 8080
 curl -s -o /dev/null "http://127.0.0.1:8080/AppWebService.ashx?action=getUpdateVersion" || true
 echo "http://127.0.0.1:8080/AppWebService.ashx"

@@ -8,6 +8,8 @@ using SixLabors.ImageSharp;
 using SixLabors.ImageSharp.PixelFormats;
 using ZXing;
 
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace AppWebService.Tests
 {
     /// <summary>Requests to the started handler, as the app sends them.</summary>
@@ -51,11 +53,39 @@ namespace AppWebService.Tests
         /// <summary>Runs SQL on the AppUser database with the sqlite3 client and returns what it prints.</summary>
         public static string AppUserDb(string sql)
         {
-            var start = new ProcessStartInfo("sqlite3", new[] { Path.Combine(Root, "App_Data", "AppUser.db"), sql }) { RedirectStandardOutput = true };
+            return Run("sqlite3", Path.Combine(Root, "App_Data", "AppUser.db"), sql);
+        }
+
+        /// <summary>Runs SQL on the data server stand-in's database.</summary>
+        public static string ErpDb(string sql)
+        {
+            return Run("sqlite3", Path.Combine(Root, "..", ".run", "erp.db"), sql);
+        }
+
+        public static string Run(string program, params string[] args)
+        {
+            var start = new ProcessStartInfo(program, args) { RedirectStandardOutput = true };
             using var process = Process.Start(start);
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
             return output.Trim();
+        }
+
+        /// <summary>Registers the mobile number for an ERP user, logs in with UserLogin and returns the token.</summary>
+        public static string UserLogin(string mobile, string userCode = "admin", string password = "123")
+        {
+            AppUserDb($"delete from AppUser where Moblie='{mobile}'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('{mobile}','{userCode}','{password}','127.0.0.1:8085','ERP')");
+            return (string)Json("action=UserLogin", $"{{\"Moblie\":\"{mobile}\",\"password\":\"{password}\"}}")["Data"]["Token"];
+        }
+
+        public const string Company = "{\"LocID\":\"2\",\"LocCode\":\"002\",\"LocName\":\"一号店\",\"ShortName\":\"一店\",\"OrgID\":\"1\",\"OrgCode\":\"001\",\"OrgName\":\"总部\",\"StoID\":\"2\",\"StoCode\":\"S02\",\"StoName\":\"一号店仓\"}";
+
+        /// <summary>UserLogin, then set_company for the demo shop: a token that opens every action.</summary>
+        public static string Login(string mobile, string userCode = "admin", string password = "123")
+        {
+            string token = UserLogin(mobile, userCode, password);
+            Json("action=set_company", Company, token);
+            return token;
         }
 
         /// <summary>Decodes a QR or barcode PNG back to its text.</summary>

@@ -437,7 +437,7 @@ namespace AppWebService.Comm
                         }
                     }
                 }
-                docss = docss.Substring(0, docss.Length - 1).ToString() + "]";
+                docss = docss.TrimEnd(',') + "]";
                 return docss;
             }
             catch (Exception ex) { Utils.WriteLog(ex.Message, "Common.GetFuncJson"); return ""; }

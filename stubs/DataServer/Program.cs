@@ -1,0 +1,226 @@
+// Stand-in for the ERP's data server: serves the RemotingUtility interfaces at
+// tcp://<address>:<port>/RemotingFactory over a SQLite database (Mono.Data.Sqlite), running the
+// handler's T-SQL after TSql.Rewrite. Usage: DataServer.exe <address> <port> <database file>
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
+using System.Runtime.Serialization.Formatters;
+using System.Threading;
+using Mono.Data.Sqlite;
+using RemotingUtility;
+
+namespace DataServer
+{
+    public static class Program
+    {
+        public static string ConnectionString;
+
+        public static void Main(string[] args)
+        {
+            ConnectionString = "Data Source=" + args[2];
+            SqliteFunction.RegisterFunction(typeof(IsNullFunction));
+            SqliteFunction.RegisterFunction(typeof(GetDateFunction));
+            var props = new Hashtable { ["bindTo"] = args[0], ["port"] = int.Parse(args[1]) };
+            var provider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
+            ChannelServices.RegisterChannel(new TcpChannel(props, null, provider), false);
+            RemotingConfiguration.RegisterWellKnownServiceType(typeof(RemotingFactory), "RemotingFactory", WellKnownObjectMode.Singleton);
+            Console.WriteLine("data server at tcp://" + args[0] + ":" + args[1] + "/RemotingFactory");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    public class Service : MarshalByRefObject
+    {
+        protected static readonly object DbLock = new object();
+
+        public override object InitializeLifetimeService()
+        {
+            return null;
+        }
+
+        protected static T WithConnection<T>(Func<SqliteConnection, T> work)
+        {
+            lock (DbLock)
+            {
+                using (var conn = new SqliteConnection(Program.ConnectionString))
+                {
+                    conn.Open();
+                    return work(conn);
+                }
+            }
+        }
+
+        protected static SqliteCommand Command(SqliteConnection conn, string sql, params object[] values)
+        {
+            var cmd = new SqliteCommand(TSql.Rewrite(sql), conn);
+            for (int i = 0; i < values.Length; i++)
+                cmd.Parameters.AddWithValue("@p" + i, values[i]);
+            return cmd;
+        }
+
+        protected static void Fill(SqliteConnection conn, DataSet ds, string tableName, string sql, params object[] values)
+        {
+            new SqliteDataAdapter(Command(conn, sql, values)).Fill(ds, tableName);
+        }
+    }
+
+    public class RemotingFactory : Service, IRemotingFactory
+    {
+        public IRDataAccess CreatePDataAccess() { return new DataAccess(); }
+        public IRUsersManage CreatePUsersManage() { return new UsersManage(); }
+        public IRDownLoadFile CreatePDownLoadFile() { return new DownLoadFile(); }
+    }
+
+    public class DataAccess : Service, IRDataAccess
+    {
+        public DataSet DataSetLoad(string hostName, string tableName, string sql)
+        {
+            return DataSetLoad(hostName, new[] { tableName }, new[] { sql });
+        }
+
+        public DataSet DataSetLoad(string hostName, string[] tableNames, string[] sqls)
+        {
+            return WithConnection(conn =>
+            {
+                var ds = new DataSet();
+                for (int i = 0; i < tableNames.Length; i++)
+                    Fill(conn, ds, tableNames[i], sqls[i]);
+                return ds;
+            });
+        }
+
+        public bool ExecuteSQL(string hostName, string sql)
+        {
+            try
+            {
+                return WithConnection(conn =>
+                {
+                    using (var tran = conn.BeginTransaction())
+                    {
+                        Command(conn, sql).ExecuteNonQuery();
+                        tran.Commit();
+                        return true;
+                    }
+                });
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("ExecuteSQL failed: " + ex.Message + "\n" + sql);
+                return false;
+            }
+        }
+
+        public object GetFieldValue(string hostName, string sql)
+        {
+            return WithConnection(conn =>
+            {
+                object value = Command(conn, sql).ExecuteScalar();
+                return value is long n && n >= int.MinValue && n <= int.MaxValue ? (int)n : value;
+            });
+        }
+
+        public string GetSerialNumber(string hostName, int locID, string tableName)
+        {
+            int id = NextID(tableName);
+            return id + "," + locID.ToString("000") + DateTime.Now.ToString("yyyyMMdd") + id.ToString("00000");
+        }
+
+        public string GetSerialNumber(string hostName, int locID, string tableName, DateTime nowDate, int posID)
+        {
+            int id = NextID(tableName);
+            return id + "," + locID.ToString("000") + posID.ToString("00") + nowDate.ToString("yyyyMMdd") + id.ToString("00000");
+        }
+
+        public string GetTableID(string hostName, string tableName)
+        {
+            return NextID(tableName).ToString();
+        }
+
+        /// <summary>The next id of a table, from the stand-in's own counter table SYS_TableID.</summary>
+        private static int NextID(string tableName)
+        {
+            return WithConnection(conn =>
+            {
+                Command(conn, "insert or ignore into SYS_TableID(TableName, LastID) values(@p0, 1000)", tableName).ExecuteNonQuery();
+                Command(conn, "update SYS_TableID set LastID = LastID + 1 where TableName = @p0", tableName).ExecuteNonQuery();
+                return System.Convert.ToInt32(Command(conn, "select LastID from SYS_TableID where TableName = @p0", tableName).ExecuteScalar());
+            });
+        }
+
+        public DataTable LoadSP(string hostName, string tableName, string procName, ArrayList parNames, ArrayList parValues)
+        {
+            DataSet ds = LoadDS(hostName, procName, parNames, parValues);
+            DataTable table = ds.Tables[0];
+            table.TableName = tableName;
+            return table;
+        }
+
+        public DataSet LoadDS(string hostName, string procName, ArrayList parNames, ArrayList parValues)
+        {
+            if (!Procedures.All.TryGetValue(procName, out string sql))
+                throw new InvalidOperationException("the data server stand-in holds no procedure " + procName);
+            return WithConnection(conn =>
+            {
+                var cmd = new SqliteCommand(sql, conn);
+                for (int i = 0; i < parNames.Count; i++)
+                    if (sql.IndexOf((string)parNames[i], StringComparison.OrdinalIgnoreCase) >= 0)
+                        cmd.Parameters.AddWithValue((string)parNames[i], parValues[i]);
+                var ds = new DataSet();
+                new SqliteDataAdapter(cmd).Fill(ds, procName);
+                return ds;
+            });
+        }
+    }
+
+    public class UsersManage : Service, IRUsersManage
+    {
+        public DataSet PhoneLogin(string dataBaseName, string userCode, string password)
+        {
+            return WithConnection(conn =>
+            {
+                var ds = new DataSet();
+                Fill(conn, ds, "FOT_User", "select * from FOT_User where UserCode = @p0 and Password = @p1", userCode, password);
+                if (ds.Tables["FOT_User"].Rows.Count == 0)
+                    return null;
+                Fill(conn, ds, "FOR_LocationUser", @"select l.LocID, l.LocCode, l.LocName, l.ShortName, o.LocID OrgID, o.LocCode OrgCode, o.LocName OrgName,
+                    s.StoID, s.StoCode, s.StoName from FOR_LocationUser lu inner join FOT_Location l on l.LocID = lu.LocID
+                    left join FOT_Location o on o.LocID = l.OrgID left join FOT_Storage s on s.LocID = l.LocID
+                    where lu.UserID = @p0 order by l.LocID", ds.Tables["FOT_User"].Rows[0]["UserID"]);
+                return ds;
+            });
+        }
+
+        /// <summary>Days left of the maintenance fee: this stand-in always answers expired.</summary>
+        public int ServerPhoneLogin(string token, string userID, string userCode, string userName, string hostName, string ipAddress, string dataBaseName, string locID, string locCode, string locName)
+        {
+            return -1;
+        }
+
+        public void Login_Out(string token)
+        {
+        }
+
+        public int TokenLogin(string dataBaseName, string token)
+        {
+            return 0;
+        }
+    }
+
+    public class DownLoadFile : Service, IRDownLoadFile
+    {
+        public byte[] DataExport_XSD(string hostName, string procName, ArrayList parNames, ArrayList parValues)
+        {
+            return null;
+        }
+    }
+
+    /// <summary>The procedures the stand-in holds, as SQLite SQL over their parameters.</summary>
+    public static class Procedures
+    {
+        public static readonly Dictionary<string, string> All = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+    }
+}
