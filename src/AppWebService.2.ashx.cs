@@ -295,11 +295,11 @@ namespace AppWebService
                         arrPV.Add(rpData.ParValue[i]);
                     }
                     arrPS.Add("@UserID");
-                    arrPV.Add(ClientSys.User.UserID);
+                    arrPV.Add(user.UserID);
                     arrPS.Add("@LocID");
-                    arrPV.Add(ClientSys.User.LocationID);
+                    arrPV.Add(user.LocationID);
                     arrPS.Add("@IsSys");
-                    arrPV.Add(ClientSys.User.IsSys);
+                    arrPV.Add(user.IsSys);
                     arrPS.Add("@ProjectID");
                     arrPV.Add("");
                     IRDataAccess dacess = Comm.Common.GetDataAccess(server_ip);

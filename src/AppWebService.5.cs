@@ -128,7 +128,7 @@ namespace AppWebService
                         Irda.ExecuteSQL(user.HostName, sql.ToString());
                         dt = Irda.DataSetLoad(user.HostName, "TableData", datasql).Tables["TableData"];
                         string data = global::AppWebService.Comm.Common.DataTableToJson(dt);
-                        strret = "{\"Status\":1, \"Msg\":\"保存成功\"\"data\":[" + data + "]}";
+                        strret = "{\"Status\":1, \"Msg\":\"保存成功\",\"data\":[" + data + "]}";
                     }
                 }
                 catch (Exception ex)

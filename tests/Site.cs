@@ -88,6 +88,14 @@ namespace AppWebService.Tests
             return token;
         }
 
+        public static readonly string Today = DateTime.Now.ToString("yyyy-MM-dd");
+
+        /// <summary>loginPos for the demo shop's till and the given team, today.</summary>
+        public static JObject LoginPos(string token, string teamID = "1")
+        {
+            return Json("action=loginPos", $"{{\"PosID\":\"1\",\"PosCode\":\"P01\",\"PosName\":\"一号店收银台\",\"StoID\":\"2\",\"TeamID\":\"{teamID}\",\"TeamName\":\"早班\",\"WeatherID\":\"1\",\"WorkDate\":\"{Today}\",\"IsNegativeStock\":\"0\",\"MinDiscount\":\"50\"}}", token);
+        }
+
         /// <summary>Decodes a QR or barcode PNG back to its text.</summary>
         public static string Decode(byte[] png)
         {

@@ -221,6 +221,12 @@ namespace DataServer
     /// <summary>The procedures the stand-in holds, as SQLite SQL over their parameters.</summary>
     public static class Procedures
     {
-        public static readonly Dictionary<string, string> All = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        public static readonly Dictionary<string, string> All = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        {
+            // 门店零售汇总: the shops' sales of the company between two dates
+            ["P_App_PosSaleSum"] = @"select p.PosName, count(s.SheetID) SheetCount, sum(s.Quantity) Quantity, sum(s.Amount) Amount
+                from BRT_PosSheet s left join FOT_Pos p on p.PosID = s.PosID
+                where s.SheetLocID = @LocID and s.SheetDate between @BeginDate and @EndDate group by p.PosName order by p.PosName",
+        };
     }
 }

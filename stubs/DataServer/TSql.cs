@@ -12,6 +12,8 @@ namespace DataServer
         public static string Rewrite(string sql)
         {
             sql = Regex.Replace(sql, @"\bdelete\s+(?!from\b)([\[\]\w]+)", "delete from $1", RegexOptions.IgnoreCase);
+            // ISNULL is a keyword in SQLite: a quoted name reaches the registered function.
+            sql = Regex.Replace(sql, @"\bisnull\s*\(", "\"ISNULL\"(", RegexOptions.IgnoreCase);
             sql = RewriteCalls(sql, "convert", Convert);
             sql = RewriteCalls(sql, "dateadd", DateAdd);
             Match top;

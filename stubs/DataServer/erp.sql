@@ -1,5 +1,7 @@
 -- Schema and seed of the data server stand-in: a small demo company. Column types carry SQL
 -- Server names so that Mono.Data.Sqlite fills DataSets with the .NET types the handler casts to.
+-- Dates that the handler writes from DateTime.Now in the server's culture are NVARCHAR, since
+-- Mono.Data.Sqlite reads a DATETIME column only in ISO form.
 CREATE TABLE SYS_TableID (TableName NVARCHAR(100) PRIMARY KEY, LastID INT);
 
 CREATE TABLE FOT_User (UserID INT PRIMARY KEY, UserCode NVARCHAR(50), UserName NVARCHAR(50), Password NVARCHAR(50),
@@ -15,8 +17,14 @@ INSERT INTO FOT_Location VALUES (2, 2, '002', '一号店', '一店', 1);
 CREATE TABLE FOR_LocationUser (UserID INT, LocID INT);
 INSERT INTO FOR_LocationUser VALUES (1, 1), (1, 2), (2, 1), (3, 2);
 
-CREATE TABLE FOT_Storage (StoID INT PRIMARY KEY, StoCode NVARCHAR(20), StoName NVARCHAR(50), LocID INT);
-INSERT INTO FOT_Storage VALUES (1, 'S01', '总仓', 1), (2, 'S02', '一号店仓', 2);
+CREATE TABLE FOT_Storage (StoID INT PRIMARY KEY, StoCode NVARCHAR(20), StoName NVARCHAR(50), LocID INT, AreaID INT, RegionID INT, StoTypeID INT,
+    CostType INT, CompanyID INT, IsNegativeStock BIT, IsLocked BIT, IsClosed BIT, IsDeleted BIT, IsExportXml BIT, Remark NVARCHAR(200), Is3PL BIT,
+    IsLockStock BIT, IsIn BIT, IsOut BIT, LockDate DATETIME, GradeName NVARCHAR(50));
+INSERT INTO FOT_Storage (StoID, StoCode, StoName, LocID, IsNegativeStock, IsLocked, IsDeleted) VALUES (1, 'S01', '总仓', 1, 0, 0, 0), (2, 'S02', '一号店仓', 2, 0, 0, 0);
+CREATE TABLE FOR_UserStorage (UserID INT, StoID INT);
+INSERT INTO FOR_UserStorage VALUES (1, 1), (1, 2);
+CREATE TABLE bp_jxc (StoID INT, GCodeID INT, Quantity DECIMAL);
+INSERT INTO bp_jxc VALUES (2, 1, 10);
 
 CREATE TABLE FOT_Function (FuncID INT PRIMARY KEY, FuncCode NVARCHAR(50), FuncName NVARCHAR(50), FuncGrade INT, ParentId INT);
 INSERT INTO FOT_Function VALUES (1, 'F1', '系统', 1, 0);
@@ -36,5 +44,88 @@ INSERT INTO FOR_RoleFunction VALUES (1, 100010), (1, 100011), (1, 100012);
 CREATE TABLE FOR_UserFunction (UserID INT, FuncID INT);
 INSERT INTO FOR_UserFunction VALUES (1, 100020), (1, 100021);
 
-CREATE TABLE FOD_Parameter (ParaID INT, LocID INT, ParaName NVARCHAR(50), ParaValue NVARCHAR(50), IsUse BIT);
-INSERT INTO FOD_Parameter VALUES (1, 2, 'AllowNegativeStock', '0', 1), (2, 2, 'RoundAmount', '1', 0), (3, 1, 'AllowNegativeStock', '1', 1);
+CREATE TABLE FOD_Parameter (ParaID INT, LocID INT, ParaCode NVARCHAR(10), ParaName NVARCHAR(50), DefaultValue NVARCHAR(50), IsUse BIT);
+INSERT INTO FOD_Parameter VALUES (1, 2, '1001', 'AllowNegativeStock', 'N', 1), (2, 2, '1002', 'RoundAmount', 'Y', 0), (3, 1, '1001', 'AllowNegativeStock', 'Y', 1);
+
+-- Reference lists and their saves
+CREATE TABLE FGD_Brand (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50), HelpCode NVARCHAR(50), IsDeleted BIT, MakerID INT, MakerDate NVARCHAR(30));
+INSERT INTO FGD_Brand (ID, Code, Name, HelpCode, IsDeleted) VALUES (1, 'B01', '自有品牌', 'ZYPP', 0), (2, 'B02', '联名款', 'LMK', 0);
+CREATE TABLE BRD_Weather (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50), IsDeleted BIT);
+INSERT INTO BRD_Weather VALUES (1, '01', '晴', 0), (2, '02', '雨', 0), (3, '03', '雪', 1);
+CREATE TABLE FOD_UnitSubType (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50), IsDeleted BIT);
+INSERT INTO FOD_UnitSubType VALUES (1, '01', '服装供应商', 0);
+CREATE TABLE FOT_Pos (PosID INT PRIMARY KEY, LocID INT, PosCode NVARCHAR(20), PosName NVARCHAR(50), PosFullName NVARCHAR(100), Address NVARCHAR(100),
+    AreaID INT, RegionID INT, PosTypeID NVARCHAR(10), PosTypeID2 NVARCHAR(10), PosTypeID3 NVARCHAR(10), DefaultStoID INT, CenterStoID NVARCHAR(10),
+    LossStoID NVARCHAR(10), VIPID INT, OpenDate DATETIME, CloseDate NVARCHAR(20), IsClosed BIT, IsDeleted BIT, SpentPoint INT, CompanyID INT,
+    PosPrinter NVARCHAR(50), PosBillHeader NVARCHAR(100), PosBillBottom NVARCHAR(100), PosBillTemplate NVARCHAR(50), PosBillGoodsTemplate NVARCHAR(50),
+    PosBillPayTemplate NVARCHAR(50), RelID NVARCHAR(10), MarketYearlyRent NVARCHAR(10), IsMarket BIT);
+INSERT INTO FOT_Pos (PosID, LocID, PosCode, PosName, DefaultStoID, IsClosed, IsDeleted) VALUES (1, 2, 'P01', '一号店收银台', 2, 0, 0);
+CREATE TABLE FOT_PosTeam (TeamID INT PRIMARY KEY, TeamName NVARCHAR(50), PosID INT);
+INSERT INTO FOT_PosTeam VALUES (1, '早班', 1), (2, '晚班', 1);
+CREATE TABLE FOT_PosPayment (PaymentID INT, PosID INT, PaymentName NVARCHAR(50), IsCredit BIT, ISNoChange BIT);
+INSERT INTO FOT_PosPayment VALUES (1, 1, '现金', 0, 0), (2, 1, '储值卡', 0, 1);
+CREATE TABLE FOT_PosGuide (ID INT PRIMARY KEY, Name NVARCHAR(50));
+INSERT INTO FOT_PosGuide VALUES (1, '导购甲');
+
+-- Goods: one style in two colours and three sizes, stocked in the shop's storage
+CREATE TABLE FGT_GoodsGroup (GoodsGroupID INT PRIMARY KEY, GoodsGroupCode NVARCHAR(20), GoodsGroupName NVARCHAR(50), ColorGroupID INT, FactoryCode NVARCHAR(20),
+    Unit NVARCHAR(10), BrandID INT, GSizeGID INT, Price DECIMAL, VIPPrice DECIMAL, IsDeleted BIT);
+INSERT INTO FGT_GoodsGroup VALUES (1, 'G001', '短袖T恤', 1, 'F-001', '件', 1, 1, 99, 0, 0);
+CREATE TABLE FGD_GoodsColor (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50), HelpCode NVARCHAR(20));
+INSERT INTO FGD_GoodsColor VALUES (1, '01', '白色', 'BS'), (2, '02', '黑色', 'HS');
+CREATE TABLE FGR_GoodsGroupSize (SizeID INT PRIMARY KEY, SizeCode NVARCHAR(10), SizeName NVARCHAR(20), ShowOrder INT, GroupID INT);
+INSERT INTO FGR_GoodsGroupSize VALUES (1, 'S', 'S码', 1, 1), (2, 'M', 'M码', 2, 1), (3, 'L', 'L码', 3, 1);
+CREATE TABLE FGT_Goods (GoodsID INT PRIMARY KEY, GoodsGroupID INT, ColorID INT, Color NVARCHAR(20), GSizeGID INT, GoodsName NVARCHAR(50), HelpCode NVARCHAR(20), BrandID INT, Price DECIMAL);
+INSERT INTO FGT_Goods VALUES (1, 1, 1, '白色', 1, '短袖T恤', 'DXTX', 1, 99), (2, 1, 2, '黑色', 1, '短袖T恤', 'DXTX', 1, 99);
+CREATE TABLE FGT_GoodsCode (GCodeID INT PRIMARY KEY, GoodsID INT, GSizeID INT, ShowOrder INT, BarCode NVARCHAR(30), Price DECIMAL);
+INSERT INTO FGT_GoodsCode VALUES (1, 1, 1, 1, '6900000000011', 99), (2, 1, 2, 2, '6900000000012', 99), (3, 1, 3, 3, '6900000000013', 99),
+    (4, 2, 1, 1, '6900000000021', 99), (5, 2, 2, 2, '6900000000022', 99), (6, 2, 3, 3, '6900000000023', 99);
+CREATE TABLE FGT_GoodsCode_StoPrice (GCodeID INT, StoID INT, Price DECIMAL);
+CREATE TABLE BP_JXC_New (StoID INT, GCodeID INT, BalQuantity DECIMAL, YLQuantity DECIMAL, BalPrice DECIMAL);
+INSERT INTO BP_JXC_New VALUES (2, 1, 5, 0, 40), (2, 2, 8, 1, 40), (2, 3, 3, 0, 40), (2, 4, 6, 0, 40), (2, 5, 7, 0, 40), (2, 6, 2, 0, 40);
+CREATE VIEW View_JXC_New AS SELECT StoID, GCodeID, BalQuantity, YLQuantity, BalPrice FROM BP_JXC_New;
+CREATE TABLE View_GoodsColorInfo (StoID INT, GoodsGroupID INT, GoodsID INT, ColorID INT, BalPrice DECIMAL, BalQuantity DECIMAL, BuyPrice DECIMAL,
+    Price DECIMAL, BuyDiscount DECIMAL, PresetPrice1 DECIMAL);
+INSERT INTO View_GoodsColorInfo VALUES (2, 1, 1, 1, 40, 16, 40, 99, 50, 99), (2, 1, 2, 2, 40, 15, 40, 99, 50, 99);
+CREATE TABLE GoodsMsgDetail (GoodsGroupID INT, MsgName1 NVARCHAR(100), MsgName2 NVARCHAR(100), MsgName3 NVARCHAR(100), MsgName4 NVARCHAR(100), MsgName5 NVARCHAR(100),
+    Msg1MD5 NVARCHAR(100), Msg2MD5 NVARCHAR(100), Msg3MD5 NVARCHAR(100), Msg4MD5 NVARCHAR(100), Msg5MD5 NVARCHAR(100));
+INSERT INTO GoodsMsgDetail (GoodsGroupID, MsgName1, Msg1MD5) VALUES (1, 'G001.jpg', 'G001.jpg');
+CREATE TABLE FOR_StorageBrand (StoID INT, BrandID INT);
+INSERT INTO FOR_StorageBrand VALUES (2, 1);
+CREATE TABLE BRT_PromotionRetailSheet (SheetID INT, StatusID INT, BeginDate DATETIME, EndDate DATETIME);
+CREATE TABLE BRT_PromotionRetailSheet_Sto (SheetID INT, StoID INT);
+CREATE TABLE BRT_PromotionRetailDetail (SheetID INT, DetailID INT, GoodsID INT, NewPrice DECIMAL);
+
+-- Members, value cards and points
+CREATE TABLE FCT_VIP (VIPID INT PRIMARY KEY, VIPCode NVARCHAR(20), VIPName NVARCHAR(50), Mobile NVARCHAR(20));
+INSERT INTO FCT_VIP VALUES (1, 'V001', '会员甲', '13911112222');
+CREATE TABLE FCT_Card (CardID INT PRIMARY KEY, VIPID INT, CardTypeID INT);
+INSERT INTO FCT_Card VALUES (1, 1, 1);
+CREATE TABLE BAT_PosCardRule (CardTypeID INT, PosID INT, Rate DECIMAL);
+INSERT INTO BAT_PosCardRule VALUES (1, 1, 0.9);
+CREATE TABLE BD_SheetType (ID INT PRIMARY KEY, Name NVARCHAR(50));
+INSERT INTO BD_SheetType VALUES (50010, '零售单');
+CREATE TABLE BP_JF (CardID INT, AccDate DATETIME, SheetCode NVARCHAR(30), SheetTypeID INT, Point DECIMAL);
+INSERT INTO BP_JF VALUES (1, '2026-11-01 10:00:00', 'P01-0001', 50010, 30), (1, '2026-11-20 15:30:00', 'P01-0002', 50010, 12);
+CREATE TABLE VC_ValueCard (VCID INT PRIMARY KEY, VCCode NVARCHAR(20), SerialNum NVARCHAR(30), ClientName NVARCHAR(50), Balance DECIMAL, DecreaseBalance DECIMAL);
+INSERT INTO VC_ValueCard VALUES (1, 'VC001', 'SN0001', '会员甲', 500, 0);
+CREATE TABLE VC_ValueCardFundChange (AccDate NVARCHAR(30), LocID INT, UserID INT, SheetTypeID INT, SheetID NVARCHAR(20), DetailID INT, SheetCode NVARCHAR(30),
+    EventName NVARCHAR(50), VCID INT, Balance DECIMAL, AddBalance DECIMAL);
+
+-- Point of sale: shifts, sheets and cash reconciliation
+CREATE TABLE BRT_PosWorkLog (PosWorkID INT, PosID INT, TeamID INT, WeatherID INT, UserID INT, WorkDate DATETIME, LoginDate DATETIME,
+    EndDate NVARCHAR(30), OffWorkDate NVARCHAR(30), IsEnd BIT, HostName NVARCHAR(100), IPAddress NVARCHAR(50));
+CREATE TABLE FOR_PosParameters (PosID INT, ParaID INT, ParaValue NVARCHAR(50));
+INSERT INTO FOR_PosParameters VALUES (1, 1, 'Y');
+CREATE TABLE BRT_PosSheet (SheetID INT PRIMARY KEY, SheetCode NVARCHAR(30), SheetDate DATETIME, AccDate DATETIME, SheetLocID INT, StatusID INT, MakerID INT,
+    AuditorID INT, PosID INT, TeamID INT, WeatherID INT, CardID INT, StoID INT, SaleModelD INT, IsAcc BIT, Quantity DECIMAL, DiscAmount DECIMAL,
+    Amount DECIMAL, RemoveCoin DECIMAL, PayAmount DECIMAL, ChangeAmount DECIMAL, NoChangeAmount DECIMAL, CurrencyAmount DECIMAL, PointsSum DECIMAL,
+    PosWorkID INT, PrintCount INT);
+CREATE TABLE BRT_PosSheetDetail (DetailID INT, SheetID INT, GCodeID INT, BusiTypeId INT, Price DECIMAL, RefPrice DECIMAL, Quantity DECIMAL,
+    Discount DECIMAL, Amount DECIMAL, GuideUserID INT, GuideUserName NVARCHAR(50), ShowOrder INT, Remark NVARCHAR(200), DiscountAmount DECIMAL,
+    BalCostPrice DECIMAL, BalCostQuantity DECIMAL, BalCostAmount DECIMAL, DiscountPrice DECIMAL, Points DECIMAL);
+CREATE TABLE BRT_PosSheetPay (SheetID INT, DetailID INT, PaymentID INT, PayAmount DECIMAL, ChangeAmount DECIMAL, NoChangeAmount DECIMAL,
+    CurrencyAmount DECIMAL, ShowOrder INT, Points DECIMAL, VCSerialNum NVARCHAR(30), PaymentType INT, Param1 NVARCHAR(50), Param2 NVARCHAR(50));
+CREATE TABLE BRT_CashAccSheet (SheetID INT, ShowOrder INT, SheetCode NVARCHAR(30), SheetDate NVARCHAR(20), MakerID INT, TeamID INT, BeginAmount DECIMAL,
+    OKAmount DECIMAL, AccAmount DECIMAL, DiffAmount DECIMAL, Remark NVARCHAR(200), IsAcc BIT, IsSaveAmount BIT, AccDate NVARCHAR(30));
+CREATE TABLE BRT_CashAccDetail (DetailID INT, SheetID INT, PaymentID INT, OKAmount DECIMAL, AccAmount DECIMAL, DiffAmount DECIMAL, ShowOrder INT, Remark NVARCHAR(200));

@@ -1,0 +1,41 @@
+using Xunit;
+
+namespace AppWebService.Tests
+{
+    public class SaveTableTests
+    {
+        [Fact]
+        public void SaveTableAddsARecordAndEditsIt()
+        {
+            string token = Site.Login("13700000301");
+            var added = Site.Json("action=SaveTable", "{\"ModuleType\":\"BrandSave\",\"TableData\":{\"Name\":\"运动系列\"}}", token);
+            Assert.Equal(1, (int)added["Status"]);
+            string id = (string)added["data"][0]["ID"];
+            Assert.Equal("运动系列|0", Site.ErpDb($"select Name, IsDeleted from FGD_Brand where ID={id}"));
+
+            var edited = Site.Json("action=SaveTable", "{\"ModuleType\":\"BrandSave\",\"TableData\":{\"ID\":\"" + id + "\",\"Name\":\"户外系列\"}}", token);
+            Assert.Equal("户外系列", (string)edited["data"][0]["Name"]);
+            Assert.Equal("户外系列", Site.ErpDb($"select Name from FGD_Brand where ID={id}"));
+        }
+
+        [Fact]
+        public void SaveTableRefusesAnExistingCode()
+        {
+            string token = Site.Login("13700000302");
+            Assert.Equal("仓库编号已存在", (string)Site.Json("action=SaveTable", "{\"ModuleType\":\"StoSave\",\"TableData\":{\"StoCode\":\"S01\",\"StoName\":\"重复\"}}", token)["Msg"]);
+            Assert.Equal("仓库编号已存在", (string)Site.Json("action=SaveTable", "{\"ModuleType\":\"StoSave\",\"TableData\":{\"StoID\":\"2\",\"StoCode\":\"S01\",\"StoName\":\"一号店仓\"}}", token)["Msg"]);
+            Assert.Equal("门店编号已存在", (string)Site.Json("action=SaveTable", "{\"ModuleType\":\"PosSave\",\"TableData\":{\"PosCode\":\"P01\",\"PosName\":\"重复\"}}", token)["Msg"]);
+            Assert.Equal("S02", Site.ErpDb("select StoCode from FOT_Storage where StoID=2"));
+        }
+
+        [Fact]
+        public void SaveTableDeletesOnlyARecordNotInUse()
+        {
+            string token = Site.Login("13700000303");
+            Assert.Equal("数据已经被使用,不能删除", (string)Site.Json("action=SaveTable", "{\"ModuleType\":\"BrandDel\",\"TableData\":{\"ID\":\"1\"}}", token)["Msg"]);
+            Assert.Equal("0", Site.ErpDb("select IsDeleted from FGD_Brand where ID=1"));
+            Assert.Equal("删除成功", (string)Site.Json("action=SaveTable", "{\"ModuleType\":\"BrandDel\",\"TableData\":{\"ID\":\"2\"}}", token)["Msg"]);
+            Assert.Equal("1", Site.ErpDb("select IsDeleted from FGD_Brand where ID=2"));
+        }
+    }
+}

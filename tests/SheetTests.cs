@@ -1,0 +1,78 @@
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace AppWebService.Tests
+{
+    public class SheetTests
+    {
+        private static string PosSheet(string sheetID, string busiType, string gcodeID, string paymentID, string paymentType, string card)
+        {
+            return "{\"ModuleType\":\"PosSheetSave\",\"SheetData\":{\"SheetID\":\"" + sheetID + "\",\"SheetDate\":\"" + Site.Today + "\",\"PosID\":\"1\",\"TeamID\":\"1\",\"StoID\":\"2\",\"CardID\":\"1\"," +
+                "\"Quantity\":\"1\",\"Amount\":\"90\",\"DiscAmount\":\"9\",\"PayAmount\":\"90\",\"CurrencyAmount\":\"90\"}," +
+                "\"DetailData\":[{\"GCodeID\":\"" + gcodeID + "\",\"BusiTypeId\":\"" + busiType + "\",\"Price\":\"99\",\"Quantity\":\"1\",\"Amount\":\"90\",\"DiscountAmount\":\"9\",\"GuideUserID\":\"1\"}]," +
+                "\"PaymentData\":[{\"PaymentID\":\"" + paymentID + "\",\"PayAmount\":\"90\",\"CurrencyAmount\":\"90\",\"PaymentType\":\"" + paymentType + "\",\"VCSerialNum\":\"" + card + "\"}]}";
+        }
+
+        [Fact]
+        public void SaveSheetStoresANewPosSheetAndEditsIt()
+        {
+            string token = Site.Login("13700000201");
+            Site.LoginPos(token);
+            var saved = Site.Json("action=SaveSheet", PosSheet("0", "1", "1", "1", "0", ""), token);
+            Assert.Equal(1, (int)saved["Status"]);
+            string id = (string)saved["SheetID"];
+            Assert.Equal("1|90|1", Site.ErpDb($"select Quantity, Amount, MakerID from BRT_PosSheet where SheetID={id}"));
+            Assert.StartsWith("P01-", Site.ErpDb($"select SheetCode from BRT_PosSheet where SheetID={id}"));
+            Assert.Equal("1|90.9091|90", Site.ErpDb($"select GCodeID, Discount, DiscountPrice from BRT_PosSheetDetail where SheetID={id}"));
+
+            Assert.Equal(1, (int)Site.Json("action=SaveSheet", PosSheet(id, "1", "6", "1", "0", ""), token)["Status"]);
+            Assert.Equal("6", Site.ErpDb($"select GCodeID from BRT_PosSheetDetail where SheetID={id}"));
+        }
+
+        [Fact]
+        public void SaveSheetTurnsAReturnNegative()
+        {
+            string token = Site.Login("13700000202");
+            Site.LoginPos(token);
+            string id = (string)Site.Json("action=SaveSheet", PosSheet("0", "2", "3", "1", "0", ""), token)["SheetID"];
+            Assert.Equal("-1|-90|-90", Site.ErpDb($"select Quantity, Amount, PayAmount from BRT_PosSheet where SheetID={id}"));
+            Assert.Equal("-1|-90", Site.ErpDb($"select Quantity, Amount from BRT_PosSheetDetail where SheetID={id}"));
+            Assert.Equal("-90", Site.ErpDb($"select PayAmount from BRT_PosSheetPay where SheetID={id}"));
+        }
+
+        [Fact]
+        public void GetSheetlistAndGetSheetDetailAnswerTheSavedSheet()
+        {
+            string token = Site.Login("13700000203");
+            Site.LoginPos(token);
+            string id = (string)Site.Json("action=SaveSheet", PosSheet("0", "1", "5", "2", "1", "SN0001"), token)["SheetID"];
+
+            var list = Site.Json("action=getSheetlist", "{\"ModuleType\":\"PosSheetList\",\"BeginDate\":\"" + Site.Today + "\",\"EndDate\":\"" + Site.Today + "\",\"GoodsGroupID\":\"0\",\"PosID\":\"0\",\"GuideUserID\":\"0\",\"MakerID\":\"0\",\"StatusID\":\"-1\",\"pageSize\":\"100\"}", token);
+            var row = list["Data"].Single(r => (string)r["SheetID"] == id);
+            Assert.Equal("零售", (string)row["SaleType"]);
+            Assert.Equal("活动", (string)row["StatusName"]);
+
+            var detail = Site.Json("action=getSheetDetail", "{\"ModuleType\":\"PosSheetDetail\",\"SheetID\":\"" + id + "\"}", token)["Data"];
+            var color = detail["Detail"].Single()["ColorData"].Single();
+            Assert.Equal("黑色", (string)color["ColorName"]);
+            Assert.Equal("M", (string)color["SizeData"].Single()["SizeCode"]);
+            Assert.Equal("会员甲", (string)detail["BRT_PosSheet"][0]["VIPName"]);
+            Assert.Equal("储值卡", (string)detail["BRT_PosSheetPay"].Single()["PaymentName"]);
+        }
+
+        [Fact]
+        public void AuditSheetPostsAValueCardPayment()
+        {
+            string token = Site.Login("13700000204");
+            Site.LoginPos(token);
+            string id = (string)Site.Json("action=SaveSheet", PosSheet("0", "1", "2", "2", "1", "SN0001"), token)["SheetID"];
+            decimal before = decimal.Parse(Site.ErpDb("select Balance from VC_ValueCard where SerialNum='SN0001'"));
+
+            Assert.Equal(1, (int)Site.Json("action=AuditSheet", "{\"ModuleType\":\"PosSheetSave\",\"SheetID\":\"" + id + "\",\"StatusID\":4}", token)["Status"]);
+            Assert.Equal("4|1", Site.ErpDb($"select StatusID, AuditorID from BRT_PosSheet where SheetID={id}"));
+            Assert.Equal(before - 90, decimal.Parse(Site.ErpDb("select Balance from VC_ValueCard where SerialNum='SN0001'")));
+            Assert.Equal("零售刷卡|-90", Site.ErpDb($"select EventName, AddBalance from VC_ValueCardFundChange where SheetID='{id}'"));
+        }
+    }
+}
