@@ -17,6 +17,18 @@ namespace AppWebService.Tests
         }
 
         [Fact]
+        public void GetGoodsGroupInfoDataPricesByTheCustomersLastPostedSale()
+        {
+            string token = Site.Login("13700000503");
+            Site.ErpDb("delete from BDT_SaleSendSizeSheet where SheetID=9101; delete from BDT_SaleSendSizeDetail where SheetID=9101; " +
+                "insert into BDT_SaleSendSizeSheet(SheetID, StoID, RelID, StatusID, AccDate) values(9101, 2, 1, 1, '2026-01-02 10:00:00'); " +
+                "insert into BDT_SaleSendSizeDetail(SheetID, GoodsGroupID, ColorID, Price, Discount) values(9101, 1, 1, 85, 90)");
+            var colors = Site.Json("action=GetGoodsGroupInfoData", "{\"ModuleType\":\"GoodsGroupDetail\",\"GoodsGroupID\":\"1\",\"StoID\":\"2\",\"RelID\":\"1\",\"PriceType\":\"PresetPrice1\"}", token)["GoodsGroupDetail"]["ColorData"];
+            Assert.Equal(new[] { "85:90", "99:100" }, colors.Select(c => c["Price"] + ":" + c["Discount"]));
+            Assert.Equal("99", (string)colors[0]["STPrice"]);
+        }
+
+        [Fact]
         public void ScanFindsTheGoodsOfABarCode()
         {
             string token = Site.Login("13700000502");

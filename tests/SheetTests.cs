@@ -74,5 +74,37 @@ namespace AppWebService.Tests
             Assert.Equal(before - 90, decimal.Parse(Site.ErpDb("select Balance from VC_ValueCard where SerialNum='SN0001'")));
             Assert.Equal("零售刷卡|-90", Site.ErpDb($"select EventName, AddBalance from VC_ValueCardFundChange where SheetID='{id}'"));
         }
+
+        [Fact]
+        public void SaleSendSizeSheetIsSavedListedAndDetailedBySize()
+        {
+            string token = Site.Login("13700000205");
+            string body = "{\"ModuleType\":\"SaleSendSizeSave\",\"SheetData\":{\"SheetDate\":\"" + Site.Today + "\",\"RelID\":\"1\",\"StoID\":\"2\",\"Quantity\":\"3\",\"Amount\":\"240\"}," +
+                "\"DetailData\":[{\"GoodsGroupID\":\"1\",\"ColorID\":\"1\",\"SizeGroupID\":\"1\",\"F1\":\"2\",\"F2\":\"1\",\"Price\":\"99\",\"Discount\":\"80\",\"Quantity\":\"3\"}]," +
+                "\"PaymentData\":[{\"PaymentID\":\"1\",\"PayAmount\":\"100\"}]}";
+            string id = (string)Site.Json("action=SaveSheet", body, token)["SheetID"];
+            Assert.Equal("2|1|", Site.ErpDb($"select F1, F2, F3 from BDT_SaleSendSizeDetail where SheetID={id}"));
+
+            var list = Site.Json("action=getSheetlist", "{\"ModuleType\":\"SaleSendSizeList\",\"BeginDate\":\"" + Site.Today + "\",\"EndDate\":\"" + Site.Today + "\",\"RelID\":\"1\",\"StatusID\":\"-1\",\"GoodsGroupID\":\"0\",\"StoID\":\"0\",\"pageSize\":\"100\"}", token);
+            Assert.Equal("华东经销商", (string)list["Data"].Single(r => (string)r["SheetID"] == id)["RelName"]);
+
+            var detail = Site.Json("action=getSheetDetail", "{\"ModuleType\":\"SaleSendSizeDetail\",\"SheetID\":\"" + id + "\"}", token)["Data"];
+            var line = detail["Detail"].Single();
+            Assert.Equal("79.2", (string)line["Price"]);
+            Assert.Equal(new[] { "S:2:5", "M:1:8" }, line["SizeData"].Select(z => z["SizeCode"] + ":" + z["Quantity"] + ":" + z["BalQuantity"]));
+            Assert.Equal("现金", (string)detail["BDT_SaleSendSizeSheet_Pay"].Single()["PaymentName"]);
+        }
+
+        [Fact]
+        public void CashAccListWithATeamMakesTheDaysCashSheetFirst()
+        {
+            string token = Site.Login("13700000206");
+            Site.ErpDb($"delete from BRT_CashAccDetail where SheetID in (select SheetID from BRT_CashAccSheet where TeamID=2); delete from BRT_CashAccSheet where TeamID=2");
+            var list = Site.Json("action=getSheetlist", "{\"ModuleType\":\"CashAccList\",\"TeamID\":2,\"BeginDate\":\"" + Site.Today + "\",\"EndDate\":\"" + Site.Today + "\",\"PosID\":\"1\",\"StatusID\":\"-1\"}", token);
+            string id = Site.ErpDb($"select SheetID from BRT_CashAccSheet where TeamID=2 and SheetDate='{Site.Today}'");
+            Assert.Equal(id, (string)list["Data"].Single()["SheetID"]);
+            Assert.Equal("晚班", (string)list["Data"].Single()["TeamName"]);
+            Assert.Equal("1,2", Site.ErpDb($"select group_concat(PaymentID) from BRT_CashAccDetail where SheetID={id}"));
+        }
     }
 }

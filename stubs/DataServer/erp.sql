@@ -64,8 +64,8 @@ CREATE TABLE FOT_PosTeam (TeamID INT PRIMARY KEY, TeamName NVARCHAR(50), PosID I
 INSERT INTO FOT_PosTeam VALUES (1, '早班', 1), (2, '晚班', 1);
 CREATE TABLE FOT_PosPayment (PaymentID INT, PosID INT, PaymentName NVARCHAR(50), IsCredit BIT, ISNoChange BIT);
 INSERT INTO FOT_PosPayment VALUES (1, 1, '现金', 0, 0), (2, 1, '储值卡', 0, 1);
-CREATE TABLE FOT_PosGuide (ID INT PRIMARY KEY, Name NVARCHAR(50));
-INSERT INTO FOT_PosGuide VALUES (1, '导购甲');
+CREATE TABLE FOT_PosGuide (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50));
+INSERT INTO FOT_PosGuide VALUES (1, 'D01', '导购甲');
 
 -- Goods: one style in two colours and three sizes, stocked in the shop's storage
 CREATE TABLE FGT_GoodsGroup (GoodsGroupID INT PRIMARY KEY, GoodsGroupCode NVARCHAR(20), GoodsGroupName NVARCHAR(50), ColorGroupID INT, FactoryCode NVARCHAR(20),
@@ -129,3 +129,21 @@ CREATE TABLE BRT_PosSheetPay (SheetID INT, DetailID INT, PaymentID INT, PayAmoun
 CREATE TABLE BRT_CashAccSheet (SheetID INT, ShowOrder INT, SheetCode NVARCHAR(30), SheetDate NVARCHAR(20), MakerID INT, TeamID INT, BeginAmount DECIMAL,
     OKAmount DECIMAL, AccAmount DECIMAL, DiffAmount DECIMAL, Remark NVARCHAR(200), IsAcc BIT, IsSaveAmount BIT, AccDate NVARCHAR(30));
 CREATE TABLE BRT_CashAccDetail (DetailID INT, SheetID INT, PaymentID INT, OKAmount DECIMAL, AccAmount DECIMAL, DiffAmount DECIMAL, ShowOrder INT, Remark NVARCHAR(200));
+
+-- Wholesale: customers and sales sheets by size
+CREATE TABLE FOT_RelatedUnit (RelID INT PRIMARY KEY, RelName NVARCHAR(50));
+INSERT INTO FOT_RelatedUnit VALUES (1, '华东经销商');
+CREATE TABLE BD_Dict (ID INT, TypeID INT, Code NVARCHAR(20), Name NVARCHAR(50));
+INSERT INTO BD_Dict VALUES (42, 42, 'PresetPrice1', '零售价');
+CREATE TABLE BVT_RecCurtAccDetail (ID INT PRIMARY KEY, SheetLocID INT, RelID INT, AmountSum DECIMAL);
+INSERT INTO BVT_RecCurtAccDetail VALUES (1, 2, 1, 1200);
+CREATE TABLE BDT_SaleSendSizeSheet (SheetID INT PRIMARY KEY, SheetCode NVARCHAR(30), SheetDate DATETIME, PeriodDate DATETIME, AccDate DATETIME,
+    MakerID INT, AuditorID INT, SheetLocID INT, StatusID INT, RelID INT, AddressName NVARCHAR(100), ContactName NVARCHAR(50), StoID INT,
+    PriceTypeID INT, SaleTypeID INT, BankAccName NVARCHAR(50), ThisRecMoney DECIMAL, ReduMoney DECIMAL, RelTypeID INT, OtherCost DECIMAL,
+    Quantity DECIMAL, Amount DECIMAL, Remark NVARCHAR(200), LogisticsStatusID INT, IsConfirm BIT, IsComplete BIT, GuideUserID INT,
+    BeforRecAmount DECIMAL, AfterRecAmount DECIMAL);
+CREATE TABLE BDT_SaleSendSizeDetail (DetailID INT, SheetID INT, Price DECIMAL, Discount DECIMAL, GoodsGroupID INT, ColorID INT, SizeGroupID INT,
+    F1 DECIMAL, F2 DECIMAL, F3 DECIMAL, F4 DECIMAL, F5 DECIMAL, F6 DECIMAL, F7 DECIMAL, F8 DECIMAL, F9 DECIMAL, F10 DECIMAL, F11 DECIMAL, F12 DECIMAL, F13 DECIMAL, F14 DECIMAL, F15 DECIMAL, F16 DECIMAL, F17 DECIMAL, F18 DECIMAL, F19 DECIMAL, F20 DECIMAL, Quantity DECIMAL, ShowOrder INT, BalPrice DECIMAL, BalQuantity DECIMAL, BuyPrice DECIMAL, Remark NVARCHAR(200));
+CREATE TABLE BDT_SaleSendSizeSheet_Pay (SheetID INT, DetailID INT, PaymentID INT, PayAmount DECIMAL, ChangeAmount DECIMAL, NoChangeAmount DECIMAL, CurrencyAmount DECIMAL);
+CREATE TABLE BDT_SalePriceDiffSheet (SheetID INT PRIMARY KEY, StoID INT, RelID INT, StatusID INT, AccDate DATETIME);
+CREATE TABLE BDT_SalePriceDiffDetail (SheetID INT, GoodsGroupID INT, ColorID INT, NewPrice DECIMAL, NewDiscount DECIMAL, BalPrice DECIMAL);
