@@ -95,6 +95,8 @@ namespace DataServer
 
         public bool ExecuteSQL(string hostName, string sql)
         {
+            if (string.IsNullOrWhiteSpace(sql))
+                return true;
             try
             {
                 return WithConnection(conn =>
@@ -167,8 +169,11 @@ namespace DataServer
             {
                 var cmd = new SqliteCommand(sql, conn);
                 for (int i = 0; i < parNames.Count; i++)
-                    if (sql.IndexOf((string)parNames[i], StringComparison.OrdinalIgnoreCase) >= 0)
-                        cmd.Parameters.AddWithValue((string)parNames[i], parValues[i]);
+                {
+                    string name = "@" + ((string)parNames[i]).TrimStart('@');
+                    if (sql.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
+                        cmd.Parameters.AddWithValue(name, parValues[i]);
+                }
                 var ds = new DataSet();
                 new SqliteDataAdapter(cmd).Fill(ds, procName);
                 return ds;
@@ -227,6 +232,13 @@ namespace DataServer
             ["P_App_PosSaleSum"] = @"select p.PosName, count(s.SheetID) SheetCount, sum(s.Quantity) Quantity, sum(s.Amount) Amount
                 from BRT_PosSheet s left join FOT_Pos p on p.PosID = s.PosID
                 where s.SheetLocID = @LocID and s.SheetDate between @BeginDate and @EndDate group by p.PosName order by p.PosName",
+            // 保存扫描条码: one more of the barcode on the user's uncommitted scan, answered with its goods
+            ["sp_SaveBarCode"] = @"insert into ScanBarCodeInfo(UserID, BarCode, Num, IsCommit, CreateDate) select @UserID, @BarCode, 0, 0, GETDATE()
+                where not exists(select 1 from ScanBarCodeInfo where UserID = @UserID and BarCode = @BarCode and IsCommit = 0)
+                and exists(select 1 from FGT_GoodsCode where BarCode = @BarCode);
+                update ScanBarCodeInfo set Num = Num + 1, CreateDate = GETDATE() where UserID = @UserID and BarCode = @BarCode and IsCommit = 0;
+                select s.ID, s.BarCode, s.Num, v.GoodsGroupName, v.Color ColorName, v.GSName SizeName from ScanBarCodeInfo s
+                inner join View_GoodsCode v on v.BarCode = s.BarCode where s.UserID = @UserID and s.BarCode = @BarCode and s.IsCommit = 0",
         };
     }
 }

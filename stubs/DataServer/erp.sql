@@ -61,7 +61,7 @@ CREATE TABLE FOT_Pos (PosID INT PRIMARY KEY, LocID INT, PosCode NVARCHAR(20), Po
     PosBillPayTemplate NVARCHAR(50), RelID NVARCHAR(10), MarketYearlyRent NVARCHAR(10), IsMarket BIT);
 INSERT INTO FOT_Pos (PosID, LocID, PosCode, PosName, DefaultStoID, IsClosed, IsDeleted) VALUES (1, 2, 'P01', '一号店收银台', 2, 0, 0);
 CREATE TABLE FOT_PosTeam (TeamID INT PRIMARY KEY, TeamName NVARCHAR(50), PosID INT);
-INSERT INTO FOT_PosTeam VALUES (1, '早班', 1), (2, '晚班', 1);
+INSERT INTO FOT_PosTeam VALUES (1, '早班', 1), (2, '晚班', 1), (3, '中班', 1);
 CREATE TABLE FOT_PosPayment (PaymentID INT, PosID INT, PaymentName NVARCHAR(50), IsCredit BIT, ISNoChange BIT);
 INSERT INTO FOT_PosPayment VALUES (1, 1, '现金', 0, 0), (2, 1, '储值卡', 0, 1);
 CREATE TABLE FOT_PosGuide (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50));
@@ -103,8 +103,8 @@ CREATE TABLE FCT_Card (CardID INT PRIMARY KEY, VIPID INT, CardTypeID INT);
 INSERT INTO FCT_Card VALUES (1, 1, 1);
 CREATE TABLE BAT_PosCardRule (CardTypeID INT, PosID INT, Rate DECIMAL);
 INSERT INTO BAT_PosCardRule VALUES (1, 1, 0.9);
-CREATE TABLE BD_SheetType (ID INT PRIMARY KEY, Name NVARCHAR(50));
-INSERT INTO BD_SheetType VALUES (50010, '零售单');
+CREATE TABLE BD_SheetType (ID INT PRIMARY KEY, Name NVARCHAR(50), ismultSto BIT, appusing BIT);
+INSERT INTO BD_SheetType VALUES (50010, '零售单', 0, 0), (20010, '盘点单', 1, 1);
 CREATE TABLE BP_JF (CardID INT, AccDate DATETIME, SheetCode NVARCHAR(30), SheetTypeID INT, Point DECIMAL);
 INSERT INTO BP_JF VALUES (1, '2026-11-01 10:00:00', 'P01-0001', 50010, 30), (1, '2026-11-20 15:30:00', 'P01-0002', 50010, 12);
 CREATE TABLE VC_ValueCard (VCID INT PRIMARY KEY, VCCode NVARCHAR(20), SerialNum NVARCHAR(30), ClientName NVARCHAR(50), Balance DECIMAL, DecreaseBalance DECIMAL);
@@ -131,8 +131,9 @@ CREATE TABLE BRT_CashAccSheet (SheetID INT, ShowOrder INT, SheetCode NVARCHAR(30
 CREATE TABLE BRT_CashAccDetail (DetailID INT, SheetID INT, PaymentID INT, OKAmount DECIMAL, AccAmount DECIMAL, DiffAmount DECIMAL, ShowOrder INT, Remark NVARCHAR(200));
 
 -- Wholesale: customers and sales sheets by size
-CREATE TABLE FOT_RelatedUnit (RelID INT PRIMARY KEY, RelName NVARCHAR(50));
-INSERT INTO FOT_RelatedUnit VALUES (1, '华东经销商');
+CREATE TABLE FOT_RelatedUnit (RelID INT PRIMARY KEY, RelCode NVARCHAR(20), RelName NVARCHAR(50), HelpCode NVARCHAR(20), LocID INT, CSTypeID INT,
+    IsShare BIT, IsLocked BIT, IsDeleted BIT);
+INSERT INTO FOT_RelatedUnit VALUES (1, 'R01', '华东经销商', 'HDJXS', 2, 1, 0, 0, 0), (2, 'R02', '面料供应商', 'MLGYS', 2, 2, 0, 0, 0), (3, 'R03', '总部供应商', 'ZBGYS', 1, 3, 1, 0, 0);
 CREATE TABLE BD_Dict (ID INT, TypeID INT, Code NVARCHAR(20), Name NVARCHAR(50));
 INSERT INTO BD_Dict VALUES (42, 42, 'PresetPrice1', '零售价');
 CREATE TABLE BVT_RecCurtAccDetail (ID INT PRIMARY KEY, SheetLocID INT, RelID INT, AmountSum DECIMAL);
@@ -147,3 +148,38 @@ CREATE TABLE BDT_SaleSendSizeDetail (DetailID INT, SheetID INT, Price DECIMAL, D
 CREATE TABLE BDT_SaleSendSizeSheet_Pay (SheetID INT, DetailID INT, PaymentID INT, PayAmount DECIMAL, ChangeAmount DECIMAL, NoChangeAmount DECIMAL, CurrencyAmount DECIMAL);
 CREATE TABLE BDT_SalePriceDiffSheet (SheetID INT PRIMARY KEY, StoID INT, RelID INT, StatusID INT, AccDate DATETIME);
 CREATE TABLE BDT_SalePriceDiffDetail (SheetID INT, GoodsGroupID INT, ColorID INT, NewPrice DECIMAL, NewDiscount DECIMAL, BalPrice DECIMAL);
+
+-- Scanning and stock-taking
+CREATE TABLE ScanBarCodeInfo (ID INTEGER PRIMARY KEY AUTOINCREMENT, UserID INT, BarCode NVARCHAR(30), Num INT, IsCommit BIT, SheetType NVARCHAR(10),
+    StoID NVARCHAR(10), CreateDate DATETIME, Remark NVARCHAR(200));
+CREATE TABLE FOR_LocationStorage (LocID INT, StoID INT);
+INSERT INTO FOR_LocationStorage VALUES (1, 1), (2, 2);
+CREATE TABLE FOR_UserBrand (UserID INT, braid INT);
+INSERT INTO FOR_UserBrand VALUES (1, 1);
+CREATE TABLE FGD_BrandBigType (ID INT PRIMARY KEY, Code NVARCHAR(20), Name NVARCHAR(50), HelpCode NVARCHAR(20), IsDeleted BIT);
+INSERT INTO FGD_BrandBigType VALUES (1, 'T', '上装', 'SZ', 0), (2, 'P', '下装', 'XZ', 0), (3, 'X', '旧分类', 'JFL', 1);
+CREATE TABLE FOT_LockStock (StoID INT, LockDate DATETIME);
+INSERT INTO FOT_LockStock VALUES (2, '2026-01-01 08:00:00');
+CREATE TABLE FOT_LockSheet (SheetID INT, StoID INT, LockDate DATETIME);
+INSERT INTO FOT_LockSheet VALUES (1, 2, '2026-01-01 08:00:00');
+CREATE TABLE BST_InventoryAdjustSheet (SheetID INT PRIMARY KEY, SheetCode NVARCHAR(30), SheetDate DATETIME, MakerID INT, SheetLocID INT, DefaultStoID INT,
+    StatusID INT, RangeType NVARCHAR(20), LockSheetID INT, AppType INT, AccDate DATETIME, AuditorID INT);
+CREATE TABLE BST_InventoryAdjustDetail (DetailID INT, SheetID INT, GCodeID INT, Price DECIMAL, OldQuantity DECIMAL, NewQuantity DECIMAL, StoID INT,
+    ShowOrder INT, LockQuantity DECIMAL, DiffQuantity DECIMAL, BalCostPrice DECIMAL, BalCostQuantity DECIMAL, BalCostAmount DECIMAL, BalPrice DECIMAL, WarehouseID INT);
+CREATE TABLE BST_InventoryAdjustRange1 (SheetID INT, TypeID INT);
+CREATE TABLE BST_InventoryAdjustRange2 (SheetID INT, TypeID INT);
+CREATE TABLE ScanContext (TZSheetID INT, GCodeID INT, Quantity DECIMAL, DiffQuantity DECIMAL, MakerID INT, StatusID INT DEFAULT 0, ShowOrder INT, AuditorID INT);
+CREATE VIEW View_GoodsCode AS SELECT gc.GCodeID, gc.BarCode, gc.Price, gg.Price CostPrice, gg.GoodsGroupID, gg.GoodsGroupName, g.ColorID, g.Color,
+    gc.GSizeID, z.SizeName GSName FROM FGT_GoodsCode gc LEFT JOIN FGT_Goods g ON g.GoodsID = gc.GoodsID
+    LEFT JOIN FGT_GoodsGroup gg ON gg.GoodsGroupID = g.GoodsGroupID LEFT JOIN FGR_GoodsGroupSize z ON z.SizeID = gc.GSizeID;
+CREATE VIEW V_SearchBST_InventoryAdjustSheet AS SELECT a.SheetID, a.SheetCode, a.SheetDate, a.MakerID, u.UserName MakerName, a.RangeType,
+    substr(a.RangeType, 1, instr(a.RangeType, ',') - 1) RT1, substr(a.RangeType, instr(a.RangeType, ',') + 1) RT2, l.LockDate, a.DefaultStoID StoID,
+    s.StoName, a.StatusID, CASE a.StatusID WHEN 0 THEN '活动' WHEN 2 THEN '已取消' WHEN 4 THEN '过帐发出' WHEN 5 THEN '撤消过帐发出' ELSE '已过账' END StatusName, a.AppType
+    FROM BST_InventoryAdjustSheet a LEFT JOIN FOT_User u ON u.UserID = a.MakerID LEFT JOIN FOT_Storage s ON s.StoID = a.DefaultStoID
+    LEFT JOIN FOT_LockSheet l ON l.SheetID = a.LockSheetID;
+CREATE VIEW V_CashAccSheet AS SELECT s.SheetID, p.PosName, s.IsAcc, s.IsSaveAmount, s.SheetDate, s.TeamID, t.TeamName, s.MakerID, u.UserName MakerName,
+    s.AccDate, s.OKAmount, s.AccAmount, s.DiffAmount FROM BRT_CashAccSheet s LEFT JOIN FOT_PosTeam t ON t.TeamID = s.TeamID
+    LEFT JOIN FOT_Pos p ON p.PosID = t.PosID LEFT JOIN FOT_User u ON u.UserID = s.MakerID;
+CREATE VIEW V_CashAccDetail AS SELECT d.SheetID, d.PaymentID, pp.PaymentName, d.OKAmount, d.AccAmount, d.DiffAmount, d.ShowOrder FROM BRT_CashAccDetail d
+    LEFT JOIN BRT_CashAccSheet s ON s.SheetID = d.SheetID LEFT JOIN FOT_PosTeam t ON t.TeamID = s.TeamID
+    LEFT JOIN FOT_PosPayment pp ON pp.PaymentID = d.PaymentID AND pp.PosID = t.PosID;
