@@ -276,12 +276,12 @@ namespace AppWebService
                         dynamic jo = Common.ParseJson<object>(verifyResult);
                         if (jo.data.error_code != "0")
                         {
-                            context.Response.Write("{\"Status\":0,\"Msg\":\"验券准备失败!\"" + ",\"CouponStatusResult\":" + verifyResult + "}}");
+                            context.Response.Write("{\"Status\":0,\"Msg\":\"验券准备失败!\"" + ",\"CouponStatusResult\":" + verifyResult + "}");
 
                         }
                         else
                         {
-                            context.Response.Write("{\"Status\":1,\"Msg\":\"验券准备成功!\"" + ",\"CouponStatusResult\":" + verifyResult + "}}");
+                            context.Response.Write("{\"Status\":1,\"Msg\":\"验券准备成功!\"" + ",\"CouponStatusResult\":" + verifyResult + "}");
                         }
 
 
@@ -291,7 +291,7 @@ namespace AppWebService
             catch (Exception ex)
             {
 
-                context.Response.Write("{\"Status\":-1,\"Msg\":\"短链接访问异常!\"" + ",\"DouyinPrepare\":" + ex.ToString() + "}}");
+                context.Response.Write("{\"Status\":-1,\"Msg\":\"短链接访问异常!\"" + ",\"DouyinPrepare\":" + JsonConvert.ToString(ex.ToString()) + "}");
             }
         }
 
@@ -318,14 +318,14 @@ namespace AppWebService
                 }
                 else
                 {
-                    context.Response.Write("{\"Status\":1,\"Msg\":\"短链接访问成功!\"" + ",\"douyinShortLink\":" + linkresult.ToString() + "}}");
+                    context.Response.Write("{\"Status\":1,\"Msg\":\"短链接访问成功!\"" + ",\"douyinShortLink\":" + JsonConvert.ToString(linkresult.ToString()) + "}");
                 }
 
             }
             catch (Exception ex)
             {
 
-                context.Response.Write("{\"Status\":-1,\"Msg\":\"短链接访问异常!\"" + ",\"douyinShortLink\":" + ex.ToString() + "}}");
+                context.Response.Write("{\"Status\":-1,\"Msg\":\"短链接访问异常!\"" + ",\"douyinShortLink\":" + JsonConvert.ToString(ex.ToString()) + "}");
             }
         }
         #endregion
