@@ -91,7 +91,7 @@ namespace AppWebService
                         for (int i = 0; i < context.Request.Files.Count; i++)
                         {
                             var file = context.Request.Files[i];
-                            string fileName = goodsGoupID + "@" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + maxindex + ".jpg";
+                            string fileName = goodsGoupID + "@" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + i + maxindex + ".jpg";
                             //保存路径：应用程序目录\UploadImage\文件名
                             string filepath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "/UploadImage", fileName);
                             file.SaveAs(filepath);
@@ -123,7 +123,7 @@ namespace AppWebService
                             //下日志
                             WriteImgLog("图片上传,图片名称" + ImgName, size);
 
-                            retImgName += "{\"url\":" + ImgName + "},";
+                            retImgName += "{\"url\":" + JsonConvert.ToString(ImgName) + "},";
                         }
                         retImgName = retImgName.Substring(0, retImgName.Length - 1);
                         context.Response.Write("{\"Status\":1, \"Msg\":\"图片上传成功\",\"ImgName\":[" + retImgName + "]}");

@@ -50,6 +50,19 @@ namespace AppWebService.Tests
             return JObject.Parse(Text(query, body, token));
         }
 
+        /// <summary>A multipart form request, as the app sends Img: fields, then files named file0, file1...</summary>
+        public static HttpResponseMessage Form(string query, string token, string[] fields, params byte[][] files)
+        {
+            var form = new MultipartFormDataContent();
+            for (int i = 0; i < fields.Length; i += 2)
+                form.Add(new StringContent(fields[i + 1]), fields[i]);
+            for (int i = 0; i < files.Length; i++)
+                form.Add(new ByteArrayContent(files[i]), "file" + i, "photo" + i + ".jpg");
+            var request = new HttpRequestMessage(HttpMethod.Post, Url + "?" + query) { Content = form };
+            request.Headers.Add("Token", token);
+            return Client.Send(request);
+        }
+
         /// <summary>Runs SQL on the AppUser database with the sqlite3 client and returns what it prints.</summary>
         public static string AppUserDb(string sql)
         {
