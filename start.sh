@@ -36,7 +36,8 @@ done
 CERTS=$RUN/certs
 if [ ! -f "$CERTS/server.pfx" ]; then
     mkdir -p "$CERTS"
-    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Back end stand-in CA" -keyout "$CERTS/ca.key" -out "$CERTS/ca.crt" \
+    # A new CA name each time: Mono picks an issuer by name, and earlier CAs stay trusted.
+    openssl req -x509 -newkey rsa:2048 -nodes -days 3650 -subj "/CN=Back end stand-in CA $(date +%s%N)" -keyout "$CERTS/ca.key" -out "$CERTS/ca.crt" \
         -addext "basicConstraints=critical,CA:TRUE" -addext "keyUsage=critical,keyCertSign,cRLSign" 2>/dev/null
     openssl req -newkey rsa:2048 -nodes -subj "/CN=open.douyin.com" -keyout "$CERTS/server.key" -out "$CERTS/server.csr" 2>/dev/null
     printf 'subjectAltName=DNS:open.douyin.com,DNS:v.douyin.com\nextendedKeyUsage=serverAuth\n' > "$CERTS/server.ext"
