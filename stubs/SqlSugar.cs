@@ -28,9 +28,9 @@ namespace SqlSugar
             this.config = config;
         }
 
-        public ISugarQueryable<T> Queryable<T>() where T : new()
+        public SugarQueryable<T> Queryable<T>() where T : new()
         {
-            return new ISugarQueryable<T>(ReadTable<T>);
+            return new SugarQueryable<T>(ReadTable<T>);
         }
 
         private List<T> ReadTable<T>() where T : new()
@@ -66,17 +66,17 @@ namespace SqlSugar
         }
     }
 
-    public class ISugarQueryable<T>
+    public class SugarQueryable<T>
     {
         private readonly Func<List<T>> source;
         private readonly List<Func<T, bool>> filters = new List<Func<T, bool>>();
 
-        internal ISugarQueryable(Func<List<T>> source)
+        internal SugarQueryable(Func<List<T>> source)
         {
             this.source = source;
         }
 
-        public ISugarQueryable<T> Where(Expression<Func<T, bool>> expression)
+        public SugarQueryable<T> Where(Expression<Func<T, bool>> expression)
         {
             filters.Add(expression.Compile());
             return this;
