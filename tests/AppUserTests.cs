@@ -18,7 +18,7 @@ namespace AppWebService.Tests
         [Fact]
         public void AppUserPwdEditChangesThePassword()
         {
-            Site.AppUserDb("delete from AppUser where Moblie='13900000002'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('13900000002','u2','old','s','d')");
+            Site.AddAppUser("13900000002", "u2", "old", "s");
             Assert.Equal("1", Site.Text("action=AppUser_PwdEdit&Moblie=13900000002&UserPwd=new"));
             Assert.Equal("new", Site.AppUserDb("select UserPwd from AppUser where Moblie='13900000002'"));
         }
@@ -26,7 +26,7 @@ namespace AppWebService.Tests
         [Fact]
         public void AppUserDelRemovesOnlyForItsServer()
         {
-            Site.AppUserDb("delete from AppUser where Moblie='13900000003'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('13900000003','u3','p','s1','d')");
+            Site.AddAppUser("13900000003", "u3", "p", "s1");
             Assert.Equal("2", Site.Text("action=AppUser_Del&Moblie=13900000003&ServerIP=s2"));
             Assert.Equal("1", Site.AppUserDb("select count(*) from AppUser where Moblie='13900000003'"));
             Assert.Equal("1", Site.Text("action=AppUser_Del&Moblie=13900000003&ServerIP=s1"));

@@ -9,7 +9,7 @@ namespace AppWebService.Tests
         [Fact]
         public void UserLoginAnswersTokenAndTheUsersCompanies()
         {
-            Site.AppUserDb("delete from AppUser where Moblie='13700000001'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('13700000001','admin','123','127.0.0.1:8085','ERP')");
+            Site.AddAppUser("13700000001");
             var json = Site.Json("action=UserLogin", "{\"Moblie\":\"13700000001\",\"password\":\"123\"}");
             Assert.Equal(1, (int)json["Status"]);
             Assert.False(string.IsNullOrEmpty((string)json["Data"]["Token"]));
@@ -22,7 +22,8 @@ namespace AppWebService.Tests
         public void UserLoginRefusesUnknownNumberWrongPasswordAndLockedUser()
         {
             Assert.Equal(0, (int)Site.Json("action=UserLogin", "{\"Moblie\":\"13700000099\",\"password\":\"123\"}")["Status"]);
-            Site.AppUserDb("delete from AppUser where Moblie in ('13700000002','13700000003'); insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('13700000002','admin','123','127.0.0.1:8085','ERP'),('13700000003','locked','123','127.0.0.1:8085','ERP')");
+            Site.AddAppUser("13700000002");
+            Site.AddAppUser("13700000003", "locked");
             var wrong = Site.Json("action=UserLogin", "{\"Moblie\":\"13700000002\",\"password\":\"999\"}");
             Assert.Equal(0, (int)wrong["Status"]);
             var locked = Site.Json("action=UserLogin", "{\"Moblie\":\"13700000003\",\"password\":\"123\"}");

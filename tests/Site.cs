@@ -84,10 +84,16 @@ namespace AppWebService.Tests
             return output.Trim();
         }
 
+        /// <summary>Replaces the AppUser row of the mobile number; by default it points at the demo ERP user on the data server.</summary>
+        public static void AddAppUser(string mobile, string userCode = "admin", string password = "123", string serverIP = "127.0.0.1:8085")
+        {
+            AppUserDb($"delete from AppUser where Moblie='{mobile}'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('{mobile}','{userCode}','{password}','{serverIP}','ERP')");
+        }
+
         /// <summary>Registers the mobile number for an ERP user, logs in with UserLogin and returns the token.</summary>
         public static string UserLogin(string mobile, string userCode = "admin", string password = "123")
         {
-            AppUserDb($"delete from AppUser where Moblie='{mobile}'; insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName) values('{mobile}','{userCode}','{password}','127.0.0.1:8085','ERP')");
+            AddAppUser(mobile, userCode, password);
             return (string)Json("action=UserLogin", $"{{\"Moblie\":\"{mobile}\",\"password\":\"{password}\"}}")["Data"]["Token"];
         }
 
