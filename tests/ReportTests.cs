@@ -19,6 +19,15 @@ namespace AppWebService.Tests
         }
 
         [Fact]
+        public void GetReportDataReadsAReportView()
+        {
+            string token = Site.Login("13700000405");
+            var json = Site.Json("action=GetReportData", "{\"stock\":{\"tbl\":\"View_AppStockDetail\",\"filters\":[{\"name\":\"BarCode\",\"value\":\"6900000000022\"}],\"orders\":[{\"name\":\"GCodeID\"}],\"page\":{\"index\":1,\"size\":10}}}", token);
+            var row = json["stock"]["tbl"].Single();
+            Assert.Equal("一号店仓|G001|黑色|M码|7|280", $"{row["StoName"]}|{row["GoodsGroupCode"]}|{row["ColorName"]}|{row["SizeName"]}|{row["Quantity"]}|{row["BalAmount"]}");
+        }
+
+        [Fact]
         public void GetReportData1GroupsWithAggregateColumns()
         {
             string token = Site.Login("13700000402");

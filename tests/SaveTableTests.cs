@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace AppWebService.Tests
@@ -16,6 +17,18 @@ namespace AppWebService.Tests
             var edited = Site.Json("action=SaveTable", "{\"ModuleType\":\"BrandSave\",\"TableData\":{\"ID\":\"" + id + "\",\"Name\":\"户外系列\"}}", token);
             Assert.Equal("户外系列", (string)edited["data"][0]["Name"]);
             Assert.Equal("户外系列", Site.ErpDb($"select Name from FGD_Brand where ID={id}"));
+        }
+
+        [Fact]
+        public void SupplierIsSavedWithAddressAndContactAndShown()
+        {
+            string token = Site.Login("13700000304");
+            var saved = Site.Json("action=SaveTable", "{\"ModuleType\":\"RelatedUnitSave\",\"TableData\":{\"RelName\":\"辅料供应商\",\"UnitSubTypeID\":\"1\",\"AddressName\":\"苏州市工业园\",\"ContactName\":\"赵经理\",\"PhoneNumber\":\"13600000001\"}}", token);
+            Assert.Equal(1, (int)saved["Status"]);
+            string id = (string)saved["data"][0]["RelID"];
+
+            var shown = Site.Json("action=GetSelectModulesExData", "{\"ModuleType\":\"RelatedUnitDetail\",\"key\":\"" + id + "\"}", token)["Data"].Single();
+            Assert.Equal("辅料供应商|苏州市工业园|赵经理|13600000001|服装供应商", $"{shown["RelName"]}|{shown["AddressName"]}|{shown["ContactName"]}|{shown["phoneNumber"]}|{shown["UnitSubTypeName"]}");
         }
 
         [Fact]

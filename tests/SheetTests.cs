@@ -96,6 +96,23 @@ namespace AppWebService.Tests
         }
 
         [Fact]
+        public void BuyReceiveSizeSheetIsSavedListedAndDetailed()
+        {
+            string token = Site.Login("13700000207");
+            string body = "{\"ModuleType\":\"BuyReceiveSizeSave\",\"SheetData\":{\"SheetDate\":\"" + Site.Today + "\",\"RelID\":\"2\",\"StoID\":\"2\",\"RelAccTypeID\":\"1\",\"Quantity\":\"3\",\"Amount\":\"120\"}," +
+                "\"DetailData\":[{\"GoodsGroupID\":\"1\",\"ColorID\":\"2\",\"SizeGroupID\":\"1\",\"F2\":\"1\",\"F3\":\"2\",\"BuyPrice\":\"40\",\"BuyDiscount\":\"100\",\"Quantity\":\"3\"}]}";
+            string id = (string)Site.Json("action=SaveSheet", body, token)["SheetID"];
+            Assert.Equal("|1|2|40", Site.ErpDb($"select F1, F2, F3, BuyPrice from BBT_BuyReceiveSizeDetail where SheetID={id}"));
+
+            var list = Site.Json("action=getSheetlist", "{\"ModuleType\":\"BuyReceivesizeList\",\"BeginDate\":\"" + Site.Today + "\",\"EndDate\":\"" + Site.Today + "\",\"RelID\":\"2\",\"StatusID\":\"-1\",\"GoodsGroupID\":\"0\",\"StoID\":\"0\",\"pageSize\":\"100\"}", token);
+            Assert.Equal("面料供应商", (string)list["Data"].Single(r => (string)r["SheetID"] == id)["RelName"]);
+
+            var detail = Site.Json("action=getSheetDetail", "{\"ModuleType\":\"BuyReceivesizeDetail\",\"SheetID\":\"" + id + "\"}", token)["Data"];
+            Assert.Equal("货款", (string)detail["BBT_BuyReceiveSizeSheet"][0]["RelAccTypeName"]);
+            Assert.Equal(new[] { "M:1", "L:2" }, detail["Detail"].Single()["SizeData"].Select(z => z["SizeCode"] + ":" + z["Quantity"]));
+        }
+
+        [Fact]
         public void CashAccListWithATeamMakesTheDaysCashSheetFirst()
         {
             string token = Site.Login("13700000206");

@@ -49,6 +49,7 @@ namespace AppWebService.Tests
             string dir = Path.Combine(Site.Root, "Update");
             string file = Path.Combine(dir, "test-update.dll");
             string updater = Path.Combine(dir, "Account.exe");
+            Directory.CreateDirectory(dir);
             File.WriteAllText(file, "update-bytes");
             File.WriteAllText(updater, "updater-bytes");
             try
