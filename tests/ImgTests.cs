@@ -32,6 +32,7 @@ namespace AppWebService.Tests
             Assert.All(names, n => Assert.StartsWith("1@", n));
             Assert.Equal(Red, File.ReadAllBytes(Stored(names[0])));
             Assert.Equal(Blue, File.ReadAllBytes(Stored(names[1])));
+            Assert.Equal(names[1], Site.ErpDb("select MsgName2 from GoodsMsgDetail where GoodsGroupID=1"));
             Assert.Equal("9", Site.AppUserDb($"select Size from ImgLog where LogMsg='图片上传,图片名称{names[1]}'"));
         }
 

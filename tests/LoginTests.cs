@@ -68,6 +68,19 @@ namespace AppWebService.Tests
         }
 
         [Fact]
+        public void SavePowerSetsTheCommonAndQuickEntryMenus()
+        {
+            string token = Site.Login("13700000009");
+            AddMenus("13700000009");
+            Site.AppUserDb("insert into App_FuncUser select id,68,'','快捷单据',0,'1',9,0,0,1,'','' from AppUser where Moblie='13700000009'");
+            var saved = Site.Json("action=SavePower", "[{\"FuncID\":12,\"Common\":true,\"Quick_Entry\":true,\"SheetOrReport\":\"D\"}]", token);
+            Assert.Equal(1, (int)saved["Status"]);
+            string rows = Site.AppUserDb("select group_concat(FuncID || ':' || Common || Quick_Entry || ':' || ShowOrder || ':' || FuncCode || ':' || TypeCode, ' ') from " +
+                "(select f.* from App_FuncUser f join AppUser u on u.id=f.UserID where u.Moblie='13700000009' order by FuncID)");
+            Assert.Equal("1:00:1:sale: 11:00:2:pos:100011 12:11:1:buy:100030 21:00:4:q1:100010 68:00:9:buy:100030", rows);
+        }
+
+        [Fact]
         public void AppUserEditChangesBothPasswordsForTheRightOldOne()
         {
             Site.ErpDb("update FOT_User set Password='123' where UserID=3");

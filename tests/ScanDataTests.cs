@@ -33,7 +33,9 @@ namespace AppWebService.Tests
         public void ScanDataAnswersStoragesAndRanges()
         {
             string token = Site.Login("13700000702");
-            Assert.Equal(new[] { "2" }, Scan(token, "{\"ModuleType\":\"GetSheetAndSto\"}")["StoList"].Select(s => (string)s["value"]));
+            var sheetAndSto = Scan(token, "{\"ModuleType\":\"GetSheetAndSto\"}");
+            Assert.Equal(new[] { "2:S02—一号店仓" }, sheetAndSto["StoList"].Select(s => s["value"] + ":" + s["name"]));
+            Assert.Equal(new[] { "20010:盘点单" }, sheetAndSto["SheetList"].Select(s => s["value"] + ":" + s["name"]));
 
             var brands = Scan(token, "{\"ModuleType\":\"GetRangeInfo\",\"StoID\":\"1\",\"BarCode\":\"\",\"PageIndex\":\"1\",\"PageSize\":\"10\"}");
             Assert.Equal(new[] { "自有品牌" }, brands["Data"].Select(b => (string)b["name"]));
@@ -45,35 +47,45 @@ namespace AppWebService.Tests
         }
 
         [Fact]
-        public void ScanDataWorksThroughAStockTakingSheet()
+        public void StockTakingRunsFromSaveInventoryToPostInventory()
         {
             string token = Site.Login("13700000703");
-            Site.ErpDb("delete from BST_InventoryAdjustSheet where SheetID=5001; delete from BST_InventoryAdjustDetail where SheetID=5001; delete from ScanContext where TZSheetID=5001; " +
-                $"insert into BST_InventoryAdjustSheet values(5001, 'PD-5001', '{Site.Today}', 1, 2, 2, 0, '0,0', 1, 1, null, null); " +
-                "insert into BST_InventoryAdjustDetail(DetailID, SheetID, GCodeID, NewQuantity, LockQuantity, DiffQuantity, ShowOrder) values(1, 5001, 1, 4, 5, -1, 1), (2, 5001, 2, 8, 8, 0, 2); " +
-                "insert into ScanContext(TZSheetID, GCodeID, Quantity, DiffQuantity, MakerID, StatusID, ShowOrder) values(5001, 1, 4, -1, 1, 0, 1)");
-
-            Assert.Equal(5001, (int)Scan(token, "{\"ModuleType\":\"getInventorySheet\",\"StoID\":\"2\",\"RangeID\":\"0\",\"RangeData\":[]}")["SheetID"]);
+            var saved = Scan(token, "{\"ModuleType\":\"SaveInventory\",\"StoID\":\"2\",\"RangeID\":\"0\",\"RangeData\":[]}");
+            string id = (string)saved["SheetID"];
+            Assert.Equal("6|31|-31", Site.ErpDb($"select count(*), sum(LockQuantity), sum(DiffQuantity) from BST_InventoryAdjustDetail where SheetID={id}"));
+            Assert.Equal(id, (string)Scan(token, "{\"ModuleType\":\"getInventorySheet\",\"StoID\":\"2\",\"RangeID\":\"0\",\"RangeData\":[]}")["SheetID"]);
             var search = Scan(token, "{\"ModuleType\":\"SearchBST_InventoryAdjustSheet\",\"SheetType\":\"" + Site.Today + "," + Site.Today + "\",\"PageIndex\":\"1\",\"PageSize\":\"10\"}");
-            Assert.Equal("PD-5001", (string)search["Data"].Single(s => (string)s["SheetID"] == "5001")["SheetCode"]);
-            var data = Scan(token, "{\"ModuleType\":\"getInventoryData\",\"SheetType\":\"2\",\"RangeID\":\"5001\",\"PageIndex\":\"1\",\"PageSize\":\"10\"}");
-            Assert.Equal(-1, (int)data["PYKNUM"]);
-            Assert.Equal(2, (int)data["Count"]);
-            Assert.Equal("True", (string)data["ExistsStatus"]);
-            Assert.Equal(new[] { 4, 8 }, Scan(token, "{\"ModuleType\":\"getInventoryData1\",\"SheetType\":\"2\",\"RangeID\":\"5001\",\"PageIndex\":\"1\",\"PageSize\":\"10\"}")["Data"].Select(d => (int)d["NewQuantity"]));
+            Assert.Equal((string)saved["SheetCode"], (string)search["Data"].Single(s => (string)s["SheetID"] == id)["SheetCode"]);
 
-            Assert.Equal("单据还有内容未提交，不可过账！", (string)Scan(token, "{\"ModuleType\":\"postInventory\",\"RangeID\":\"5001\"}")["Msg"]);
-            Scan(token, "{\"ModuleType\":\"submitInventory\",\"RangeID\":\"5001\",\"GCodeData\":[]}");
-            Assert.Equal("1", Site.ErpDb("select StatusID from ScanContext where TZSheetID=5001"));
-            Scan(token, "{\"ModuleType\":\"RevokeInventory\",\"RangeID\":\"5001\"}");
-            Assert.Equal("0", Site.ErpDb("select StatusID from ScanContext where TZSheetID=5001"));
-            Scan(token, "{\"ModuleType\":\"submitInventory\",\"RangeID\":\"5001\",\"GCodeData\":[]}");
-            Assert.Equal(1, (int)Scan(token, "{\"ModuleType\":\"postInventory\",\"RangeID\":\"5001\"}")["Status"]);
-            Assert.Equal("4|1", Site.ErpDb("select StatusID, AuditorID from BST_InventoryAdjustSheet where SheetID=5001"));
-            Assert.Equal(1, (int)Scan(token, "{\"ModuleType\":\"CXSubmit\",\"RangeID\":\"5001\"}")["Status"]);
-            Assert.Equal("5", Site.ErpDb("select StatusID from BST_InventoryAdjustSheet where SheetID=5001"));
-            Assert.Equal(1, (int)Scan(token, "{\"ModuleType\":\"ClearSheet\",\"RangeID\":\"5001\"}")["Status"]);
-            Assert.Equal("2|0|0", Site.ErpDb("select StatusID, (select count(*) from BST_InventoryAdjustDetail where SheetID=5001), (select count(*) from ScanContext where TZSheetID=5001) from BST_InventoryAdjustSheet where SheetID=5001"));
+            string scan = "{\"ModuleType\":\"scanData\",\"RangeID\":\"" + id + "\",\"BarCode\":\"6900000000012\",\"Num\":\"2\"}";
+            Scan(token, scan);
+            var line = Scan(token, scan)["Data"].Single();
+            Assert.Equal("4|-4", line["NewQuantity"] + "|" + line["DiffQuantity"]);
+            Assert.Equal("4|-4", Site.ErpDb($"select NewQuantity, DiffQuantity from BST_InventoryAdjustDetail where SheetID={id} and GCodeID=2"));
+
+            var detail = Scan(token, "{\"ModuleType\":\"getInventoryDetail\",\"RangeID\":\"" + id + "\",\"PageIndex\":\"1\",\"PageSize\":\"10\"}");
+            Assert.Equal("1|4", detail["Count"] + "|" + detail["TotalNum"]);
+            string page = "\"RangeID\":\"" + id + "\",\"PageIndex\":\"1\",\"PageSize\":\"10\"}";
+            var data = Scan(token, "{\"ModuleType\":\"getInventoryData\",\"SheetType\":\"1\"," + page);
+            Assert.Equal("31|4|-27", data["CKNUM"] + "|" + data["SPNUM"] + "|" + data["PYKNUM"]);
+            Assert.Equal(new[] { 4 }, Scan(token, "{\"ModuleType\":\"getInventoryData1\",\"SheetType\":\"1\"," + page)["Data"].Select(d => (int)d["NewQuantity"]));
+            Assert.Equal(6, Scan(token, "{\"ModuleType\":\"getInventoryData1\",\"SheetType\":\"2\"," + page)["Data"].Count());
+            var lines = Scan(token, "{\"ModuleType\":\"getInventoryData2\",\"SheetType\":\"1\"," + page);
+            Assert.Equal("6|-4", lines["Count"] + "|" + lines["Data"].Single(d => (int)d["GCodeID"] == 2)["DiffQuantity"]);
+
+            Assert.Equal("单据还有内容未提交，不可过账！", (string)Scan(token, "{\"ModuleType\":\"postInventory\",\"RangeID\":\"" + id + "\"}")["Msg"]);
+            Scan(token, "{\"ModuleType\":\"submitInventory\",\"RangeID\":\"" + id + "\",\"GCodeData\":[{\"GCodeID\":\"2\",\"Num\":\"9\"}]}");
+            Assert.Equal("9|1", Site.ErpDb($"select NewQuantity, DiffQuantity from BST_InventoryAdjustDetail where SheetID={id} and GCodeID=2"));
+            Assert.Equal("9|1|1", Site.ErpDb($"select Quantity, DiffQuantity, StatusID from ScanContext where TZSheetID={id}"));
+            Scan(token, "{\"ModuleType\":\"RevokeInventory\",\"RangeID\":\"" + id + "\"}");
+            Assert.Equal("0", Site.ErpDb($"select StatusID from ScanContext where TZSheetID={id}"));
+            Scan(token, "{\"ModuleType\":\"submitInventory\",\"RangeID\":\"" + id + "\",\"GCodeData\":[]}");
+            Assert.Equal(1, (int)Scan(token, "{\"ModuleType\":\"postInventory\",\"RangeID\":\"" + id + "\"}")["Status"]);
+            Assert.Equal("4|1", Site.ErpDb($"select StatusID, AuditorID from BST_InventoryAdjustSheet where SheetID={id}"));
+            Assert.Equal(1, (int)Scan(token, "{\"ModuleType\":\"CXSubmit\",\"RangeID\":\"" + id + "\"}")["Status"]);
+            Assert.Equal("5", Site.ErpDb($"select StatusID from BST_InventoryAdjustSheet where SheetID={id}"));
+            Assert.Equal(1, (int)Scan(token, "{\"ModuleType\":\"ClearSheet\",\"RangeID\":\"" + id + "\"}")["Status"]);
+            Assert.Equal("2|0|0", Site.ErpDb($"select StatusID, (select count(*) from BST_InventoryAdjustDetail where SheetID={id}), (select count(*) from ScanContext where TZSheetID={id}) from BST_InventoryAdjustSheet where SheetID={id}"));
         }
     }
 }

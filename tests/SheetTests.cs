@@ -121,6 +121,7 @@ namespace AppWebService.Tests
             string id = Site.ErpDb($"select SheetID from BRT_CashAccSheet where TeamID=2 and SheetDate='{Site.Today}'");
             Assert.Equal(id, (string)list["Data"].Single()["SheetID"]);
             Assert.Equal("晚班", (string)list["Data"].Single()["TeamName"]);
+            Assert.Equal("未确认", (string)list["Data"].Single()["Status"]);
             Assert.Equal("1,2", Site.ErpDb($"select group_concat(PaymentID) from BRT_CashAccDetail where SheetID={id}"));
         }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the ERP's data server: serves the RemotingUtility interfaces at
 // tcp://<address>:<port>/RemotingFactory over a SQLite database (Mono.Data.Sqlite), running the
-// handler's T-SQL after TSql.Rewrite. Usage: DataServer.exe <address> <port> <database file>
+// handler's T-SQL batches through Batch (TSql.Split and TSql.Rewrite) and holding the ERP procedures and
+// functions the handler calls. Usage: DataServer.exe <address> <port> <database file>
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Runtime.Serialization.Formatters;
 using System.Threading;
 using Mono.Data.Sqlite;
 using RemotingUtility;
+using SqlServerDialect;
 
 namespace DataServer
 {
@@ -24,6 +26,7 @@ namespace DataServer
             ConnectionString = "Data Source=" + args[2];
             SqliteFunction.RegisterFunction(typeof(IsNullFunction));
             SqliteFunction.RegisterFunction(typeof(GetDateFunction));
+            SqliteFunction.RegisterFunction(typeof(GetDiffFunction));
             var props = new Hashtable { ["bindTo"] = args[0], ["port"] = int.Parse(args[1]) };
             var provider = new BinaryServerFormatterSinkProvider { TypeFilterLevel = TypeFilterLevel.Full };
             ChannelServices.RegisterChannel(new TcpChannel(props, null, provider), false);
@@ -88,7 +91,7 @@ namespace DataServer
             {
                 var ds = new DataSet();
                 for (int i = 0; i < tableNames.Length; i++)
-                    Fill(conn, ds, tableNames[i], sqls[i]);
+                    new Batch(conn, ds, tableNames[i]).Run(sqls[i]);
                 return ds;
             });
         }
@@ -103,7 +106,7 @@ namespace DataServer
                 {
                     using (var tran = conn.BeginTransaction())
                     {
-                        Command(conn, sql).ExecuteNonQuery();
+                        new Batch(conn, new DataSet(), "Table").Run(sql);
                         tran.Commit();
                         return true;
                     }
@@ -163,21 +166,12 @@ namespace DataServer
 
         public DataSet LoadDS(string hostName, string procName, ArrayList parNames, ArrayList parValues)
         {
-            if (!Procedures.All.TryGetValue(procName, out string sql))
+            if (!Procedures.All.TryGetValue(procName, out Procedure procedure))
                 throw new InvalidOperationException("the data server stand-in holds no procedure " + procName);
-            return WithConnection(conn =>
-            {
-                var cmd = new SqliteCommand(sql, conn);
-                for (int i = 0; i < parNames.Count; i++)
-                {
-                    string name = "@" + ((string)parNames[i]).TrimStart('@');
-                    if (sql.IndexOf(name, StringComparison.OrdinalIgnoreCase) >= 0)
-                        cmd.Parameters.AddWithValue(name, parValues[i]);
-                }
-                var ds = new DataSet();
-                new SqliteDataAdapter(cmd).Fill(ds, procName);
-                return ds;
-            });
+            var parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+            for (int i = 0; i < parNames.Count; i++)
+                parameters["@" + ((string)parNames[i]).TrimStart('@')] = parValues[i];
+            return WithConnection(conn => new Batch(conn, new DataSet(), procName, parameters).Run(procedure.Sql));
         }
     }
 
@@ -223,22 +217,56 @@ namespace DataServer
         }
     }
 
-    /// <summary>The procedures the stand-in holds, as SQLite SQL over their parameters.</summary>
+    /// <summary>A procedure the stand-in holds: its parameters in the order EXEC passes them, and its body,
+    /// a batch over those parameters.</summary>
+    public class Procedure
+    {
+        public readonly string[] Parameters;
+        public readonly string Sql;
+
+        public Procedure(string parameters, string sql)
+        {
+            Parameters = parameters.Split(',');
+            Sql = sql;
+        }
+    }
+
+    /// <summary>The procedures the stand-in holds.</summary>
     public static class Procedures
     {
-        public static readonly Dictionary<string, string> All = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
+        public static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
         {
             // 门店零售汇总: the shops' sales of the company between two dates
-            ["P_App_PosSaleSum"] = @"select p.PosName, count(s.SheetID) SheetCount, sum(s.Quantity) Quantity, sum(s.Amount) Amount
+            ["P_App_PosSaleSum"] = new Procedure("@LocID,@BeginDate,@EndDate", @"select p.PosName, count(s.SheetID) SheetCount, sum(s.Quantity) Quantity, sum(s.Amount) Amount
                 from BRT_PosSheet s left join FOT_Pos p on p.PosID = s.PosID
-                where s.SheetLocID = @LocID and s.SheetDate between @BeginDate and @EndDate group by p.PosName order by p.PosName",
+                where s.SheetLocID = @LocID and s.SheetDate between @BeginDate and @EndDate group by p.PosName order by p.PosName"),
             // 保存扫描条码: one more of the barcode on the user's uncommitted scan, answered with its goods
-            ["sp_SaveBarCode"] = @"insert into ScanBarCodeInfo(UserID, BarCode, Num, IsCommit, CreateDate) select @UserID, @BarCode, 0, 0, GETDATE()
+            ["sp_SaveBarCode"] = new Procedure("@UserID,@BarCode", @"insert into ScanBarCodeInfo(UserID, BarCode, Num, IsCommit, CreateDate) select @UserID, @BarCode, 0, 0, GETDATE()
                 where not exists(select 1 from ScanBarCodeInfo where UserID = @UserID and BarCode = @BarCode and IsCommit = 0)
                 and exists(select 1 from FGT_GoodsCode where BarCode = @BarCode);
                 update ScanBarCodeInfo set Num = Num + 1, CreateDate = GETDATE() where UserID = @UserID and BarCode = @BarCode and IsCommit = 0;
                 select s.ID, s.BarCode, s.Num, v.GoodsGroupName, v.Color ColorName, v.GSName SizeName from ScanBarCodeInfo s
-                inner join View_GoodsCode v on v.BarCode = s.BarCode where s.UserID = @UserID and s.BarCode = @BarCode and s.IsCommit = 0",
+                inner join View_GoodsCode v on v.BarCode = s.BarCode where s.UserID = @UserID and s.BarCode = @BarCode and s.IsCommit = 0"),
+            // 盘点调整单明细生成: a line for each goods code in the storage's stock, locked at the quantity of the sheet's stock lock
+            ["BST_InventoryAdjustDetailAuto"] = new Procedure("@SheetID,@StoID,@UserID", @"insert into BST_InventoryAdjustDetail(DetailID, SheetID, GCodeID, Price, OldQuantity,
+                NewQuantity, StoID, ShowOrder, LockQuantity, DiffQuantity, BalCostPrice, BalCostQuantity, BalCostAmount, BalPrice)
+                select row_number() over (order by j.GCodeID), @SheetID, j.GCodeID, gc.Price, j.BalQuantity, 0, @StoID, row_number() over (order by j.GCodeID),
+                isnull(d.Quantity, 0), -isnull(d.Quantity, 0), j.BalPrice, j.BalQuantity, j.BalQuantity * j.BalPrice, j.BalPrice
+                from BP_JXC_New j inner join FGT_GoodsCode gc on gc.GCodeID = j.GCodeID inner join BST_InventoryAdjustSheet s on s.SheetID = @SheetID
+                left join FOT_LockDetail d on d.SheetID = s.LockSheetID and d.GCodeID = j.GCodeID where j.StoID = @StoID"),
+            // 盘点汇总: locked (CK), locked lines not yet counted (LP), counted (SP), counted by the user (GR),
+            // surplus (PY), loss (PK), counted lines outside the lock (FWW) and the net difference (PYK)
+            ["GetInventoryAdjustData"] = new Procedure("@SheetID,@UserID", @"select isnull(sum(LockQuantity), 0) CKNUM,
+                count(case when LockQuantity > 0 and NewQuantity = 0 then 1 end) LPNUM, isnull(sum(NewQuantity), 0) SPNUM,
+                (select isnull(sum(Quantity), 0) from ScanContext where TZSheetID = @SheetID and MakerID = @UserID) GRNUM,
+                isnull(sum(case when DiffQuantity > 0 then DiffQuantity else 0 end), 0) PYNUM, isnull(sum(case when DiffQuantity < 0 then -DiffQuantity else 0 end), 0) PKNUM,
+                count(case when LockQuantity = 0 and NewQuantity > 0 then 1 end) FWWNUM, isnull(sum(DiffQuantity), 0) PYKNUM
+                from BST_InventoryAdjustDetail where SheetID = @SheetID"),
+            // 盘点明细分页: the number of lines of the sheet, then the page of lines with their goods
+            ["GetInventoryAdjustDetail"] = new Procedure("@SheetID,@SheetType,@PageIndex,@PageSize", @"select count(1) from BST_InventoryAdjustDetail where SheetID = @SheetID;
+                select a.SheetID, a.GCodeID, a.LockQuantity, a.NewQuantity, a.DiffQuantity, b.GoodsGroupID, b.GoodsGroupName, b.ColorID, b.Color, b.GSizeID, b.GSName
+                from BST_InventoryAdjustDetail a left join View_GoodsCode b on b.GCodeID = a.GCodeID where a.SheetID = @SheetID order by a.DetailID
+                limit cast(@PageSize as integer) offset (cast(@PageIndex as integer) - 1) * cast(@PageSize as integer)"),
         };
     }
 }

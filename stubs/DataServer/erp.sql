@@ -35,6 +35,7 @@ INSERT INTO FOT_Function VALUES (100012, 'F100012', '零售退货单', 3, 100010
 INSERT INTO FOT_Function VALUES (100020, 'F100020', '库存管理', 2, 1);
 INSERT INTO FOT_Function VALUES (100021, 'F100021', '库存盘点', 3, 100020);
 INSERT INTO FOT_Function VALUES (100030, 'F100030', '采购管理', 2, 1);
+INSERT INTO FOT_Function VALUES (1120010, 'F1120010', '盘点单', 3, 100020);
 
 CREATE TABLE FOT_Role (RoleID INT PRIMARY KEY, RoleName NVARCHAR(50));
 INSERT INTO FOT_Role VALUES (1, '店长');
@@ -43,7 +44,7 @@ INSERT INTO FOR_UserRole VALUES (1, 1);
 CREATE TABLE FOR_RoleFunction (RoleID INT, FuncID INT);
 INSERT INTO FOR_RoleFunction VALUES (1, 100010), (1, 100011), (1, 100012);
 CREATE TABLE FOR_UserFunction (UserID INT, FuncID INT);
-INSERT INTO FOR_UserFunction VALUES (1, 100020), (1, 100021);
+INSERT INTO FOR_UserFunction VALUES (1, 100020), (1, 100021), (1, 1120010);
 
 CREATE TABLE FOD_Parameter (ParaID INT, LocID INT, ParaCode NVARCHAR(10), ParaName NVARCHAR(50), DefaultValue NVARCHAR(50), IsUse BIT);
 INSERT INTO FOD_Parameter VALUES (1, 2, '1001', 'AllowNegativeStock', 'N', 1), (2, 2, '1002', 'RoundAmount', 'Y', 0), (3, 1, '1001', 'AllowNegativeStock', 'Y', 1);
@@ -130,8 +131,8 @@ INSERT INTO VC_ValueCardFundChange VALUES ('2026-01-05 10:00:00', 2, 1, 60010, '
 -- Point of sale: shifts, sheets and cash reconciliation
 CREATE TABLE BRT_PosWorkLog (PosWorkID INT, PosID INT, TeamID INT, WeatherID INT, UserID INT, WorkDate DATETIME, LoginDate DATETIME,
     EndDate NVARCHAR(30), OffWorkDate NVARCHAR(30), IsEnd BIT, HostName NVARCHAR(100), IPAddress NVARCHAR(50));
-CREATE TABLE FOR_PosParameters (PosID INT, ParaID INT, ParaValue NVARCHAR(50));
-INSERT INTO FOR_PosParameters VALUES (1, 1, 'Y');
+CREATE TABLE FOR_PosParameters (PosID INT, ParaID INT, ParaValue NVARCHAR(50), DefaultTag NVARCHAR(50), DefaultValue NVARCHAR(50), IsModify BIT);
+INSERT INTO FOR_PosParameters VALUES (1, 1, 'Y', '', 'Y', 0);
 CREATE TABLE BRT_PosSheet (SheetID INT PRIMARY KEY, SheetCode NVARCHAR(30), SheetDate DATETIME, AccDate DATETIME, SheetLocID INT, StatusID INT, MakerID INT,
     AuditorID INT, PosID INT, TeamID INT, WeatherID INT, CardID INT, StoID INT, SaleModelD INT, IsAcc BIT, Quantity DECIMAL, DiscAmount DECIMAL,
     Amount DECIMAL, RemoveCoin DECIMAL, PayAmount DECIMAL, ChangeAmount DECIMAL, NoChangeAmount DECIMAL, CurrencyAmount DECIMAL, PointsSum DECIMAL,
@@ -237,6 +238,8 @@ CREATE TABLE FOT_LockStock (StoID INT, LockDate DATETIME);
 INSERT INTO FOT_LockStock VALUES (2, '2026-01-01 08:00:00');
 CREATE TABLE FOT_LockSheet (SheetID INT, StoID INT, LockDate DATETIME);
 INSERT INTO FOT_LockSheet VALUES (1, 2, '2026-01-01 08:00:00');
+CREATE TABLE FOT_LockDetail (SheetID INT, GCodeID INT, Quantity DECIMAL);
+INSERT INTO FOT_LockDetail VALUES (1, 1, 5), (1, 2, 8), (1, 3, 3), (1, 4, 6), (1, 5, 7), (1, 6, 2);
 CREATE TABLE BST_InventoryAdjustSheet (SheetID INT PRIMARY KEY, SheetCode NVARCHAR(30), SheetDate DATETIME, MakerID INT, SheetLocID INT, DefaultStoID INT,
     StatusID INT, RangeType NVARCHAR(20), LockSheetID INT, AppType INT, AccDate DATETIME, AuditorID INT);
 CREATE TABLE BST_InventoryAdjustDetail (DetailID INT, SheetID INT, GCodeID INT, Price DECIMAL, OldQuantity DECIMAL, NewQuantity DECIMAL, StoID INT,
