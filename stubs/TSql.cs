@@ -19,56 +19,40 @@ namespace SqlServerDialect
         public static List<string> Split(string sql)
         {
             var pieces = new List<string>();
-            int start = 0, depth = 0, caseDepth = 0;
+            int start = 0, caseDepth = 0;
             string head = "", previous = "";
             bool owned = false;
-            Action<int> flush = end =>
+            Action<int, int> flush = (end, next) =>
             {
                 string piece = sql.Substring(start, end - start).Trim();
                 if (piece.Length > 0) pieces.Add(piece);
-                start = end;
+                start = next;
                 head = "";
                 owned = false;
             };
-            for (int i = 0; i < sql.Length; i++)
+            foreach (Match m in TopWords(sql))
             {
-                char c = sql[i];
-                if (c == '\'' || c == '[')
+                string word = m.Value.ToLowerInvariant();
+                if (word == ";")
+                    flush(m.Index, m.Index + 1);
+                else if (word == "case") caseDepth++;
+                else if (caseDepth > 0 && (word == "end" || word == "else")) { if (word == "end") caseDepth--; }
+                else if (word == "values" && head == "insert") owned = true;
+                else if (StatementWords.Contains(word) && !(word == "select" && (previous == "union" || previous == "all" || previous == "except" || previous == "intersect" || (head == "insert" && !owned)))
+                    && !(word == "set" && head == "update" && !owned))
                 {
-                    i = sql.IndexOf(c == '[' ? ']' : '\'', i + 1);
-                    if (i < 0) break;
-                }
-                else if (c == '(') depth++;
-                else if (c == ')') depth--;
-                else if (c == ';' && depth == 0) { flush(i); start = i + 1; }
-                else if ((char.IsLetter(c) || c == '_') && (i == 0 || !(char.IsLetterOrDigit(sql[i - 1]) || sql[i - 1] == '_' || sql[i - 1] == '@' || sql[i - 1] == '.')))
-                {
-                    int end = i;
-                    while (end < sql.Length && (char.IsLetterOrDigit(sql[end]) || sql[end] == '_')) end++;
-                    string word = sql.Substring(i, end - i).ToLowerInvariant();
-                    if (depth == 0)
+                    flush(m.Index, m.Index);
+                    if (word == "if" || word == "else" || word == "begin" || word == "end")
                     {
-                        if (word == "case") caseDepth++;
-                        else if (caseDepth > 0 && (word == "end" || word == "else")) { if (word == "end") caseDepth--; }
-                        else if (word == "values" && head == "insert") owned = true;
-                        else if (StatementWords.Contains(word) && !(word == "select" && (previous == "union" || previous == "all" || previous == "except" || previous == "intersect" || (head == "insert" && !owned)))
-                            && !(word == "set" && head == "update" && !owned))
-                        {
-                            flush(i);
-                            if (word == "if" || word == "else" || word == "begin" || word == "end")
-                            {
-                                pieces.Add(sql.Substring(i, end - i));
-                                start = end;
-                            }
-                            else head = word;
-                        }
-                        else if ((word == "select" && head == "insert") || (word == "set" && head == "update")) owned = true;
-                        previous = word;
+                        pieces.Add(m.Value);
+                        start = m.Index + m.Length;
                     }
-                    i = end - 1;
+                    else head = word;
                 }
+                else if ((word == "select" && head == "insert") || (word == "set" && head == "update")) owned = true;
+                previous = word;
             }
-            flush(sql.Length);
+            flush(sql.Length, sql.Length);
             return pieces;
         }
 
@@ -179,12 +163,12 @@ namespace SqlServerDialect
             return on == null ? new[] { join, text.Trim(), null } : new[] { join, text.Substring(0, on.Index).Trim(), text.Substring(on.Index + 2).Trim() };
         }
 
-        /// <summary>The words and commas of a statement that stand outside parentheses and literals.</summary>
+        /// <summary>The words, commas and semicolons of a batch that stand outside parentheses and literals.</summary>
         private static List<Match> TopWords(string sql)
         {
             var words = new List<Match>();
             int depth = 0;
-            foreach (Match m in Regex.Matches(sql, @"'[^']*'|\[[^\]]*\]|[()]|,|(?<![\w@.])\w+"))
+            foreach (Match m in Regex.Matches(sql, @"'[^']*'|\[[^\]]*\]|[()]|[,;]|(?<![\w@.])\w+"))
             {
                 if (m.Value == "(") depth++;
                 else if (m.Value == ")") depth--;

@@ -79,8 +79,7 @@ namespace DataServer
             }
             else if ((m = Regex.Match(sql, @"^exec(?:ute)?\s+([\w.]+)\s*(.*)$", RegexOptions.IgnoreCase | RegexOptions.Singleline)).Success)
             {
-                if (!Procedures.All.TryGetValue(m.Groups[1].Value, out Procedure procedure))
-                    throw new InvalidOperationException("the data server stand-in holds no procedure " + m.Groups[1].Value);
+                var procedure = Procedures.Get(m.Groups[1].Value);
                 var args = Regex.Matches(m.Groups[2].Value, @"'(?:[^']|'')*'|[^,\s]+").Cast<Match>().Select(a => a.Value).ToList();
                 var parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 for (int k = 0; k < args.Count && k < procedure.Parameters.Length; k++)

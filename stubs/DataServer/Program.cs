@@ -166,8 +166,7 @@ namespace DataServer
 
         public DataSet LoadDS(string hostName, string procName, ArrayList parNames, ArrayList parValues)
         {
-            if (!Procedures.All.TryGetValue(procName, out Procedure procedure))
-                throw new InvalidOperationException("the data server stand-in holds no procedure " + procName);
+            var procedure = Procedures.Get(procName);
             var parameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i < parNames.Count; i++)
                 parameters["@" + ((string)parNames[i]).TrimStart('@')] = parValues[i];
@@ -234,7 +233,14 @@ namespace DataServer
     /// <summary>The procedures the stand-in holds.</summary>
     public static class Procedures
     {
-        public static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
+        public static Procedure Get(string name)
+        {
+            if (!All.TryGetValue(name, out Procedure procedure))
+                throw new InvalidOperationException("the data server stand-in holds no procedure " + name);
+            return procedure;
+        }
+
+        private static readonly Dictionary<string, Procedure> All = new Dictionary<string, Procedure>(StringComparer.OrdinalIgnoreCase)
         {
             // 门店零售汇总: the shops' sales of the company between two dates
             ["P_App_PosSaleSum"] = new Procedure("@LocID,@BeginDate,@EndDate", @"select p.PosName, count(s.SheetID) SheetCount, sum(s.Quantity) Quantity, sum(s.Amount) Amount
