@@ -1,7 +1,8 @@
 // Shared by the data server stand-in and the AppUser database's provider (SqlServerDialect): splits a
 // T-SQL batch into its statements and rewrites the T-SQL forms SQLite lacks (TOP n, CONVERT,
-// DATEADD(DAY, ...), DELETE without FROM, + next to a string literal, 'true' / 'false', dbo.name(,
-// UPDATE alias ... FROM) and registers ISNULL and GETDATE. Nothing more is emulated.
+// DATEADD(DAY, ...), DATEDIFF(DAY, ...), DELETE without FROM, + next to a string literal, 'true' / 'false', dbo.name(,
+// UPDATE alias ... FROM), qualifies the bare names of ON conditions as SQL Server resolves them
+// (QualifyOnNames) and registers ISNULL and GETDATE. Nothing more is emulated.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,6 +67,7 @@ namespace SqlServerDialect
             sql = Regex.Replace(sql, @"\bisnull\s*\(", "\"ISNULL\"(", RegexOptions.IgnoreCase);
             sql = RewriteCalls(sql, "convert", Convert);
             sql = RewriteCalls(sql, "dateadd", DateAdd);
+            sql = RewriteCalls(sql, "datediff", DateDiff);
             Match top;
             while ((top = LastMatch(sql, @"\bselect\s+(distinct\s+)?top\s*\(?\s*(\d+)\s*\)?\s")) != null)
             {
@@ -157,6 +159,81 @@ namespace SqlServerDialect
                 + (conditions.Count > 0 ? " where (" + string.Join(") and (", conditions) + ")" : "");
         }
 
+        private static readonly HashSet<string> ClauseWords = new HashSet<string> { "select", "where", "group", "order", "having", "union", "except", "intersect", "limit", "set", "values", ";" };
+        private static readonly HashSet<string> JoinWords = new HashSet<string> { "left", "right", "inner", "outer", "full", "cross" };
+
+        /// <summary>SQL Server looks for a bare column of a JOIN's ON condition only among the tables joined up to
+        /// that ON; SQLite looks through every table of the FROM. Each such name is qualified with the one table
+        /// (or its alias), among those joined so far, that <paramref name="holds"/> the column.</summary>
+        public static string QualifyOnNames(string sql, Func<string, string, bool> holds)
+        {
+            var tokens = Regex.Matches(sql, @"'(?:[^']|'')*'|""[^""]*""|\[[^\]]*\]|@\w+|(?<!\.\s*)\w+(?:\s*\.\s*(?:\w+|\[[^\]]*\]|\*))*|[(),;]").Cast<Match>().ToList();
+            var levels = new Stack<QueryLevel>();
+            levels.Push(new QueryLevel());
+            int depth = 0;
+            var qualifiers = new List<KeyValuePair<int, string>>();
+            for (int t = 0; t < tokens.Count; t++)
+            {
+                var level = levels.Peek();
+                string token = tokens[t].Value, word = token.ToLowerInvariant(), next = t + 1 < tokens.Count ? tokens[t + 1].Value.ToLowerInvariant() : "";
+                bool atLevel = depth == level.Depth;
+                if (word == "(")
+                {
+                    if (next == "select") levels.Push(new QueryLevel { Depth = depth + 1 });
+                    depth++;
+                }
+                else if (word == ")")
+                {
+                    if (atLevel && levels.Count > 1)
+                    {
+                        levels.Pop();
+                        level = levels.Peek();
+                        // a derived table: a source whose columns are not looked up
+                        if (level.State == QueryLevel.Source)
+                        {
+                            level.Sources.Add(new string[] { null, null });
+                            level.State = QueryLevel.AfterSource;
+                        }
+                    }
+                    depth--;
+                }
+                else if (atLevel && word == "from") level.State = QueryLevel.Source;
+                else if (level.State == QueryLevel.Other) { }
+                else if (atLevel && ClauseWords.Contains(word)) level.State = QueryLevel.Other;
+                else if (atLevel && (word == "join" || word == ",")) level.State = QueryLevel.Source;
+                else if (atLevel && word == "on") level.State = QueryLevel.On;
+                else if (atLevel && JoinWords.Contains(word)) level.State = QueryLevel.Joins;
+                else if (level.State == QueryLevel.Source)
+                {
+                    level.Sources.Add(new[] { token, null });
+                    level.State = QueryLevel.AfterSource;
+                }
+                else if (level.State == QueryLevel.AfterSource && word != "as")
+                {
+                    level.Sources[level.Sources.Count - 1][1] = token;
+                    level.State = QueryLevel.Joins;
+                }
+                else if (level.State == QueryLevel.On && Regex.IsMatch(token, @"^[A-Za-z_]\w*$") && next != "(")
+                {
+                    var holders = level.Sources.Where(source => source[0] != null && holds(source[0].Trim('[', ']'), token)).ToList();
+                    if (holders.Count == 1)
+                        qualifiers.Add(new KeyValuePair<int, string>(tokens[t].Index, (holders[0][1] ?? holders[0][0]) + "."));
+                }
+            }
+            for (int i = qualifiers.Count - 1; i >= 0; i--)
+                sql = sql.Insert(qualifiers[i].Key, qualifiers[i].Value);
+            return sql;
+        }
+
+        /// <summary>A query, or a subquery at its parenthesis depth, as QualifyOnNames walks its FROM: where it is
+        /// (outside the FROM, at a source's name or alias, between joins, in an ON) and its sources as [table, alias].</summary>
+        private class QueryLevel
+        {
+            public const int Other = 0, Source = 1, AfterSource = 2, Joins = 3, On = 4;
+            public int Depth, State;
+            public readonly List<string[]> Sources = new List<string[]>();
+        }
+
         private static string[] Item(string join, string text)
         {
             var on = TopWords(text).FirstOrDefault(w => w.Value.ToLower() == "on");
@@ -204,6 +281,12 @@ namespace SqlServerDialect
         private static string DateAdd(List<string> args)
         {
             return "datetime(" + args[2] + ", (" + args[1] + ") || ' " + args[0].Trim().ToLower() + "')";
+        }
+
+        /// <summary>DATEDIFF(DAY, a, b): the day boundaries crossed from a to b.</summary>
+        private static string DateDiff(List<string> args)
+        {
+            return "CAST(julianday(date(" + args[2] + ")) - julianday(date(" + args[1] + ")) AS INTEGER)";
         }
 
         private static string RewriteCalls(string sql, string name, Func<List<string>, string> rewrite)

@@ -29,6 +29,15 @@ namespace AppWebService.Tests
         }
 
         [Fact]
+        public void GetGoodsGroupInfoDataGivesRetailSizesTheirPriceAndStock()
+        {
+            string token = Site.Login("13700000504");
+            var colors = Site.Json("action=GetGoodsGroupInfoData", "{\"ModuleType\":\"PosGoodsGroupDetail\",\"GoodsGroupID\":\"1\",\"StoID\":\"2\",\"CardID\":\"0\"}", token)["PosGoodsGroupDetail"]["ColorData"];
+            Assert.Equal(new[] { "1:白色", "2:黑色" }, colors.Select(c => c["ColorID"] + ":" + c["ColorName"]));
+            Assert.Equal(new[] { "99:6:100", "99:7:100", "99:2:100" }, colors[1]["SizeData"].Select(s => (decimal)s["Price"] + ":" + s["BalQuantity"] + ":" + s["Discount"]));
+        }
+
+        [Fact]
         public void ScanFindsTheGoodsOfABarCode()
         {
             string token = Site.Login("13700000502");

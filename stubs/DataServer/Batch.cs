@@ -104,7 +104,7 @@ namespace DataServer
         /// <summary>The statement rewritten for SQLite, with the variables it names bound.</summary>
         private SqliteCommand Command(string sql)
         {
-            var cmd = new SqliteCommand(TSql.Rewrite(sql), conn);
+            var cmd = new SqliteCommand(Service.Rewrite(conn, sql), conn);
             foreach (var v in vars)
                 if (Regex.IsMatch(cmd.CommandText, Regex.Escape(v.Key) + @"\b", RegexOptions.IgnoreCase))
                     cmd.Parameters.AddWithValue(v.Key, v.Value);

@@ -57,9 +57,27 @@ namespace DataServer
             }
         }
 
+        /// <summary>A statement in SQLite's form: TSql's rewrite, with the bare names of its ON conditions
+        /// qualified from the columns the schema gives each table.</summary>
+        public static string Rewrite(SqliteConnection conn, string sql)
+        {
+            var columns = new Dictionary<string, HashSet<string>>(StringComparer.OrdinalIgnoreCase);
+            return TSql.QualifyOnNames(TSql.Rewrite(sql), (table, column) =>
+            {
+                if (!columns.TryGetValue(table, out var names))
+                {
+                    columns[table] = names = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+                    using (var reader = Command(conn, "select name from pragma_table_info(@p0)", table).ExecuteReader())
+                        while (reader.Read())
+                            names.Add(reader.GetString(0));
+                }
+                return names.Contains(column);
+            });
+        }
+
         protected static SqliteCommand Command(SqliteConnection conn, string sql, params object[] values)
         {
-            var cmd = new SqliteCommand(TSql.Rewrite(sql), conn);
+            var cmd = new SqliteCommand(Rewrite(conn, sql), conn);
             for (int i = 0; i < values.Length; i++)
                 cmd.Parameters.AddWithValue("@p" + i, values[i]);
             return cmd;
