@@ -127,7 +127,7 @@ namespace SqlServerDialect
             foreach (var w in words.Where(w => w.Index > from.Index && w.Index < sourcesEnd))
             {
                 string word = w.Value.ToLower();
-                bool modifier = word == "left" || word == "right" || word == "inner" || word == "cross" || word == "full" || word == "outer";
+                bool modifier = JoinWords.Contains(word);
                 if (!modifier && word != "join" && word != ",")
                 {
                     joinStart = -1;
