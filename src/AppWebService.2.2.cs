@@ -56,7 +56,7 @@ namespace AppWebService
                 catch (Exception e)
                 {
                     Comm.Utils.WriteLog("GetSelectModulesExData,异常捕获：" + e.ToString() ?? "", "异常处理");
-                    context.Response.Write("{\"Status\":0, \"Msg\":\"查询内容失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
+                    context.Response.Write("{\"Status\":0, \"Msg\":" + Newtonsoft.Json.JsonConvert.ToString("查询内容失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "")) + "}");
                 }
             }
             else

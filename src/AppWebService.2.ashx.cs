@@ -287,6 +287,11 @@ namespace AppWebService
                 try
                 {
                     ReportParam rpData = JsonConvert.DeserializeObject<ReportParam>(bodyStr);
+                    if (!System.Configuration.ConfigurationManager.AppSettings["ReportProcedures"].Split(',').Contains(rpData.ProcName))
+                    {
+                        context.Response.Write("{\"Status\":0, \"Msg\":\"查询数据失败,报表过程不可用\"}");
+                        return;
+                    }
                     ArrayList arrPS = new ArrayList();
                     ArrayList arrPV = new ArrayList();
                     for (int i = 0; i < rpData.ParName.Length; i++)
@@ -560,6 +565,8 @@ namespace AppWebService
                     {
                         context.Response.Write("{\"Status\":1, \"Msg\":\"单据保存成功\",\"SheetID\":\"" + sdata.SheetData.SheetID + "\"}");
                     }
+                    else
+                        context.Response.Write("{\"Status\":0, \"Msg\":\"单据保存失败\"}");
 
                 }
                 else

@@ -61,7 +61,7 @@ namespace AppWebService
             }
             catch(Exception ex)
             {
-                context.Response.Write(string.Format("{{\"Status\":-1,\"Msg\":\"{0}验券异常\",\"VerifyResult\":\"\"}}",ex.Message));
+                context.Response.Write(string.Format("{{\"Status\":-1,\"Msg\":{0},\"VerifyResult\":\"\"}}", JsonConvert.ToString(ex.Message + "验券异常")));
             }
         }
 

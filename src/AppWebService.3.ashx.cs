@@ -99,7 +99,7 @@ namespace AppWebService
                             }
                             ssd = "[" + ssd + "]";
                             ssd1 = "[" + ssd1 + "]";
-                            if (dac.ExecuteSQL(user.HostName, sql))
+                            if (sql == "" || dac.ExecuteSQL(user.HostName, sql))
                                 context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"SheetList\":" + ssd + ",\"StoList\":" + ssd1 + "}");
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"信息获取失败\"}");
@@ -199,7 +199,7 @@ namespace AppWebService
                                     }
                                 }
                                 ss = "[" + ss + "]";
-                                if (dac.ExecuteSQL(user.HostName, sql))
+                                if (sql == "" || dac.ExecuteSQL(user.HostName, sql))
                                     context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Data\":" + ss + ",\"total\":" + Count + "}");
                                 else
                                     context.Response.Write("{\"Status\":0, \"Msg\":\"信息获取失败\"}");
@@ -229,7 +229,7 @@ namespace AppWebService
                             string[] ids = sq.Split(',');
                             string sheetId = ids[0], sheetCode = ids[1];
                             DataTable dats = dac.DataSetLoad(user.HostName, "LockInfo", "select CONVERT(varchar(100), MAX(LockDate), 120) LockDate,MAX(SheetID) SheetID from FOT_LockSheet where StoID=" + SqlNumber(model.StoID)).Tables["LockInfo"];
-                            if (dats.Rows.Count > 0)
+                            if (dats.Rows.Count > 0 && dats.Rows[0]["SheetID"] != DBNull.Value)
                             {
                                 DateTime sheetDate = DateTime.Now;
                                 sql = string.Format(@"insert into BST_InventoryAdjustSheet(SheetID, SheetCode, SheetDate, MakerID, SheetLocID, DefaultStoID, StatusID, RangeType,LockSheetID,AppType)
@@ -398,10 +398,13 @@ namespace AppWebService
                             break;
                         case "RevokeInventory":
                             string revoke1 = string.Format("update ScanContext set StatusID=0 where TZSheetID={0} and MakerID={1}", SqlNumber(model.RangeID), user.UserID);
-                            dac.ExecuteSQL(user.HostName, revoke1);
-                            context.Response.Write("{\"Status\":1, \"Msg\":\"快速盘点撤销提交成功！\"}");
+                            if (dac.ExecuteSQL(user.HostName, revoke1))
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"快速盘点撤销提交成功！\"}");
+                            else
+                                context.Response.Write("{\"Status\":0, \"Msg\":\"快速盘点撤销提交失败！\"}");
                             break;
                         case "submitInventory":
+                            bool linesSaved = true;
                             foreach (GCodeInfo gc in model.GCodeData)
                             {
                                 string submitInventoryUpdateData = string.Format(@"update ScanContext set Quantity= {3} where TZSheetID={0} and MakerID={1} and GCodeID={2}; 
@@ -410,10 +413,10 @@ namespace AppWebService
                                 update c set c.DiffQuantity= a.NewQuantity-b.LockQuantity from (select TZSheetID,GCodeID,SUM(Quantity) NewQuantity from ScanContext where TZSheetID={0} and GCodeID={2} 
                                 group by TZSheetID,GCodeID) a left join BST_InventoryAdjustDetail b on a.GCodeID=b.GCodeID and a.TZSheetID=b.SheetID left join ScanContext c on a.TZSheetID=c.TZSheetID 
                                 and a.GCodeID=c.GCodeID", SqlNumber(model.RangeID), user.UserID, SqlNumber(gc.GCodeID), gc.Num);
-                                dac.ExecuteSQL(user.HostName, submitInventoryUpdateData);
+                                linesSaved = dac.ExecuteSQL(user.HostName, submitInventoryUpdateData) && linesSaved;
                             }
                             string submitInventory = string.Format("update ScanContext set StatusID=1 where TZSheetID={0} and MakerID={1}", SqlNumber(model.RangeID), user.UserID);
-                            if (dac.ExecuteSQL(user.HostName, submitInventory))
+                            if (linesSaved && dac.ExecuteSQL(user.HostName, submitInventory))
                                 context.Response.Write("{\"Status\":1, \"Msg\":\"快速盘点提交成功！\"}");
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"快速盘点提交失败！\"}");

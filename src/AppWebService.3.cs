@@ -58,7 +58,7 @@ namespace AppWebService
             {
                 string Moblie = context.Request.QueryString["Moblie"];
                 string UserCode = context.Request.QueryString["UserCode"];
-                string UserPwd = context.Request.QueryString["UserPwd"];
+                string UserPwd = context.Request.Form["UserPwd"] ?? context.Request.QueryString["UserPwd"];
                 string ServerIP = context.Request.QueryString["ServerIP"];
                 string DatabaseName = context.Request.QueryString["DatabaseName"];
                 string sql = "SELECT * FROM AppUser WHERE Moblie=@Moblie";
@@ -66,7 +66,7 @@ namespace AppWebService
                 if (dt.Rows.Count == 0)
                 {
                     sql = "insert into AppUser(Moblie,UserCode,UserPwd,ServerIP,DatabaseName)values(@Moblie,@UserCode,@UserPwd,@ServerIP,@DatabaseName)";
-                    int res = Data.DbHelperSQL.ExecuteSql(sql, SqlParam("@Moblie", Moblie), SqlParam("@UserCode", UserCode), SqlParam("@UserPwd", UserPwd), SqlParam("@ServerIP", ServerIP), SqlParam("@DatabaseName", DatabaseName));
+                    int res = Data.DbHelperSQL.ExecuteSql(sql, SqlParam("@Moblie", Moblie), SqlParam("@UserCode", UserCode), SqlParam("@UserPwd", HashPassword(UserPwd)), SqlParam("@ServerIP", ServerIP), SqlParam("@DatabaseName", DatabaseName));
                     if (res > 0)
                         context.Response.Write("1");
                     else
@@ -155,11 +155,11 @@ namespace AppWebService
         public void AppUser_PwdEdit(HttpContext context)
         {
             string Moblie = context.Request.QueryString["Moblie"];
-            string UserPwd = context.Request.QueryString["UserPwd"];
+            string UserPwd = context.Request.Form["UserPwd"] ?? context.Request.QueryString["UserPwd"];
             try
             {
                 string sql = "Update AppUser set UserPwd=@UserPwd where Moblie=@Moblie";
-                Data.DbHelperSQL.ExecuteSql(sql, SqlParam("@UserPwd", UserPwd), SqlParam("@Moblie", Moblie));
+                Data.DbHelperSQL.ExecuteSql(sql, SqlParam("@UserPwd", HashPassword(UserPwd)), SqlParam("@Moblie", Moblie));
                 strMsg = "1";
             }
             catch (Exception e)
@@ -184,9 +184,9 @@ namespace AppWebService
                     var user = Comm.Common.dic[token];
                     if (model.oldPassword == user.userData.Password)
                     {
-                        int res = Data.DbHelperSQL.ExecuteSql("update AppUser set UserPwd=@UserPwd where Moblie=@Moblie", SqlParam("@UserPwd", model.password), SqlParam("@Moblie", user.userData.Moblie));
+                        int res = Data.DbHelperSQL.ExecuteSql("update AppUser set UserPwd=@UserPwd where Moblie=@Moblie", SqlParam("@UserPwd", HashPassword(model.password)), SqlParam("@Moblie", user.userData.Moblie));
                         RemotingUtility.IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
-                        dataAccess.ExecuteSQL(this.user.HostName, "update FOT_User set Password='" + SqlText(model.password) + "' where UserID='" + (SqlText(user.userData.UserID) + "'"));
+                        if (res == 1) dataAccess.ExecuteSQL(this.user.HostName, "update FOT_User set Password='" + SqlText(model.password) + "' where UserID='" + (SqlText(user.userData.UserID) + "'"));
                         if (res == 1)
                         {
                             Comm.Common.dic.Remove(token);
@@ -227,11 +227,13 @@ namespace AppWebService
                         context.Response.Write("{\"Status\":0, \"Msg\":\"账号还未申请,请联系管理员\"}");
                         return;
                     }
-                    if (model.password != dt.Rows[0]["UserPwd"].ToString())
+                    if (!PasswordMatches(model.password, dt.Rows[0]["UserPwd"].ToString()))
                     {
                         context.Response.Write("{\"Status\":0, \"Msg\":\"账号密码已变更,请重新申请\"}");
                         return;
                     }
+                    if (model.password == dt.Rows[0]["UserPwd"].ToString())//还是原文的旧记录改存哈希
+                        Data.DbHelperSQL.ExecuteSql("update AppUser set UserPwd=@UserPwd where Moblie=@Moblie", SqlParam("@UserPwd", HashPassword(model.password)), SqlParam("@Moblie", model.Moblie));
 
                     server_ip = dt.Rows[0]["ServerIP"].ToString();
                     model.database_name = dt.Rows[0]["DatabaseName"].ToString();
@@ -273,7 +275,7 @@ namespace AppWebService
                     Model.userInfo modelNew = new Model.userInfo();
                     modelNew.CreateDate = DateTime.Now;
                     modelNew.userData = user;
-                    string DATE = DateTime.Now.ToString("yyyyMMddhhmmss");
+                    string DATE = DateTime.Now.ToString("yyyyMMddHHmmss");
                     token = Comm.TokenHelper.Create(model.Moblie, server_ip, user.HostName, DATE);
                     user.HostName = "App-" + token;
 
@@ -283,8 +285,8 @@ namespace AppWebService
 
                     string locOppowerJson = Comm.Common.DataTableToJson(ds_user.Tables["FOR_LocationUser"]);
 
-                    context.Response.Write("{\"Status\":1, \"Msg\":\"登录成功！\", \"Data\":{\"Token\":\"" + token + "\", \"UserCode\":\"" + user.UserCode +
-                        "\", \"UserName\":\"" + user.UserName + "\", \"Company\":[" + locOppowerJson + "]}}");
+                    context.Response.Write("{\"Status\":1, \"Msg\":\"登录成功！\", \"Data\":{\"Token\":\"" + token + "\", \"UserCode\":" + JsonConvert.ToString(user.UserCode) +
+                        ", \"UserName\":" + JsonConvert.ToString(user.UserName) + ", \"Company\":[" + locOppowerJson + "]}}");
 
                 }
                 catch (Exception e)
@@ -430,6 +432,32 @@ namespace AppWebService
         private static string SqlText(object value)
         {
             return Convert.ToString(value).Replace("'", "''");
+        }
+
+        /// <summary>
+        /// 密码的加盐哈希（PBKDF2）：16字节盐加16字节哈希的Base64
+        /// </summary>
+        private static string HashPassword(string password, byte[] salt = null)
+        {
+            if (salt == null)
+            {
+                salt = new byte[16];
+                using (var rng = RandomNumberGenerator.Create()) rng.GetBytes(salt);
+            }
+            using (var pbkdf2 = new Rfc2898DeriveBytes(Convert.ToString(password), salt, 10000))
+                return Convert.ToBase64String(salt.Concat(pbkdf2.GetBytes(16)).ToArray());
+        }
+
+        /// <summary>
+        /// 校验密码；还未哈希的旧记录按原文比较
+        /// </summary>
+        private static bool PasswordMatches(string password, string stored)
+        {
+            byte[] bytes = null;
+            try { bytes = Convert.FromBase64String(stored); } catch (FormatException) { }
+            if (bytes == null || bytes.Length != 32)
+                return password == stored;
+            return HashPassword(password, bytes.Take(16).ToArray()) == stored;
         }
 
         /// <summary>

@@ -26,6 +26,7 @@ namespace AppWebService
                     IRDataAccess da = Common.GetDataAccess(server_ip);
                     SelectPopupType moduleType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), detailModel.ModuleType);
                     SelectModules sm = SelectModules.GetSelectModulesInfo(moduleType, user);
+                    object oldStatusID = da.GetFieldValue(user.HostName, string.Format("select StatusID from {0} where SheetID='{1}'", sm.TableName.Split(',')[0], SqlText(detailModel.SheetID)));
                     string sql = string.Format("update {0} set StatusID={1},AuditorID='{2}' where SheetID='{3}' ", sm.TableName.Split(',')[0], detailModel.StatusID, user.UserID, SqlText(detailModel.SheetID));
                     bool execRes = da.ExecuteSQL(user.HostName, sql);
                     if (execRes)
@@ -38,7 +39,7 @@ namespace AppWebService
                             #region 回收储值卡收款
                             for (int i = 0; i < tb.Rows.Count; i++)
                             {
-                                if (detailModel.StatusID == 4)
+                                if (detailModel.StatusID == 4 && Convert.ToString(oldStatusID) != "4")//已过账的单据不再扣卡
                                 {
                                     if (tb.Rows[i]["PaymentType"].ToString() == "1")
                                     {//是储值卡收款
@@ -93,7 +94,7 @@ namespace AppWebService
                             var file = context.Request.Files[i];
                             string fileName = goodsGoupID + "@" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + i + maxindex + ".jpg";
                             //保存路径：应用程序目录\UploadImage\文件名
-                            string filepath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "/UploadImage", fileName);
+                            string filepath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "/UploadImage", System.IO.Path.GetFileName(fileName.Replace("\\", "/")));
                             file.SaveAs(filepath);
                             mFilesStr.Add($"file{i}", filepath);
                         }
@@ -131,7 +132,7 @@ namespace AppWebService
                     }
                     else
                     {
-                        context.Response.Write("{\"Status\":1, \"Msg\":\"图片上传失败\"}");
+                        context.Response.Write("{\"Status\":0, \"Msg\":\"图片上传失败\"}");
                         return;
                     }
                 }
@@ -198,12 +199,14 @@ namespace AppWebService
                     string url = "http://images.example:9985/Home/DeleteImg?names=" + System.Web.HttpUtility.UrlEncode(imgName);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
                     request.Method = "GET";
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                    Stream stream = response.GetResponseStream();
-                    StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("utf-8"));
-                    string retHtml = sr.ReadToEnd();
-                    sr.Close();
-                    stream.Close();
+                    using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                    using (Stream stream = response.GetResponseStream())
+                    using (StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("utf-8")))
+                    {
+                        string retHtml = sr.ReadToEnd();
+                        sr.Close();
+                        stream.Close();
+                    }
 
                     context.Response.Write("{\"Status\":1, \"Msg\":\"图片删除成功\"}");
                     return;

@@ -34,13 +34,10 @@ namespace AppWebService
             string streamString = sr.ReadToEnd();
 
 
-            // Deserialized outside the try, so a malformed body throws out of the handler instead
-            // of producing the JSON error reply; a body of "null" leaves doyinParam null and fails
-            // on its first use inside the try.
-            DouyinParam doyinParam = JsonConvert.DeserializeObject<DouyinParam>(streamString);
-
+            // A malformed body, or a body of "null", fails inside the try and gets the JSON error reply.
             try
             {
+                DouyinParam doyinParam = JsonConvert.DeserializeObject<DouyinParam>(streamString);
                 DouyinService doyinService = new DouyinService();
                 //1、先获取access_token
                 string access_token = doyinService.GetTokenAsync();
@@ -137,9 +134,8 @@ namespace AppWebService
             }
             catch (Exception ex)
             {
-                // ex.Message is inserted unescaped, so a quote or backslash in it makes the reply
-                // invalid JSON.
-                context.Response.Write(String.Format("{{\"Status\":-1,\"Msg\":\"{0}获取抖音券状态异常!\",\"CouponStatusResult\":\"\"}}", ex.Message));
+                // ex.Message goes in as a JSON string, so a quote or backslash in it stays valid JSON.
+                context.Response.Write(String.Format("{{\"Status\":-1,\"Msg\":{0},\"CouponStatusResult\":\"\"}}", JsonConvert.ToString(ex.Message + "获取抖音券状态异常!")));
             }
         }
 

@@ -9,7 +9,8 @@ namespace AppWebService.Tests
         {
             Site.AppUserDb("delete from AppUser where Moblie='13900000001'");
             Assert.Equal("1", Site.Text("action=AppUser_Add&Moblie=13900000001&UserCode=u1&UserPwd=p1&ServerIP=10.0.0.1:8085&DatabaseName=ERP"));
-            Assert.Equal("13900000001|u1|p1|10.0.0.1:8085|ERP", Site.AppUserDb("select Moblie,UserCode,UserPwd,ServerIP,DatabaseName from AppUser where Moblie='13900000001'"));
+            Assert.Equal("13900000001|u1|10.0.0.1:8085|ERP", Site.AppUserDb("select Moblie,UserCode,ServerIP,DatabaseName from AppUser where Moblie='13900000001'"));
+            Assert.NotEqual("p1", Site.AppUserDb("select UserPwd from AppUser where Moblie='13900000001'"));
             Assert.Equal("1", Site.Text("action=AppUser_Add&Moblie=13900000001&UserCode=u1&UserPwd=p1&ServerIP=10.0.0.1:8085&DatabaseName=ERP"));
             Assert.Equal("2", Site.Text("action=AppUser_Add&Moblie=13900000001&UserCode=u1&UserPwd=p1&ServerIP=10.0.0.2:8085&DatabaseName=ERP"));
             Assert.Equal("1", Site.AppUserDb("select count(*) from AppUser where Moblie='13900000001'"));
@@ -18,9 +19,10 @@ namespace AppWebService.Tests
         [Fact]
         public void AppUserPwdEditChangesThePassword()
         {
-            Site.AddAppUser("13900000002", "u2", "old", "s");
-            Assert.Equal("1", Site.Text("action=AppUser_PwdEdit&Moblie=13900000002&UserPwd=new"));
-            Assert.Equal("new", Site.AppUserDb("select UserPwd from AppUser where Moblie='13900000002'"));
+            Site.AddAppUser("13900000002", "admin", "old");
+            Assert.Equal("1", Site.Text("action=AppUser_PwdEdit&Moblie=13900000002&UserPwd=123"));
+            Assert.NotEqual("123", Site.AppUserDb("select UserPwd from AppUser where Moblie='13900000002'"));
+            Assert.Equal(1, (int)Site.Json("action=UserLogin", "{\"Moblie\":\"13900000002\",\"password\":\"123\"}")["Status"]);
         }
 
         [Fact]

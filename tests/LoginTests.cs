@@ -89,8 +89,9 @@ namespace AppWebService.Tests
             Assert.Equal("123", Site.ErpDb("select Password from FOT_User where UserID=3"));
 
             Assert.Equal(1, (int)Site.Json("action=AppUser_Edit", "{\"oldPassword\":\"123\",\"password\":\"456\"}", token)["Status"]);
-            Assert.Equal("456", Site.AppUserDb("select UserPwd from AppUser where Moblie='13700000006'"));
+            Assert.NotEqual("456", Site.AppUserDb("select UserPwd from AppUser where Moblie='13700000006'"));
             Assert.Equal("456", Site.ErpDb("select Password from FOT_User where UserID=3"));
+            Assert.Equal(1, (int)Site.Json("action=UserLogin", "{\"Moblie\":\"13700000006\",\"password\":\"456\"}")["Status"]);
             Site.ErpDb("update FOT_User set Password='123' where UserID=3");
         }
 

@@ -74,6 +74,8 @@ namespace AppWebService.Tests
             Assert.Equal("6|-4", lines["Count"] + "|" + lines["Data"].Single(d => (int)d["GCodeID"] == 2)["DiffQuantity"]);
 
             Assert.Equal("单据还有内容未提交，不可过账！", (string)Scan(token, "{\"ModuleType\":\"postInventory\",\"RangeID\":\"" + id + "\"}")["Msg"]);
+            Assert.Equal(0, (int)Scan(token, "{\"ModuleType\":\"submitInventory\",\"RangeID\":\"" + id + "\",\"GCodeData\":[{\"GCodeID\":\"2\",\"Num\":\"\"}]}")["Status"]);
+            Assert.Equal("0", Site.ErpDb($"select StatusID from ScanContext where TZSheetID={id}"));
             Scan(token, "{\"ModuleType\":\"submitInventory\",\"RangeID\":\"" + id + "\",\"GCodeData\":[{\"GCodeID\":\"2\",\"Num\":\"9\"}]}");
             Assert.Equal("9|1", Site.ErpDb($"select NewQuantity, DiffQuantity from BST_InventoryAdjustDetail where SheetID={id} and GCodeID=2"));
             Assert.Equal("9|1|1", Site.ErpDb($"select Quantity, DiffQuantity, StatusID from ScanContext where TZSheetID={id}"));

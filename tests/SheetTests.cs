@@ -70,6 +70,7 @@ namespace AppWebService.Tests
             decimal before = decimal.Parse(Site.ErpDb("select Balance from VC_ValueCard where SerialNum='SN0001'"));
 
             Assert.Equal(1, (int)Site.Json("action=AuditSheet", "{\"ModuleType\":\"PosSheetSave\",\"SheetID\":\"" + id + "\",\"StatusID\":4}", token)["Status"]);
+            Assert.Equal(1, (int)Site.Json("action=AuditSheet", "{\"ModuleType\":\"PosSheetSave\",\"SheetID\":\"" + id + "\",\"StatusID\":4}", token)["Status"]);
             Assert.Equal("4|1", Site.ErpDb($"select StatusID, AuditorID from BRT_PosSheet where SheetID={id}"));
             Assert.Equal(before - 90, decimal.Parse(Site.ErpDb("select Balance from VC_ValueCard where SerialNum='SN0001'")));
             Assert.Equal("零售刷卡|-90", Site.ErpDb($"select EventName, AddBalance from VC_ValueCardFundChange where SheetID='{id}'"));

@@ -116,8 +116,9 @@ namespace DataServer
 
         public bool ExecuteSQL(string hostName, string sql)
         {
+            // SQL Server refuses a command with no text, so an empty statement fails here too.
             if (string.IsNullOrWhiteSpace(sql))
-                return true;
+                return false;
             try
             {
                 return WithConnection(conn =>
