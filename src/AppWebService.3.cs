@@ -240,7 +240,7 @@ namespace AppWebService
                     model.username = dt.Rows[0]["UserCode"].ToString();
 
                     RemotingUtility.IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
-                    RemotingUtility.IRUsersManage users = ClientSys.User.RemotingFactory.CreatePUsersManage();
+                    RemotingUtility.IRUsersManage users = Comm.Common.GetRemotingFactory(server_ip).CreatePUsersManage();
                     DataSet ds_user = users.PhoneLogin(model.database_name, model.username, model.password);
 
                     if (ds_user == null)
@@ -315,7 +315,7 @@ namespace AppWebService
                                             
                     user = Comm.Common.dic[token].userData;
                     RemotingUtility.IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
-                    RemotingUtility.IRUsersManage users = ClientSys.User.RemotingFactory.CreatePUsersManage();
+                    RemotingUtility.IRUsersManage users = Comm.Common.GetRemotingFactory(server_ip).CreatePUsersManage();
                     //客户端公司情况获取
                     int mmsc = users.ServerPhoneLogin(token, user.UserID, user.UserCode, user.UserName, user.HostName, user.IPAddress, user.DataBaseName, para.LocID, para.LocCode, para.LocName);
 
@@ -412,7 +412,7 @@ namespace AppWebService
             {
                 Comm.Utils.WriteLog("token：" + token + ",server_ip:" + server_ip, "退出日志");
                 RemotingUtility.IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
-                RemotingUtility.IRUsersManage users = ClientSys.User.RemotingFactory.CreatePUsersManage();
+                RemotingUtility.IRUsersManage users = Comm.Common.GetRemotingFactory(server_ip).CreatePUsersManage();
                 users.Login_Out(token);
                 Comm.Common.dic.Remove(token);
                 string login = Comm.TokenHelper.Create(user.Moblie, server_ip, user.HostName, "POS");

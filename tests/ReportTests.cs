@@ -25,6 +25,11 @@ namespace AppWebService.Tests
             var json = Site.Json("action=GetReportData", "{\"stock\":{\"tbl\":\"View_AppStockDetail\",\"filters\":[{\"name\":\"BarCode\",\"value\":\"6900000000022\"}],\"orders\":[{\"name\":\"GCodeID\"}],\"page\":{\"index\":1,\"size\":10}}}", token);
             var row = json["stock"]["tbl"].Single();
             Assert.Equal("一号店仓|G001|黑色|M码|7|280", $"{row["StoName"]}|{row["GoodsGroupCode"]}|{row["ColorName"]}|{row["SizeName"]}|{row["Quantity"]}|{row["BalAmount"]}");
+
+            Site.ErpDb("delete from FOD_Warehouse where ID=9101; insert into FOD_Warehouse(ID, Code, Name, StoID, IsDeleted) values (9101, 'W91', '5\" 货架\\A', 2, 1)");
+            var shelf = Site.Json("action=GetReportData", "{\"shelf\":{\"tbl\":\"FOD_Warehouse\",\"filters\":[{\"name\":\"ID\",\"value\":\"9101\"}]}}", token)["shelf"]["tbl"].Single();
+            Site.ErpDb("delete from FOD_Warehouse where ID=9101");
+            Assert.Equal("5\" 货架\\A", (string)shelf["Name"]);
         }
 
         [Fact]

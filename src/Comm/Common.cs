@@ -18,21 +18,31 @@ namespace AppWebService.Comm
 {
     public class Common
     {
-        public static Dictionary<string, Model.userInfo> dic = new Dictionary<string, Model.userInfo>();
+        public static IDictionary<string, Model.userInfo> dic = new System.Collections.Concurrent.ConcurrentDictionary<string, Model.userInfo>();
         public static IRDataAccess GetDataAccess(string ServerIP)
         {
             IRDataAccess iT = null;
             try
             {
-                string url = "tcp://" + ServerIP + "/RemotingFactory";
-                ClientSys.User.RemotingFactory = (IRemotingFactory)Activator.GetObject(typeof(IRemotingFactory), url);
-                iT = ClientSys.User.RemotingFactory.CreatePDataAccess();
+                IRemotingFactory factory = GetRemotingFactory(ServerIP);
+                ClientSys.User.RemotingFactory = factory;
+                iT = factory.CreatePDataAccess();
             }
             catch (Exception ex)
             {
+                Utils.WriteLog(ex.Message, "Common.GetDataAccess");
                 return null;
             }
             return iT;
+        }
+
+        /// <summary>
+        /// 该服务器的远程工厂；并发请求各用各的，不读共享的 ClientSys.User.RemotingFactory
+        /// </summary>
+        public static IRemotingFactory GetRemotingFactory(string ServerIP)
+        {
+            string url = "tcp://" + ServerIP + "/RemotingFactory";
+            return (IRemotingFactory)Activator.GetObject(typeof(IRemotingFactory), url);
         }
 
         /// <summary>
@@ -59,7 +69,7 @@ namespace AppWebService.Comm
                 return Model.Enums.EnumLogin.未登录或已掉线;
             }
             IRDataAccess da = GetDataAccess(ServerIP);
-            IRUsersManage ius = ClientSys.User.RemotingFactory.CreatePUsersManage();
+            IRUsersManage ius = GetRemotingFactory(ServerIP).CreatePUsersManage();
 
             int blogin = ius.TokenLogin(DIC_User["DataBaseName"], token);
 
@@ -202,7 +212,7 @@ namespace AppWebService.Comm
         public static DataSet DataExport(Model.User user, string spName, ArrayList parName, ArrayList parValue)
         {
 
-            IRDownLoadFile ird = ClientSys.User.RemotingFactory.CreatePDownLoadFile();
+            IRDownLoadFile ird = GetRemotingFactory(user.ServerIP).CreatePDownLoadFile();
             string filePath = HttpContext.Current.Server.MapPath("./") + "\\SyncDataReport\\" + user.LocationCode + "_" + user.UserCode;
             string fileName = filePath + "\\" + user.LocationCode + "_" + user.UserCode + ".zip";
             DataSet dataSet = new DataSet();
@@ -294,6 +304,7 @@ namespace AppWebService.Comm
             }
             catch
             {
+                return null;
             }
             return dataSet;
         }
@@ -318,11 +329,11 @@ namespace AppWebService.Comm
                         //取列名
                         JsonString.Append("\"");
                         JsonString.Append(table.Columns[j].ColumnName);
-                        JsonString.Append("\":\"");
+                        JsonString.Append("\":");
 
-                        //移除单元格中的回车键和回车换行键
-                        JsonString.Append(System.Text.RegularExpressions.Regex.Replace(table.Rows[i][j].ToString(), "[\\r\\n\\t]", ""));
-                        JsonString.Append("\",");
+                        //移除单元格中的回车键和回车换行键，引号和反斜杠转义
+                        JsonString.Append(JsonConvert.ToString(System.Text.RegularExpressions.Regex.Replace(table.Rows[i][j].ToString(), "[\\r\\n\\t]", "")));
+                        JsonString.Append(",");
                     }
                     //移除本行最后的逗号
                     JsonString.Remove(JsonString.Length - 1, 1);
@@ -417,7 +428,7 @@ namespace AppWebService.Comm
                     for (int ij = 0; ij < reTmp1.Length; ij++)
                     {
                         docss = docss + "{\"FuncID\":\"" + reTmp1[ij]["FuncID"].ToString() + "\",";
-                        docss = docss + "\"FuncName\":\"" + reTmp1[ij]["FuncName"].ToString() + "\",\"Children\":[";
+                        docss = docss + "\"FuncName\":" + JsonConvert.ToString(reTmp1[ij]["FuncName"].ToString()) + ",\"Children\":[";
                         DataRow[] reTmp = FuncDt.Select("ParentId=" + reTmp1[ij]["FuncID"].ToString());
                         string tmpJson = "";
                         for (int ik = 0; ik < reTmp.Length; ik++)
@@ -425,7 +436,7 @@ namespace AppWebService.Comm
                             string FuncID = reTmp[ik]["FuncID"].ToString();
                             string ParentId = reTmp[ik]["ParentId"].ToString();
                             tmpJson = tmpJson + "{\"FuncID\":\"" + FuncID.ToString() + "\",";
-                            tmpJson = tmpJson + "\"FuncName\":\"" + reTmp[ik]["FuncName"].ToString() + "\"},";
+                            tmpJson = tmpJson + "\"FuncName\":" + JsonConvert.ToString(reTmp[ik]["FuncName"].ToString()) + "},";
                         }
                         if (tmpJson == "")
                         {
@@ -630,7 +641,7 @@ namespace AppWebService.Comm
                     var item = prop.Value;
                     var querObj = item.ToObject<JObject>();
                     // 获取tbl
-                    var tbl = querObj.GetValue("tbl").ToString();
+                    var tbl = SqlName(querObj.GetValue("tbl").ToString());
 
                     // 获取过滤条件
                     var filter = CreateFilter(querObj, user);
@@ -643,12 +654,12 @@ namespace AppWebService.Comm
                         var arrJObj = orders.ToObject<List<JObject>>();
                         foreach (var itemJObj in arrJObj)
                         {
-                            var name = itemJObj.Property("name").Value.ToString();
+                            var name = SqlName(itemJObj.Property("name").Value.ToString());
                             var type = "asc";
                             var typeProp = itemJObj.Property("type");
                             if (typeProp != null && typeProp.HasValues)
                             {
-                                type = typeProp.Value.ToString();
+                                type = typeProp.Value.ToString().ToLower() == "desc" ? "desc" : "asc";
                             }
                             if (order.Length > 0)
                             {
@@ -670,7 +681,7 @@ namespace AppWebService.Comm
                         var arrJObj = colss.ToObject<List<JObject>>();
                         foreach (var itemJObj in arrJObj)
                         {
-                            var name = itemJObj.Property("name").Value.ToString();
+                            var name = SqlName(itemJObj.Property("name").Value.ToString());
                             var typeProp = itemJObj.Property("Sum");
                             if (typeProp != null && typeProp.HasValues)
                             {
@@ -699,7 +710,7 @@ namespace AppWebService.Comm
                         {
                             var name = itemJObj.Property("name").Value.ToString();
                             if (name == "") name = "Count(1) DataSum";
-                            else name = "sum(" + name + ") " + name + "Sum";
+                            else name = "sum(" + SqlName(name) + ") " + name + "Sum";
                             if (colsSum == "")
                             {
                                 colsSum = name;
@@ -773,7 +784,7 @@ namespace AppWebService.Comm
                     var item = prop.Value;
                     var querObj = item.ToObject<JObject>();
                     // 获取tbl
-                    var tbl = querObj.GetValue("tbl").ToString();
+                    var tbl = SqlName(querObj.GetValue("tbl").ToString());
 
                     // 获取过滤条件
                     var filter = CreateFilter(querObj, user);
@@ -786,12 +797,12 @@ namespace AppWebService.Comm
                         var arrJObj = orders.ToObject<List<JObject>>();
                         foreach (var itemJObj in arrJObj)
                         {
-                            var name = itemJObj.Property("name").Value.ToString();
+                            var name = SqlName(itemJObj.Property("name").Value.ToString());
                             var type = "asc";
                             var typeProp = itemJObj.Property("type");
                             if (typeProp != null && typeProp.HasValues)
                             {
-                                type = typeProp.Value.ToString();
+                                type = typeProp.Value.ToString().ToLower() == "desc" ? "desc" : "asc";
                             }
                             if (order.Length > 0)
                             {
@@ -812,7 +823,7 @@ namespace AppWebService.Comm
                         var arrJObj = colss.ToObject<List<JObject>>();
                         foreach (var itemJObj in arrJObj)
                         {
-                            var name = itemJObj.Property("name").Value.ToString();
+                            var name = SqlName(itemJObj.Property("name").Value.ToString());
                             var typeProp = itemJObj.Property("type");
                             if (typeProp != null && typeProp.HasValues)
                             {
@@ -820,7 +831,7 @@ namespace AppWebService.Comm
                                 if (type == "count.distinct")
                                     name = "count(distinct " + name + ") count" + name;
                                 else
-                                    name = type + "(" + name + ") " + type + name;
+                                    name = SqlName(type) + "(" + name + ") " + type + name;
                             }
                             if (name.ToLower() == "msgname1")
                             {
@@ -840,7 +851,7 @@ namespace AppWebService.Comm
                         var arrJObj = groups.ToObject<List<JObject>>();
                         foreach (var itemJObj in arrJObj)
                         {
-                            var name = itemJObj.Property("name").Value.ToString();
+                            var name = SqlName(itemJObj.Property("name").Value.ToString());
                             if (name.ToLower() == "msgname1")
                             {
                                 name = "MsgName1,MsgName2,MsgName3,MsgName4,MsgName5";
@@ -905,6 +916,16 @@ namespace AppWebService.Comm
             return value == null ? null : value.Replace("'", "''");
         }
 
+        /// <summary>
+        /// 客户端传来的表名、列名只能是标识符（可带方括号、以点分隔），不能带SQL
+        /// </summary>
+        private static string SqlName(string name)
+        {
+            if (!System.Text.RegularExpressions.Regex.IsMatch(name, @"^(\[[^\]]+\]|[\p{L}_][\p{L}\p{N}_@#$]*)(\.(\[[^\]]+\]|[\p{L}_][\p{L}\p{N}_@#$]*))*$"))
+                throw new ArgumentException("无效的表名或列名");
+            return name;
+        }
+
         private static string CreateFilter(JObject obj, Model.User user)
         {
             var userType = user.GetType().GetProperties(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
@@ -916,6 +937,8 @@ namespace AppWebService.Comm
                 foreach (var itemJObj in arrJObj)
                 {
                     var name = itemJObj.Property("name");
+                    foreach (var part in name.Value.Type == JTokenType.Array ? name.Value.ToObject<List<string>>() : name.Value.ToString().Split(',').ToList())
+                        SqlName(part);
                     var value = itemJObj.Property("value");
                     var opProp = itemJObj.Property("op");
                     var op = "";
