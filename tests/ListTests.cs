@@ -33,5 +33,18 @@ namespace AppWebService.Tests
             string token = Site.Login("13700000103");
             Assert.Equal("缺少参数！", (string)Site.Json("action=GetSelectModulesExData", "{\"ModuleType\":\"BrandList\",\"key\":\"#\"}", token)["Msg"]);
         }
+
+        [Fact]
+        public void CustomListGivesEachCustomerItsOwnAddressAndLeavesOutDeletedSharedOnes()
+        {
+            string token = Site.Login("13700000104");
+            Site.ErpDb("delete from FOT_RelatedUnit where RelID in (9201, 9202); insert into FOT_RelatedUnit(RelID, RelCode, RelName, HelpCode, LocID, CSTypeID, IsShare, IsLocked, IsDeleted, UnitTypeID) " +
+                "values (9201, 'R91', '测试客户', 'CSKH', 2, 1, 0, 0, 0, 1), (9202, 'R92', '测试共享客户', 'CSGX', 1, 1, 1, 0, 1, 1); delete from FOT_RelatedUnitAddress where AddressID=9201; " +
+                "insert into FOT_RelatedUnitAddress(AddressID, RelID, AddressName) values (9201, 9201, '测试路1号'); delete from FOT_RelatedUnitContact where ContactID=9201; insert into FOT_RelatedUnitContact(ContactID, RelID, ContactName) values (9201, 9201, '测试经理')");
+            var data = Site.Json("action=GetSelectModulesExData", "{\"ModuleType\":\"CustomList\",\"key\":\"测试\",\"pageIndex\":1,\"pageSize\":10}", token)["Data"];
+            Site.ErpDb("delete from FOT_RelatedUnit where RelID in (9201, 9202)");
+            var row = data.Single();
+            Assert.Equal("测试客户|测试路1号|测试经理", $"{row["RelName"]}|{row["AddressName"]}|{row["ContactName"]}");
+        }
     }
 }

@@ -50,5 +50,20 @@ namespace AppWebService.Tests
             Assert.Equal("删除成功", (string)Site.Json("action=SaveTable", "{\"ModuleType\":\"BrandDel\",\"TableData\":{\"ID\":\"2\"}}", token)["Msg"]);
             Assert.Equal("1", Site.ErpDb("select IsDeleted from FGD_Brand where ID=2"));
         }
+
+        [Fact]
+        public void PosTeamSaveAndDelKeepToTheTeamAndPosPaymentDelToThePayment()
+        {
+            string token = Site.Login("13700000505");
+            var saved = Site.Json("action=SaveTable", "{\"ModuleType\":\"PosTeamSave\",\"TableData\":{\"PosID\":\"1\",\"TeamCode\":\"09\",\"TeamName\":\"夜班\"}}", token);
+            string team = (string)saved["data"][0]["TeamID"];
+            Assert.Equal("09|夜班|1|0", Site.ErpDb($"select TeamCode, TeamName, PosID, IsDeleted from FOT_PosTeam where TeamID={team}"));
+            Assert.Equal(1, (int)Site.Json("action=SaveTable", "{\"ModuleType\":\"PosTeamDel\",\"TableData\":{\"PosID\":\"1\",\"TeamID\":\"" + team + "\"}}", token)["Status"]);
+            Site.ErpDb("delete from FOT_PosPayment where PaymentID=7; insert into FOT_PosPayment values (7, 1, '支付宝', 0, 0, 1, 0)");
+            Assert.Equal(1, (int)Site.Json("action=SaveTable", "{\"ModuleType\":\"PosPaymentDel\",\"TableData\":{\"PosID\":\"1\",\"PaymentID\":\"7\"}}", token)["Status"]);
+            string deleted = Site.ErpDb($"select (select IsDeleted from FOT_PosTeam where TeamID={team}), (select IsDeleted from FOT_PosPayment where PaymentID=7), PosName, IsDeleted from FOT_Pos where PosID=1");
+            Site.ErpDb("delete from FOT_PosPayment where PaymentID=7");
+            Assert.Equal("1|1|一号店收银台|0", deleted);
+        }
     }
 }

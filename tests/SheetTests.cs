@@ -59,6 +59,11 @@ namespace AppWebService.Tests
             Assert.Equal("M", (string)color["SizeData"].Single()["SizeCode"]);
             Assert.Equal("会员甲", (string)detail["BRT_PosSheet"][0]["VIPName"]);
             Assert.Equal("储值卡", (string)detail["BRT_PosSheetPay"].Single()["PaymentName"]);
+
+            Site.ErpDb("insert into VC_ValueCardFundChange(AccDate, SheetTypeID, VCID, Balance) values ('2099-01-01', 50010, 1, 123), ('2099-01-02', 50010, 99, 7)");
+            detail = Site.Json("action=getSheetDetail", "{\"ModuleType\":\"PosSheetDetail\",\"SheetID\":\"" + id + "\"}", token)["Data"];
+            Site.ErpDb("delete from VC_ValueCardFundChange where AccDate like '2099%'");
+            Assert.Equal("123", (string)detail["BRT_PosSheet"][0]["Balance"]);
         }
 
         [Fact]
@@ -124,6 +129,8 @@ namespace AppWebService.Tests
             Assert.Equal("晚班", (string)list["Data"].Single()["TeamName"]);
             Assert.Equal("未确认", (string)list["Data"].Single()["Status"]);
             Assert.Equal("1,2", Site.ErpDb($"select group_concat(PaymentID) from BRT_CashAccDetail where SheetID={id}"));
+            var past = Site.Json("action=getSheetlist", "{\"ModuleType\":\"CashAccDetail\",\"BeginDate\":\"2000-01-01\",\"EndDate\":\"2000-01-02\",\"PosID\":\"1\",\"StatusID\":\"-1\"}", token);
+            Assert.Empty(past["Data"]);
         }
     }
 }

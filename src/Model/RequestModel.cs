@@ -132,6 +132,10 @@ namespace AppWebService.Model
     public class TableData
     {
         public string ID { get; set; } = "";
+        public string TeamID { get; set; } = "";
+        public string TeamCode { get; set; } = "";
+        public string TeamName { get; set; } = "";
+        public string PaymentID { get; set; } = "";
         public string Name { get; set; } = "";
         public string LocID { get; set; } = "";
         public string UserID { get; set; } = "";
