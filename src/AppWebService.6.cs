@@ -204,8 +204,6 @@ namespace AppWebService
                     using (StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("utf-8")))
                     {
                         string retHtml = sr.ReadToEnd();
-                        sr.Close();
-                        stream.Close();
                     }
 
                     context.Response.Write("{\"Status\":1, \"Msg\":\"图片删除成功\"}");
