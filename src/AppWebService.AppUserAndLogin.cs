@@ -173,9 +173,7 @@ namespace AppWebService
         public void AppUser_Edit(HttpContext context)
         {
 
-            System.IO.Stream s = context.Request.InputStream;
-            System.IO.StreamReader sr = new System.IO.StreamReader(s);
-            String xmlData = sr.ReadToEnd();
+            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(xmlData))
             {
                 try
@@ -200,7 +198,7 @@ namespace AppWebService
                 }
                 catch (Exception e)
                 {
-                    Comm.Utils.WriteLog("AppUser_Edit异常捕获：" + e.ToString() ?? "", "异常处理");
+                    Comm.Utils.WriteLog("AppUser_Edit异常捕获：" + e.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"密码修改失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -212,9 +210,7 @@ namespace AppWebService
         /// <param name="context"></param>
         public void UserLogin(HttpContext context)
         {
-            System.IO.Stream s = context.Request.InputStream;
-            System.IO.StreamReader sr = new System.IO.StreamReader(s);
-            String xmlData = sr.ReadToEnd();
+            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(xmlData))
             {
                 try
@@ -291,7 +287,7 @@ namespace AppWebService
                 }
                 catch (Exception e)
                 {
-                    Comm.Utils.WriteLog("UserLogin,异常捕获：" + e.Message ?? "", "异常处理");
+                    Comm.Utils.WriteLog("UserLogin,异常捕获：" + e.Message, "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"Webservice数据库配置错误,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -302,9 +298,7 @@ namespace AppWebService
         private void set_company(HttpContext context)
         {
             string msg = "";
-            System.IO.Stream s = context.Request.InputStream;
-            System.IO.StreamReader sr = new System.IO.StreamReader(s);
-            String xmlData = sr.ReadToEnd();
+            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(xmlData))
             {
                 try
@@ -372,7 +366,7 @@ namespace AppWebService
                 }
                 catch (Exception e)
                 {
-                    Comm.Utils.WriteLog("set_company,异常捕获：" + e.ToString() ?? "", "异常处理");
+                    Comm.Utils.WriteLog("set_company,异常捕获：" + e.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"选择分公司失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -397,7 +391,7 @@ namespace AppWebService
             }
             catch (Exception e)
             {
-                Comm.Utils.WriteLog("isAlive,异常捕获：" + e.ToString() ?? "", "异常处理");
+                Comm.Utils.WriteLog("isAlive,异常捕获：" + e.ToString(), "异常处理");
                 context.Response.Write("{\"Status\":0, \"Msg\":\"交互保持失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
             }
         }
@@ -421,7 +415,7 @@ namespace AppWebService
             }
             catch (Exception e)
             {
-                Comm.Utils.WriteLog("Login_out,异常捕获：" + e.ToString() ?? "", "异常处理");
+                Comm.Utils.WriteLog("Login_out,异常捕获：" + e.ToString(), "异常处理");
                 context.Response.Write("{\"Status\":0, \"Msg\":\"登录退出失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
             }
         }

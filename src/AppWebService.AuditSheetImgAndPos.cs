@@ -64,7 +64,7 @@ namespace AppWebService
                 }
                 catch (Exception ex)
                 {
-                    Utils.WriteLog("SaveSheet,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                    Utils.WriteLog("SaveSheet,异常捕获：" + ex.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -145,8 +145,7 @@ namespace AppWebService
                         HttpMethod = HttpMethod.Get,
                     });
                     //下日志
-                    string down = urlPath;
-                    long size = new FileInfo(down).Length;
+                    long size = new FileInfo(urlPath).Length;
                     WriteImgLog("详情图查询操作,图片名称" + imgName, size);
                     context.Response.ContentType = "image/jpeg";
                     context.Response.WriteFile(urlPath);
@@ -161,8 +160,7 @@ namespace AppWebService
                         HttpMethod = HttpMethod.Get,
                     });
                     //下日志
-                    string down = urlPath;
-                    long size = new FileInfo(down).Length;
+                    long size = new FileInfo(urlPath).Length;
                     WriteImgLog("缩略图查询操作,图片名称" + imgName, size);
                     context.Response.ContentType = "image/jpeg";
                     context.Response.WriteFile(urlPath);
@@ -188,7 +186,7 @@ namespace AppWebService
                     else if (MsgIndex == "3") SqlOper = "Msg3MD5=Msg4MD5,Msg4MD5=Msg5MD5,Msg5MD5=null,MsgName3=MsgName4,MsgName4=MsgName5,MsgName5=null ";
                     else if (MsgIndex == "4") SqlOper = "Msg4MD5=Msg5MD5,Msg5MD5=null,MsgName4=MsgName5,MsgName5=null ";
                     else SqlOper = "MsgName5=null,Msg5MD5=null";
-                    string[] imagenameList = (imgName).Split(new string[] { "[&&]" }, StringSplitOptions.RemoveEmptyEntries);
+                    string[] imagenameList = imgName.Split(new string[] { "[&&]" }, StringSplitOptions.RemoveEmptyEntries);
                     foreach (string tb in imagenameList)
                     {
                         //下日志
@@ -203,18 +201,16 @@ namespace AppWebService
                     using (Stream stream = response.GetResponseStream())
                     using (StreamReader sr = new StreamReader(stream, Encoding.GetEncoding("utf-8")))
                     {
-                        string retHtml = sr.ReadToEnd();
+                        sr.ReadToEnd();
                     }
 
                     context.Response.Write("{\"Status\":1, \"Msg\":\"图片删除成功\"}");
                     return;
                 }
-
-                context.Response.Write("{\"Status\":0, \"Msg\":\"图片操作失败\"}");
             }
             catch (Exception ex)
             {
-                Utils.WriteLog("Img,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                Utils.WriteLog("Img,异常捕获：" + ex.ToString(), "异常处理");
                 context.Response.Write("{\"Status\":0, \"Msg\":\"图片处理异常,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
             }
         }
@@ -470,7 +466,7 @@ namespace AppWebService
                         @"update BRT_PosWorkLog set EndDate = '" + System.DateTime.Now.ToString()
                         + "',OffWorkDate = '" + System.DateTime.Now.ToString()
                         + "',IsEnd = 1 where TeamID='" + SqlText(mCashAcc.SheetData.TeamID) + "' and WorkDate='" + SqlText(mCashAcc.SheetData.SheetDate) + "'";
-                    da.ExecuteSQL(user.HostName, updateEndTime.ToString());
+                    da.ExecuteSQL(user.HostName, updateEndTime);
 
                     DataSet ds = da.DataSetLoad(user.HostName, new string[] { "BRT_CashAccSheet", "BRT_CashAccDetail" }, new string[]{
                         "select SheetID,PosName,IsAcc,case when IsSaveAmount=0 then 0 else 1 end IsSaveAmount,convert(nvarchar(100),SheetDate,23) SheetDate,TeamID,TeamName,MakerID,MakerName,AccDate,convert(decimal(18,2),OKAmount) OKAmount,convert(decimal(18,2),AccAmount)AccAmount,convert(decimal(18,2),DiffAmount)DiffAmount from V_CashAccSheet where SheetID='"+ SqlText(mCashAcc.SheetData.SheetID) + "'",

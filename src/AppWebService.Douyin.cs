@@ -14,8 +14,7 @@ namespace AppWebService
     {
         public void DouyinPrepareVerify(HttpContext context)
         {
-            StreamReader stream = new StreamReader(context.Request.InputStream);
-            string nextLine = stream.ReadToEnd();//读取数据
+            string nextLine = new StreamReader(context.Request.InputStream).ReadToEnd();//读取数据
             DouyinParam param = JsonConvert.DeserializeObject<DouyinParam>(nextLine);
             try
             {
@@ -67,8 +66,7 @@ namespace AppWebService
 
         private void DouyinCancel(HttpContext context)
         {
-            StreamReader stream = new StreamReader(context.Request.InputStream);
-            string josn = stream.ReadToEnd();//读取数据
+            string josn = new StreamReader(context.Request.InputStream).ReadToEnd();//读取数据
             DouyinParam param = JsonConvert.DeserializeObject<DouyinParam>(josn);
             try
             {
@@ -106,7 +104,7 @@ namespace AppWebService
         private string DouyinPrepare(DouyinService service, string token, string code, string AccountID, string poi_id)
         {
             string result = "";
-            string codeParam = "";
+            string codeParam;
             if (code.Contains("http"))
             {
                 //二维码核销
@@ -180,7 +178,7 @@ namespace AppWebService
             string str = context.Request.QueryString["data"];
             byte[] buPhoto = QRCodeGenerator.GenerateQRBytes(str, 150, 150);
             context.Response.ContentType = "image/png";
-            context.Response.BinaryWrite((byte[])buPhoto);
+            context.Response.BinaryWrite(buPhoto);
             context.Response.End();
         }
     }

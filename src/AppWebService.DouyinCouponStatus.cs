@@ -30,8 +30,7 @@ namespace AppWebService
         public void DouyinCouponStatus(HttpContext context)
         {
             //初始化
-            StreamReader sr = new StreamReader(context.Request.InputStream);
-            string streamString = sr.ReadToEnd();
+            string streamString = new StreamReader(context.Request.InputStream).ReadToEnd();
 
 
             // A malformed body, or a body of "null", fails inside the try and gets the JSON error reply.

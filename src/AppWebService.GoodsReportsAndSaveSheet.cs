@@ -117,7 +117,7 @@ namespace AppWebService
                 }
                 catch (Exception ex)
                 {
-                    Comm.Utils.WriteLog("GetGoodsGroupInfoData,异常捕获：" + ex.Message ?? "", "异常处理");
+                    Comm.Utils.WriteLog("GetGoodsGroupInfoData,异常捕获：" + ex.Message, "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"查询数据失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
 
@@ -131,10 +131,7 @@ namespace AppWebService
         }
         public void Scan(HttpContext context)
         {
-            string bodyStr = "";
-            System.IO.Stream stream = context.Request.InputStream; ;
-            System.IO.StreamReader sr = new System.IO.StreamReader(stream);
-            bodyStr = sr.ReadToEnd();
+            string bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(bodyStr))
             {
                 try
@@ -169,10 +166,7 @@ namespace AppWebService
 
         private void GetReportData(HttpContext context)
         {
-            string bodyStr = "";
-            Stream stream = context.Request.InputStream; ;
-            StreamReader sr = new StreamReader(stream);
-            bodyStr = sr.ReadToEnd();
+            string bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(bodyStr))
             {
                 Comm.Utils.WriteLog(bodyStr, "GetReportData");
@@ -183,7 +177,7 @@ namespace AppWebService
                 }
                 catch (Exception ex)
                 {
-                    Comm.Utils.WriteLog("GetReportData,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                    Comm.Utils.WriteLog("GetReportData,异常捕获：" + ex.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"查询数据失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -212,7 +206,7 @@ namespace AppWebService
                     }
                     catch (Exception ex)
                     {
-                        Comm.Utils.WriteLog("GetReportData,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                        Comm.Utils.WriteLog("GetReportData,异常捕获：" + ex.ToString(), "异常处理");
                         context.Response.Write("{\"Status\":0, \"Msg\":\"查询数据失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                     }
                 }
@@ -230,10 +224,7 @@ namespace AppWebService
         }
         private void GetReportData2(HttpContext context)
         {
-            string bodyStr = "";
-            Stream stream = context.Request.InputStream; ;
-            StreamReader sr = new StreamReader(stream);
-            bodyStr = sr.ReadToEnd();
+            string bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(bodyStr))
             {
                 Comm.Utils.WriteLog(bodyStr, "GetReportData2");
@@ -265,7 +256,7 @@ namespace AppWebService
                 }
                 catch (Exception ex)
                 {
-                    Comm.Utils.WriteLog("GetReportData2,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                    Comm.Utils.WriteLog("GetReportData2,异常捕获：" + ex.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"查询数据失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -277,10 +268,7 @@ namespace AppWebService
         }
         private void getReportByProc(HttpContext context)
         {
-            string bodyStr = "";
-            Stream stream = context.Request.InputStream; ;
-            StreamReader sr = new StreamReader(stream);
-            bodyStr = sr.ReadToEnd();
+            string bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(bodyStr))
             {
                 Comm.Utils.WriteLog(bodyStr, "getReportByProc");
@@ -322,7 +310,7 @@ namespace AppWebService
                 }
                 catch (Exception ex)
                 {
-                    Comm.Utils.WriteLog("getReportByProc,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                    Comm.Utils.WriteLog("getReportByProc,异常捕获：" + ex.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"查询数据失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -444,7 +432,7 @@ namespace AppWebService
                                 {
                                     foreach (string field in selectModules.RetFields)
                                     {
-                                        if (info.Name.ToString().Substring(0, 1) == "F" && info.GetValue(d).ToString() == "0")
+                                        if (info.Name.Substring(0, 1) == "F" && info.GetValue(d).ToString() == "0")
                                         {
                                             break;
                                         }
@@ -522,7 +510,7 @@ namespace AppWebService
                                     {
                                         if (field == info.Name)
                                         {
-                                            if (info.Name.ToString().Substring(0, 1) == "F" && info.GetValue(d).ToString() == "0")
+                                            if (info.Name.Substring(0, 1) == "F" && info.GetValue(d).ToString() == "0")
                                             {
                                                 break;
                                             }
@@ -574,7 +562,7 @@ namespace AppWebService
             }
             catch (Exception ex)
             {
-                Comm.Utils.WriteLog("SaveSheet,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                Comm.Utils.WriteLog("SaveSheet,异常捕获：" + ex.ToString(), "异常处理");
                 context.Response.Write("{\"Status\":0, \"Msg\":\"数据保存异常,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
             }
         }

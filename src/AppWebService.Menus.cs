@@ -14,10 +14,8 @@ namespace AppWebService
         {
             try
             {
-                System.IO.Stream s = context.Request.InputStream;
-                System.IO.StreamReader sr = new System.IO.StreamReader(s);
-                String xmlData = sr.ReadToEnd();
-                Comm.Utils.WriteLog("getSRList,xmlData：" + xmlData.ToString() ?? "", "App单据报表列表");
+                String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                Comm.Utils.WriteLog("getSRList,xmlData：" + xmlData, "App单据报表列表");
 
                 if (!string.IsNullOrEmpty(xmlData))
                 {
@@ -41,7 +39,7 @@ namespace AppWebService
             }
             catch (Exception e)
             {
-                Comm.Utils.WriteLog("getSRList,异常捕获：" + e.ToString() ?? "", "异常处理");
+                Comm.Utils.WriteLog("getSRList,异常捕获：" + e.ToString(), "异常处理");
                 context.Response.Write("{\"Status\":0, \"Msg\":\"信息获取失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
             }
         }
@@ -63,7 +61,7 @@ namespace AppWebService
             }
             catch (Exception e)
             {
-                Comm.Utils.WriteLog("GetMoreFunc,异常捕获：" + e.ToString() ?? "", "异常处理");
+                Comm.Utils.WriteLog("GetMoreFunc,异常捕获：" + e.ToString(), "异常处理");
                 context.Response.Write("{\"Status\":0, \"Msg\":\"首页更多信息获取失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "") + "\"}");
             }
         }
@@ -73,9 +71,7 @@ namespace AppWebService
         {
             try
             {
-                System.IO.Stream s = context.Request.InputStream;
-                System.IO.StreamReader sr = new System.IO.StreamReader(s);
-                String xmlData = sr.ReadToEnd();
+                String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
                 if (!string.IsNullOrEmpty(xmlData))
                 {
                     Comm.Utils.WriteLog(xmlData, "SavePower");

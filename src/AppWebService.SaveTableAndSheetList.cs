@@ -21,15 +21,15 @@ namespace AppWebService
         public void SaveTable(HttpContext context)
         {
             string strret = "";
-            DataTable dt = new DataTable();
+            DataTable dt;
             var pareStr = new StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(pareStr))
             {
                 try
                 {
                     //转换成json对象
-                    global::AppWebService.Model.SaveTable SaveTableData = JsonConvert.DeserializeObject<global::AppWebService.Model.SaveTable>(pareStr);
-                    IRDataAccess Irda = global::AppWebService.Comm.Common.GetDataAccess(server_ip);
+                    Model.SaveTable SaveTableData = JsonConvert.DeserializeObject<Model.SaveTable>(pareStr);
+                    IRDataAccess Irda = Common.GetDataAccess(server_ip);
                     SelectPopupType providerType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), SaveTableData.ModuleType);
                     SelectModules sm = SelectModules.GetSelectModulesInfo(providerType, user); 
                     SaveTableData.TableData.LocID = user.LocationID;
@@ -99,11 +99,11 @@ namespace AppWebService
                     datasql = sm.ChangedWhereSql;
                     foreach (var p in ps)
                     {
-                        if (p.Name.ToString() == "HelpCode")
-                            sql = sql.Replace("@" + p.Name.ToString(), SqlValue(global::AppWebService.Comm.HelpCode.getHelpCode(p.GetValue(SaveTableData.TableData).ToString())));
+                        if (p.Name == "HelpCode")
+                            sql = sql.Replace("@" + p.Name, SqlValue(HelpCode.getHelpCode(p.GetValue(SaveTableData.TableData).ToString())));
                         else
-                            sql = sql.Replace("@" + p.Name.ToString(), SqlValue(p.GetValue(SaveTableData.TableData).ToString()));
-                        datasql = datasql.Replace("@" + p.Name.ToString(), SqlValue(p.GetValue(SaveTableData.TableData).ToString()));
+                            sql = sql.Replace("@" + p.Name, SqlValue(p.GetValue(SaveTableData.TableData).ToString()));
+                        datasql = datasql.Replace("@" + p.Name, SqlValue(p.GetValue(SaveTableData.TableData).ToString()));
                     }
                     if (sql.IndexOf("@") >= 0)
                     {
@@ -119,21 +119,21 @@ namespace AppWebService
                         }
                         else
                         {
-                            Irda.ExecuteSQL(user.HostName, sql.ToString());
+                            Irda.ExecuteSQL(user.HostName, sql);
                             strret = "{\"Status\":1, \"Msg\":\"删除成功\"}";
                         }
                     }
                     else
                     {
-                        Irda.ExecuteSQL(user.HostName, sql.ToString());
+                        Irda.ExecuteSQL(user.HostName, sql);
                         dt = Irda.DataSetLoad(user.HostName, "TableData", datasql).Tables["TableData"];
-                        string data = global::AppWebService.Comm.Common.DataTableToJson(dt);
+                        string data = Common.DataTableToJson(dt);
                         strret = "{\"Status\":1, \"Msg\":\"保存成功\",\"data\":[" + data + "]}";
                     }
                 }
                 catch (Exception ex)
                 {
-                    global::AppWebService.Comm.Utils.WriteLog("AppWebService", ex.ToString());
+                    Utils.WriteLog("AppWebService", ex.ToString());
                     strret = "{\"Status\":0, \"Msg\":\"系统异常,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}";
                 }
             }
@@ -146,15 +146,15 @@ namespace AppWebService
             string strdata = new StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(strdata))
             {
-                global::AppWebService.Comm.Utils.WriteLog(strdata, "getSheetlist");
+                Utils.WriteLog(strdata, "getSheetlist");
                 try
                 {
                     //转换成json对象
-                    global::AppWebService.Model.GetsheetHisList GetsheetHisListData = JsonConvert.DeserializeObject<global::AppWebService.Model.GetsheetHisList>(strdata);
+                    GetsheetHisList GetsheetHisListData = JsonConvert.DeserializeObject<GetsheetHisList>(strdata);
                     //判断是否只读取自己的单据
                     if (GetsheetHisListData.ModuleType == "CashAccList" && GetsheetHisListData.TeamID != 0) SetCashAccSheet(GetsheetHisListData);
                     PropertyInfo[] ps = GetsheetHisListData.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);//获取类属性
-                    IRDataAccess Irda = global::AppWebService.Comm.Common.GetDataAccess(server_ip);
+                    IRDataAccess Irda = Common.GetDataAccess(server_ip);
                     SelectPopupType providerType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), GetsheetHisListData.ModuleType);
                     SelectModules sm = SelectModules.GetSelectModulesInfo(providerType, user);
                     string sql = sm.Sql + " " + sm.WhereSql;
@@ -177,12 +177,12 @@ namespace AppWebService
                     DataTable dt = Irda.DataSetLoad(user.HostName, GetsheetHisListData.ModuleType ?? "", sql).Tables[GetsheetHisListData.ModuleType];
                     string data = "";
                     if (dt.Rows.Count > 0)
-                        data = global::AppWebService.Comm.Common.DataTableToJson(dt);
+                        data = Common.DataTableToJson(dt);
                     context.Response.Write("{\"Status\":1, \"Msg\":\"查询内容获取成功\", \"Data\":[" + data + "]}");
                 }
                 catch (Exception ex)
                 {
-                    global::AppWebService.Comm.Utils.WriteLog("getSheetList,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                    Utils.WriteLog("getSheetList,异常捕获：" + ex.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"查询内容失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n", "") + "\"}");
                 }
             }
@@ -198,7 +198,7 @@ namespace AppWebService
             {
                 try
                 {
-                    global::AppWebService.Comm.Utils.WriteLog(strdata, "getSheetDetail获取单据详细信息");
+                    Utils.WriteLog(strdata, "getSheetDetail获取单据详细信息");
                     //转换成json对象
                     GetsheetHisDetail getsheetHisDetail = JsonConvert.DeserializeObject<GetsheetHisDetail>(strdata);
                     IRDataAccess Irda = Common.GetDataAccess(server_ip);
@@ -358,9 +358,9 @@ namespace AppWebService
                             {
                                 DataTable dtResult = ds.Tables[sm.ShowFields[i]];
                                 if(detail =="")
-                                    detail = detail + "\"" + sm.ShowFields[i] + "\":" + global::AppWebService.Comm.Common.DataTableToJson(ds.Tables[sm.ShowFields[i]]);
+                                    detail = detail + "\"" + sm.ShowFields[i] + "\":" + Common.DataTableToJson(ds.Tables[sm.ShowFields[i]]);
                                 else
-                                    detail = detail + ",\"" + sm.ShowFields[i] + "\":[" + global::AppWebService.Comm.Common.DataTableToJson(ds.Tables[sm.ShowFields[i]]) + "]";
+                                    detail = detail + ",\"" + sm.ShowFields[i] + "\":[" + Common.DataTableToJson(ds.Tables[sm.ShowFields[i]]) + "]";
                             }
                         }
                     }
@@ -368,7 +368,7 @@ namespace AppWebService
                 }
                 catch (Exception ex)
                 {
-                    global::AppWebService.Comm.Utils.WriteLog("getSheetDetail,异常捕获：" + ex.ToString() ?? "", "异常处理");
+                    Utils.WriteLog("getSheetDetail,异常捕获：" + ex.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":\"查询内容失败,异常描述：" + ex.Message.Replace("\r", "").Replace("\n","") + "\"}");
                 }
             }

@@ -10,9 +10,7 @@ namespace AppWebService
         /// <param name="context"></param>
         public void GetSelectModulesExData(System.Web.HttpContext context)
         {
-            System.IO.Stream s = context.Request.InputStream;
-            System.IO.StreamReader sr = new System.IO.StreamReader(s);
-            String xmlData = sr.ReadToEnd();
+            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
             if (!string.IsNullOrEmpty(xmlData))
             {
                 Comm.Utils.WriteLog(xmlData, "GetSelectModulesExData");
@@ -55,7 +53,7 @@ namespace AppWebService
                 }
                 catch (Exception e)
                 {
-                    Comm.Utils.WriteLog("GetSelectModulesExData,异常捕获：" + e.ToString() ?? "", "异常处理");
+                    Comm.Utils.WriteLog("GetSelectModulesExData,异常捕获：" + e.ToString(), "异常处理");
                     context.Response.Write("{\"Status\":0, \"Msg\":" + Newtonsoft.Json.JsonConvert.ToString("查询内容失败,异常描述：" + e.Message.Replace("\r", "").Replace("\n", "")) + "}");
                 }
             }

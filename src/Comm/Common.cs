@@ -53,7 +53,7 @@ namespace AppWebService.Comm
         public static Model.Enums.EnumLogin CheckLogin(string token, out Model.User user)
         {
             user = null;
-            Dictionary<string, string> DIC_User = null;
+            Dictionary<string, string> DIC_User;
             if (string.IsNullOrEmpty(token))
             {
                 return Model.Enums.EnumLogin.非法登录;
@@ -386,18 +386,16 @@ namespace AppWebService.Comm
 
             ret.Data = resdata;
 
-            string vv = Newtonsoft.Json.JsonConvert.SerializeObject(ret);
-            return vv.ToString();
+            return Newtonsoft.Json.JsonConvert.SerializeObject(ret);
         }
 
 
         public static void SetData(string name, string typeid, Model.ResAppModel data, DataRow[] rows, Type type)
         {
-            var moles = Activator.CreateInstance(type);
             var modle2 = new List<Model.Resdata>();
             foreach (var dr in rows)
             {
-                moles = Activator.CreateInstance(type);
+                var moles = Activator.CreateInstance(type);
                 for (int i = 0; i < dr.Table.Columns.Count; i++)
                 {
                     System.Reflection.PropertyInfo pi = moles.GetType().GetProperty(dr.Table.Columns[i].ColumnName);
@@ -434,8 +432,7 @@ namespace AppWebService.Comm
                         for (int ik = 0; ik < reTmp.Length; ik++)
                         {
                             string FuncID = reTmp[ik]["FuncID"].ToString();
-                            string ParentId = reTmp[ik]["ParentId"].ToString();
-                            tmpJson = tmpJson + "{\"FuncID\":\"" + FuncID.ToString() + "\",";
+                            tmpJson = tmpJson + "{\"FuncID\":\"" + FuncID + "\",";
                             tmpJson = tmpJson + "\"FuncName\":" + JsonConvert.ToString(reTmp[ik]["FuncName"].ToString()) + "},";
                         }
                         if (tmpJson == "")
@@ -444,7 +441,7 @@ namespace AppWebService.Comm
                         }
                         else
                         {
-                            docss = docss + tmpJson.Substring(0, tmpJson.Length - 1).ToString() + "]},";
+                            docss = docss + tmpJson.Substring(0, tmpJson.Length - 1) + "]},";
                         }
                     }
                 }
@@ -462,7 +459,6 @@ namespace AppWebService.Comm
             foreach (DataRow o in dt.Select("ParentID=0"))
             {
                 var MD = new Model.TopFuncList();
-                Type type = typeof(Model.TopFuncList);
                 var moles = MD.GetType().GetProperties();
                 foreach (var pro in moles)
                 {
@@ -484,7 +480,6 @@ namespace AppWebService.Comm
             {
                 //上级  Model.Resdata[]
                 var MD = new Model.FuncDetail();
-                Type type = typeof(Model.FuncDetail);
                 var moles = MD.GetType().GetProperties();
                 foreach (var pro in moles)
                 {
@@ -554,7 +549,7 @@ namespace AppWebService.Comm
         public static string getsheet(DataTable dt, string stype, DataTable dt1, bool issys)
         {
             var ret = new Model.ResSheetList();
-            DataRow[] red = null;
+            DataRow[] red;
             if (stype == "sheet")
                 red = dt.Select("FuncID in (1,2,3,4,5,6)");
             else
@@ -570,7 +565,6 @@ namespace AppWebService.Comm
             foreach (var o in red)
             {
                 var md = new Model.ResSheet();
-                Type type = typeof(Model.ResSheet);
                 var moles = md.GetType().GetProperties();
                 foreach (var pro in moles)
                 {
@@ -587,7 +581,6 @@ namespace AppWebService.Comm
                 foreach (var o1 in dt.Select("ParentID =" + o["FuncID"]))
                 {
                     var md1 = new Model.SRData();
-                    Type type1 = typeof(Model.SRData);
                     var moles1 = md1.GetType().GetProperties();
                     foreach (var pro in moles1)
                     {
@@ -619,7 +612,6 @@ namespace AppWebService.Comm
         {
             using (StringWriter sw = new StringWriter())
             {
-                Type xmlType = obj.GetType();
                 System.Xml.Serialization.XmlSerializer xmlSer = new System.Xml.Serialization.XmlSerializer(obj.GetType());
                 xmlSer.Serialize(sw, obj);
                 sw.Close();
@@ -999,20 +991,20 @@ namespace AppWebService.Comm
                     {
                         var values = value.Value.ToObject<List<string>>();
                         if (name.Value.ToString() != "AccDate")
-                            filter += string.Format(" and {0} between '{1}' and '{2}'", name.Value.ToString(), EscapeSql(values[0].ToString()), EscapeSql(values[1].ToString()));
+                            filter += string.Format(" and {0} between '{1}' and '{2}'", name.Value.ToString(), EscapeSql(values[0]), EscapeSql(values[1]));
                         else
                             filter += string.Format(" and {0} between '{1}' and '{2}'",
                             name.Value.ToString(),
-                            EscapeSql(values[0].ToString()),
+                            EscapeSql(values[0]),
                             Convert.ToDateTime(values[1]).AddDays(1).ToString("yyyy-MM-dd"));
                     }
                     else if (op == "in")
                     {
-                        var values = value.Value.ToObject<List<string>>(); ;
+                        var values = value.Value.ToObject<List<string>>();
                         var value2 = "";
                         for (int i = 0; i < values.Count; i++)
                         {
-                            var val2 = EscapeSql(values[i].ToString());
+                            var val2 = EscapeSql(values[i]);
                             if (value2.Length > 0)
                             {
                                 value2 = value2 + ",'" + val2 + "'";
