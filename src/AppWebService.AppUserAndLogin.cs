@@ -1,14 +1,10 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
-using System.IO;
 using System.Security.Cryptography;
 using System.Web;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
-using System.Net;
 using AppWebService.Comm;
 using System.Linq;
 

@@ -1,9 +1,16 @@
-using System; using System.Collections.Generic; using System.Linq; using System.Text; using System.Data; using System.Data.OleDb; using System.Security.Cryptography; using System.Web; using RemotingUtility; using Newtonsoft.Json; using AppWebService.Model; using MidService; using ClientSys; using System.IO; using System.Net; using System.Reflection; using System.Text.RegularExpressions; using System.Web.SessionState; using AppWebService.Data;
+using System;
+using System.Collections.Generic;
+using System.Text;
+using System.Data;
+using System.Web;
+using RemotingUtility;
+using Newtonsoft.Json;
+using AppWebService.Model;
+using MidService;
+using System.IO;
+using System.Net;
 using AppWebService.Comm;
 using System.Net.Http;
-using System.Drawing;
-using System.Drawing.Imaging;
-using System.Web.UI;
 using System.Data.SqlClient;
 
 namespace AppWebService

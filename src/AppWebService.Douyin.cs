@@ -1,7 +1,6 @@
 using AppWebService.Comm;
 using AppWebService.Model;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.IO;

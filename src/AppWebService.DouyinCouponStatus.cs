@@ -1,23 +1,10 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.Serialization.Json;
 using System.IO;
 using System.Web;
-using System.Security.Cryptography;
-using System.Net.Http;
-using DBUtil;
-using ClientSys;
 using Newtonsoft.Json;
-using StackExchange.Redis;
-using RemotingUtility;
-using SqlSugar;
-using System.Data.SqlClient;
-
-
 using AppWebService.Comm;
 using AppWebService.Model;
-using System.Net.Mail;
-
 
 namespace AppWebService
 {

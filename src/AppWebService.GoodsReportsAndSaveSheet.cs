@@ -5,17 +5,13 @@ using System.Data;
 using System.Linq;
 using System.Reflection;
 using System.Web;
-using System.Web.SessionState;
 using System.IO;
 using RemotingUtility;
 using AppWebService.Model;
 using Newtonsoft.Json;
 using System.Text;
 using AppWebService.Comm;
-using SqlSugar;
 using System.Diagnostics;
-using System.Web.Caching;
-using ClientSys;
 
 namespace AppWebService
 {

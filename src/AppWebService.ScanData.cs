@@ -8,7 +8,6 @@ using System.Data;
 using System.Globalization;
 using System.IO;
 using System.Web;
-using System.Web.SessionState;
 
 namespace AppWebService
 {

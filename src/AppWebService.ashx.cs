@@ -1,14 +1,9 @@
 using System;
 using System.Web;
-using System.Web.Script.Serialization;
 using AppWebService.Comm;
 using AppWebService.Model;
-using System.Web.SessionState;
-using System.Collections.Generic;
-using ClientSys;
 using System.IO;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 
 namespace AppWebService
 {

@@ -1,6 +1,4 @@
-using ClientSys;
 using DBUtil;
-using ICSharpCode.SharpZipLib;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RemotingUtility;
@@ -12,7 +10,6 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Web;
-using static AppWebService.Model.Enums;
 
 namespace AppWebService.Comm
 {

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Web;
-using Newtonsoft.Json;
 
 namespace AppWebService.Model
 {

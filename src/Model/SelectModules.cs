@@ -1,7 +1,4 @@
 using System;
-using System.Linq;
-using System.Web;
-using Newtonsoft.Json;
 
 namespace AppWebService.Model
 {

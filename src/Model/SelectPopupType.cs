@@ -1,6 +1,3 @@
-using System;
-using System.Web;
-
 namespace AppWebService.Model
 {
     /// <summary>
