@@ -169,12 +169,12 @@ namespace AppWebService
         public void AppUser_Edit(HttpContext context)
         {
 
-            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
-            if (!string.IsNullOrEmpty(xmlData))
+            String bodyStr = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+            if (!string.IsNullOrEmpty(bodyStr))
             {
                 try
                 {
-                    Model.Login model = JsonConvert.DeserializeObject<Model.Login>(xmlData);
+                    Model.Login model = JsonConvert.DeserializeObject<Model.Login>(bodyStr);
                     var user = Comm.Common.dic[token];
                     if (model.oldPassword == user.userData.Password)
                     {
@@ -206,12 +206,12 @@ namespace AppWebService
         /// <param name="context"></param>
         public void UserLogin(HttpContext context)
         {
-            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
-            if (!string.IsNullOrEmpty(xmlData))
+            String bodyStr = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+            if (!string.IsNullOrEmpty(bodyStr))
             {
                 try
                 {
-                    Model.Login model = JsonConvert.DeserializeObject<Model.Login>(xmlData);
+                    Model.Login model = JsonConvert.DeserializeObject<Model.Login>(bodyStr);
                     string sql = "select * from AppUser where Moblie=@Moblie";
                     var dt = Data.DbHelperSQL.Query(sql, SqlParam("@Moblie", model.Moblie)).Tables[0];
                     if (dt.Rows.Count == 0)
@@ -294,13 +294,13 @@ namespace AppWebService
         private void set_company(HttpContext context)
         {
             string msg = "";
-            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
-            if (!string.IsNullOrEmpty(xmlData))
+            String bodyStr = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+            if (!string.IsNullOrEmpty(bodyStr))
             {
                 try
                 {
                     //json反序列化
-                    Model.loginCompany para = JsonConvert.DeserializeObject<Model.loginCompany>(xmlData);
+                    Model.loginCompany para = JsonConvert.DeserializeObject<Model.loginCompany>(bodyStr);
                     
                                             
                     user = Comm.Common.dic[token].userData;

@@ -93,40 +93,40 @@ namespace AppWebService
                 {
                     if (context.Request.Files.Count > 0)
                     {
-                        string goodsGoupID = context.Request.Form["GoodsGroupID"];
-                        string maxindex = context.Request.Form["MsgIndex"];
-                        Dictionary<string, string> mFilesStr = new Dictionary<string, string>();
+                        string goodsGroupID = context.Request.Form["GoodsGroupID"];
+                        string msgIndex = context.Request.Form["MsgIndex"];
+                        Dictionary<string, string> filePaths = new Dictionary<string, string>();
                         for (int i = 0; i < context.Request.Files.Count; i++)
                         {
                             var file = context.Request.Files[i];
-                            string fileName = goodsGoupID + "@" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + i + maxindex + ".jpg";
+                            string fileName = goodsGroupID + "@" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + i + msgIndex + ".jpg";
                             //保存路径：应用程序目录\UploadImage\文件名
                             string filepath = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory + "/UploadImage", System.IO.Path.GetFileName(fileName.Replace("\\", "/")));
                             file.SaveAs(filepath);
-                            mFilesStr.Add($"file{i}", filepath);
+                            filePaths.Add($"file{i}", filepath);
                         }
                         string retMsg = HttpUpAndDownloadFile.Upload(new UploadOptions
                         {
                             Url = "http://images.example:9985/Home/PostImg",
-                            FileAbsPaths = mFilesStr,
+                            FileAbsPaths = filePaths,
                         });
                         string retImgName = "";
-                        foreach (var pdt in mFilesStr)
+                        foreach (var path in filePaths)
                         {
-                            long size = new FileInfo(pdt.Value).Length;
-                            File.Delete(pdt.Value);
-                            string ImgName = System.IO.Path.GetFileName(pdt.Value);
+                            long size = new FileInfo(path.Value).Length;
+                            File.Delete(path.Value);
+                            string ImgName = System.IO.Path.GetFileName(path.Value);
                             string imgNameText = SqlText(ImgName);
-                            string groupIdText = SqlText(goodsGoupID);
-                            string infor = "";
-                            if (maxindex == "1") infor = "MsgName1='" + imgNameText + "',Msg1MD5='" + imgNameText + "'";
-                            else if (maxindex == "2") infor = "MsgName2='" + imgNameText + "',Msg2MD5='" + imgNameText + "'";
-                            else if (maxindex == "3") infor = "MsgName3='" + imgNameText + "',Msg3MD5='" + imgNameText + "'";
-                            else if (maxindex == "4") infor = "MsgName4='" + imgNameText + "',Msg4MD5='" + imgNameText + "'";
-                            else infor = "MsgName5='" + imgNameText + "',Msg5MD5='" + imgNameText + "'";
+                            string groupIdText = SqlText(goodsGroupID);
+                            string msgColumns = "";
+                            if (msgIndex == "1") msgColumns = "MsgName1='" + imgNameText + "',Msg1MD5='" + imgNameText + "'";
+                            else if (msgIndex == "2") msgColumns = "MsgName2='" + imgNameText + "',Msg2MD5='" + imgNameText + "'";
+                            else if (msgIndex == "3") msgColumns = "MsgName3='" + imgNameText + "',Msg3MD5='" + imgNameText + "'";
+                            else if (msgIndex == "4") msgColumns = "MsgName4='" + imgNameText + "',Msg4MD5='" + imgNameText + "'";
+                            else msgColumns = "MsgName5='" + imgNameText + "',Msg5MD5='" + imgNameText + "'";
                             string sql = string.Format(@"if (exists(select * from GoodsMsgDetail where GoodsGroupID='{0}')) begin update GoodsMsgDetail set {1} ",
-        groupIdText, infor);
-                            sql += string.Format(@"where GoodsGroupID ='{0}' end else begin insert into GoodsMsgDetail(GoodsGroupID, MsgName1,Msg1MD5)values('{0}', '{2}', '{2}')end ", groupIdText, infor, imgNameText);
+        groupIdText, msgColumns);
+                            sql += string.Format(@"where GoodsGroupID ='{0}' end else begin insert into GoodsMsgDetail(GoodsGroupID, MsgName1,Msg1MD5)values('{0}', '{2}', '{2}')end ", groupIdText, msgColumns, imgNameText);
                             da.ExecuteSQL(user.HostName, sql);
                             //下日志
                             WriteImgLog("图片上传,图片名称" + ImgName, size);
@@ -194,12 +194,12 @@ namespace AppWebService
                     else if (MsgIndex == "4") SqlOper = "Msg4MD5=Msg5MD5,Msg5MD5=null,MsgName4=MsgName5,MsgName5=null ";
                     else SqlOper = "MsgName5=null,Msg5MD5=null";
                     string[] imagenameList = imgName.Split(new string[] { "[&&]" }, StringSplitOptions.RemoveEmptyEntries);
-                    foreach (string tb in imagenameList)
+                    foreach (string imageName in imagenameList)
                     {
                         //下日志
                         string sql = string.Format("update GoodsMsgDetail set {1} where GoodsGroupID='{0}' ", SqlText(GoodsGroupID), SqlOper);
                         da.ExecuteSQL(user.HostName, sql);
-                        WriteImgLog("图片删除,图片名称：" + tb, 0);
+                        WriteImgLog("图片删除,图片名称：" + imageName, 0);
                     }
                     string url = "http://images.example:9985/Home/DeleteImg?names=" + System.Web.HttpUtility.UrlEncode(imgName);
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
@@ -256,16 +256,16 @@ namespace AppWebService
                     object sum = da.GetFieldValue(user.HostName, sql);
                     sql = string.Format("select BRT_PosWorkLog.*, FOT_User.UserName from BRT_PosWorkLog left join FOT_User on FOT_User.UserID=BRT_PosWorkLog.UserID \r\n" +
                         "    where PosID='{0}' and TeamID='{1}' and WorkDate='{2}' and IsEnd=0", SqlText(mLoginPos.PosID), SqlText(mLoginPos.TeamID), SqlText(mLoginPos.WorkDate));
-                    DataSet dsstrte = da.DataSetLoad(user.HostName, "BRT_PosWorkLog", sql);
+                    DataSet workLog = da.DataSetLoad(user.HostName, "BRT_PosWorkLog", sql);
                     if (sum.ToString() != "0")
                     {
                         context.Response.Write("{\"Status\":0, \"Msg\":\"当前班次已下班，不能登录！\"}");
                         return;
                     }
-                    if (dsstrte.Tables[0].Rows.Count > 0)
-                        if (dsstrte.Tables[0].Rows[0]["UserID"].ToString() != user.UserID)
+                    if (workLog.Tables[0].Rows.Count > 0)
+                        if (workLog.Tables[0].Rows[0]["UserID"].ToString() != user.UserID)
                         {
-                            context.Response.Write("{\"Status\":0, \"Msg\":\"当前班次已由" + dsstrte.Tables[0].Rows[0]["UserName"] + "登录，且未下班，不能登录！\"}");
+                            context.Response.Write("{\"Status\":0, \"Msg\":\"当前班次已由" + workLog.Tables[0].Rows[0]["UserName"] + "登录，且未下班，不能登录！\"}");
                             return;
                         }
 

@@ -13,8 +13,8 @@ namespace AppWebService
     {
         public void DouyinPrepareVerify(HttpContext context)
         {
-            string nextLine = new StreamReader(context.Request.InputStream).ReadToEnd();//读取数据
-            DouyinParam param = JsonConvert.DeserializeObject<DouyinParam>(nextLine);
+            string bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();//读取数据
+            DouyinParam param = JsonConvert.DeserializeObject<DouyinParam>(bodyStr);
             try
             {
                 DouyinService service = new DouyinService();
@@ -65,8 +65,8 @@ namespace AppWebService
 
         private void DouyinCancel(HttpContext context)
         {
-            string josn = new StreamReader(context.Request.InputStream).ReadToEnd();//读取数据
-            DouyinParam param = JsonConvert.DeserializeObject<DouyinParam>(josn);
+            string bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();//读取数据
+            DouyinParam param = JsonConvert.DeserializeObject<DouyinParam>(bodyStr);
             try
             {
                 DouyinService service = new DouyinService();
@@ -114,9 +114,9 @@ namespace AppWebService
                     return result;
                 }
                 System.Uri url = new Uri(location);
-                System.Collections.Specialized.NameValueCollection ss =  HttpUtility.ParseQueryString(url.Query);
-                var aa = ss["object_id"];
-                codeParam = "&encrypted_data=" + Uri.EscapeDataString(aa.ToString());
+                System.Collections.Specialized.NameValueCollection query =  HttpUtility.ParseQueryString(url.Query);
+                var objectId = query["object_id"];
+                codeParam = "&encrypted_data=" + Uri.EscapeDataString(objectId.ToString());
             }
             else
                 codeParam = "&code=" + Uri.EscapeDataString(code);
@@ -175,9 +175,9 @@ namespace AppWebService
         public void ewm(HttpContext context)
         {
             string str = context.Request.QueryString["data"];
-            byte[] buPhoto = QRCodeGenerator.GenerateQRBytes(str, 150, 150);
+            byte[] bytes = QRCodeGenerator.GenerateQRBytes(str, 150, 150);
             context.Response.ContentType = "image/png";
-            context.Response.BinaryWrite(buPhoto);
+            context.Response.BinaryWrite(bytes);
             context.Response.End();
         }
     }

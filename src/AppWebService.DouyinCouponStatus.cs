@@ -23,10 +23,10 @@ namespace AppWebService
             // A malformed body, or a body of "null", fails inside the try and gets the JSON error reply.
             try
             {
-                DouyinParam doyinParam = JsonConvert.DeserializeObject<DouyinParam>(streamString);
-                DouyinService doyinService = new DouyinService();
+                DouyinParam douyinParam = JsonConvert.DeserializeObject<DouyinParam>(streamString);
+                DouyinService douyinService = new DouyinService();
                 //1、先获取access_token
-                string access_token = doyinService.GetTokenAsync();
+                string access_token = douyinService.GetTokenAsync();
                 if (access_token == null)
                 {
                     context.Response.Write("{\"Status\":-1,\"Msg\":\"获取Token失败！\",\"CouponStatusResult\":\"\"}");
@@ -34,7 +34,7 @@ namespace AppWebService
                 }
 
                 //2、验券准备
-                string verifyPrepareResult = DouyinPrepare(doyinService, access_token, doyinParam.QuanCode, doyinParam.AccountID, doyinParam.poi_id);
+                string verifyPrepareResult = DouyinPrepare(douyinService, access_token, douyinParam.QuanCode, douyinParam.AccountID, douyinParam.poi_id);
                 if (verifyPrepareResult == "")
                 {
                     context.Response.Write("{\"Status\":-1,\"Msg\":\"验券准备失败！\",\"CouponStatusResult\":\"\"}");
@@ -62,28 +62,28 @@ namespace AppWebService
                 {
 
                     //3、按加密券码获取券状态
-                    String encrypted_code = doyinService.GetStatus(access_token, doyinParam.AccountID, c.encrypted_code.ToString());
+                    String statusResult = douyinService.GetStatus(access_token, douyinParam.AccountID, c.encrypted_code.ToString());
 
-                    if (encrypted_code == "")
+                    if (statusResult == "")
                     {
                         Utils.WriteLog(typeof(Utils), c.encrypted_code.ToString(), "获取抖音券状态失败");
                         continue;
                     }
 
                     //4、获取验券信息
-                    dynamic aa = Comm.Common.ParseJson<dynamic>(encrypted_code);
-                    if (aa.data.error_code != 0)
+                    dynamic status = Comm.Common.ParseJson<dynamic>(statusResult);
+                    if (status.data.error_code != 0)
                     {
-                        Utils.WriteLog(typeof(Utils), aa.data.description.ToString(), "获取抖音券状态失败");
+                        Utils.WriteLog(typeof(Utils), status.data.description.ToString(), "获取抖音券状态失败");
                         continue;
                     }
 
                     //5、获取状态结果
-                    int list_market_amount = aa.data.certificate.amount.list_market_amount;
+                    int list_market_amount = status.data.certificate.amount.list_market_amount;
                     // A missing merchant_ticket_amount counts as 0; the other two amounts are read
                     // directly and throw if absent.
-                    int merchant_ticket_amount = aa.data.certificate.amount.merchant_ticket_amount == null ? 0 : aa.data.certificate.amount.merchant_ticket_amount;
-                    int original_amount = aa.data.certificate.amount.original_amount;
+                    int merchant_ticket_amount = status.data.certificate.amount.merchant_ticket_amount == null ? 0 : status.data.certificate.amount.merchant_ticket_amount;
+                    int original_amount = status.data.certificate.amount.original_amount;
 
                     // Each key is added on the first certificate and accumulated after, e.g. list
                     // amounts 1000 and 2500 give 3500.
@@ -100,13 +100,13 @@ namespace AppWebService
                     // The running totals overwrite this certificate's own amounts, so the last
                     // counted certificate carries the sums for all of them, e.g. two coupons give
                     // CouponsNum 2 and the combined amounts.
-                    aa.data.certificate.amount.list_market_amount = dicSum["list_market_amount"];
-                    aa.data.certificate.amount.merchant_ticket_amount = dicSum["merchant_ticket_amount"];
-                    aa.data.certificate.amount.original_amount = dicSum["original_amount"];
-                    aa.data.certificate.amount.CouponsNum = CouponsNum;
+                    status.data.certificate.amount.list_market_amount = dicSum["list_market_amount"];
+                    status.data.certificate.amount.merchant_ticket_amount = dicSum["merchant_ticket_amount"];
+                    status.data.certificate.amount.original_amount = dicSum["original_amount"];
+                    status.data.certificate.amount.CouponsNum = CouponsNum;
                     // Only the last counted certificate's status is kept and returned; earlier
                     // ones survive only through the totals.
-                    CouponStatusResultStr = aa.ToString();
+                    CouponStatusResultStr = status.ToString();
                 }
 
 

@@ -33,7 +33,7 @@ namespace AppWebService
                 try
                 {
                     reqGoodsGroupInfo reqGgInfo = JsonConvert.DeserializeObject<reqGoodsGroupInfo>(strPara);
-                    IRDataAccess dacess = Comm.Common.GetDataAccess(server_ip);
+                    IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
                     SelectPopupType selectPopupType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), reqGgInfo.ModuleType);
                     SelectModules selectModules = SelectModules.GetSelectModulesInfo(selectPopupType, user);
                     string sql = selectModules.Sql + " " + selectModules.WhereSql;
@@ -48,24 +48,24 @@ namespace AppWebService
 
                         return;
                     }
-                    DataSet dsData = dacess.DataSetLoad(user.HostName, reqGgInfo.ModuleType ?? "", sql);
-                    ResGoodsGroupInfo btnInfo = new ResGoodsGroupInfo();
-                    btnInfo.GoodsGroupID = dsData.Tables[0].Rows[0]["GoodsGroupID"].ToString();
-                    btnInfo.GoodsGroupCode = dsData.Tables[0].Rows[0]["GoodsGroupCode"].ToString();
-                    btnInfo.GoodsGroupName = dsData.Tables[0].Rows[0]["GoodsGroupName"].ToString();
-                    btnInfo.ColorGroupID = dsData.Tables[0].Rows[0]["ColorGroupID"].ToString();
-                    btnInfo.FactoryCode = dsData.Tables[0].Rows[0]["FactoryCode"].ToString();
-                    btnInfo.Price = dsData.Tables[0].Rows[0]["Price"].ToString();
-                    btnInfo.MsgName1 = dsData.Tables[0].Rows[0]["MsgName1"].ToString();
-                    btnInfo.GSizeGID = dsData.Tables[0].Rows[0]["GSizeGID"].ToString();
+                    DataSet dsData = dataAccess.DataSetLoad(user.HostName, reqGgInfo.ModuleType ?? "", sql);
+                    ResGoodsGroupInfo goodsGroupInfo = new ResGoodsGroupInfo();
+                    goodsGroupInfo.GoodsGroupID = dsData.Tables[0].Rows[0]["GoodsGroupID"].ToString();
+                    goodsGroupInfo.GoodsGroupCode = dsData.Tables[0].Rows[0]["GoodsGroupCode"].ToString();
+                    goodsGroupInfo.GoodsGroupName = dsData.Tables[0].Rows[0]["GoodsGroupName"].ToString();
+                    goodsGroupInfo.ColorGroupID = dsData.Tables[0].Rows[0]["ColorGroupID"].ToString();
+                    goodsGroupInfo.FactoryCode = dsData.Tables[0].Rows[0]["FactoryCode"].ToString();
+                    goodsGroupInfo.Price = dsData.Tables[0].Rows[0]["Price"].ToString();
+                    goodsGroupInfo.MsgName1 = dsData.Tables[0].Rows[0]["MsgName1"].ToString();
+                    goodsGroupInfo.GSizeGID = dsData.Tables[0].Rows[0]["GSizeGID"].ToString();
 
                     for (int i = 0; i < dsData.Tables[1].Rows.Count; i++)
                     {
                         List<Color> colorList = null;
-                        if (btnInfo.ColorData == null)
+                        if (goodsGroupInfo.ColorData == null)
                             colorList = new List<Color>(i + 1);
                         else
-                            colorList = new List<Color>(btnInfo.ColorData);
+                            colorList = new List<Color>(goodsGroupInfo.ColorData);
                         Color color = new Color();
                         DataRow[] rows = dsData.Tables[2].Select("ColorID=" + dsData.Tables[1].Rows[i]["ID"]);
                         for (int j = 0; j < rows.Length; j++)
@@ -105,10 +105,10 @@ namespace AppWebService
                         color.STPrice = dsData.Tables[1].Rows[i]["STPrice"].ToString();
                         color.BuyPrice = dsData.Tables[1].Rows[i]["BuyPrice"].ToString();
                         colorList.Insert(i, color);
-                        btnInfo.ColorData = colorList.ToArray();
+                        goodsGroupInfo.ColorData = colorList.ToArray();
                     }
-                    var ss = JsonConvert.SerializeObject(btnInfo);
-                    context.Response.Write("{\"Status\":1, \"Msg\":\"请求成功\",\"" + reqGgInfo.ModuleType + "\":" + ss + "}");
+                    var json = JsonConvert.SerializeObject(goodsGroupInfo);
+                    context.Response.Write("{\"Status\":1, \"Msg\":\"请求成功\",\"" + reqGgInfo.ModuleType + "\":" + json + "}");
 
                 }
                 catch (Exception ex)
@@ -132,19 +132,19 @@ namespace AppWebService
             {
                 try
                 {
-                    ScanParas lfp = JsonConvert.DeserializeObject<ScanParas>(bodyStr);
-                    IRDataAccess dacess = Comm.Common.GetDataAccess(server_ip);
-                    SelectPopupType selectPopupType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), lfp.ModuleType);
+                    ScanParas scanParas = JsonConvert.DeserializeObject<ScanParas>(bodyStr);
+                    IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
+                    SelectPopupType selectPopupType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), scanParas.ModuleType);
                     SelectModules selectModules = SelectModules.GetSelectModulesInfo(selectPopupType, user);
                     string sql = selectModules.Sql + " " + selectModules.WhereSql;
-                    PropertyInfo[] props = lfp.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
+                    PropertyInfo[] props = scanParas.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
                     foreach (PropertyInfo info in props)
                     {
-                        sql = sql.Replace("@" + info.Name, info.GetValue(lfp, null).ToString().Replace("'", "''"));
+                        sql = sql.Replace("@" + info.Name, info.GetValue(scanParas, null).ToString().Replace("'", "''"));
                     }
-                    DataTable dtData = dacess.DataSetLoad(user.HostName, "TableData", sql).Tables["TableData"];
-                    var ss = JsonConvert.SerializeObject(dtData);
-                    context.Response.Write("{\"Status\":1, \"Msg\":\"请求成功\",\"Data\":" + ss + "}");
+                    DataTable dtData = dataAccess.DataSetLoad(user.HostName, "TableData", sql).Tables["TableData"];
+                    var json = JsonConvert.SerializeObject(dtData);
+                    context.Response.Write("{\"Status\":1, \"Msg\":\"请求成功\",\"Data\":" + json + "}");
                 }
                 catch (Exception ex)
                 {
@@ -228,7 +228,7 @@ namespace AppWebService
                 {
                     GetReportData rpData = JsonConvert.DeserializeObject<GetReportData>(bodyStr);
                     SelectModules selectModules = SelectModules.GetSelectModulesInfo((SelectPopupType)Enum.Parse(typeof(SelectPopupType), rpData.ModuleType), user);
-                    IRDataAccess dacess = Comm.Common.GetDataAccess(server_ip);
+                    IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
                     PropertyInfo[] props = rpData.ReportParaData.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
                     string sql = selectModules.Sql;
                     string whsql = selectModules.WhereSql;
@@ -240,7 +240,7 @@ namespace AppWebService
                     int pageIndex = Convert.ToInt32(rpData.pageIndex);
                     int pageSize = Convert.ToInt32(rpData.pageSize);
                     sql = "SELECT * FROM(SELECT ROW_NUMBER() OVER(ORDER BY " + selectModules.RetFields[0].ToString().Split(':')[0] + " desc) rownumber, COUNT(1) OVER() AS TotalCount,* FROM(" + sql + ") tablename )a WHERE a.rownumber between ((" + pageIndex + "-1) * " + pageSize + ")+1 AND ((" + pageIndex + ") * " + pageSize + ")";
-                    DataSet ds = dacess.DataSetLoad(user.HostName, new string[] { "TopQueryData", "QueryData" }, new string[] { whsql, sql });
+                    DataSet ds = dataAccess.DataSetLoad(user.HostName, new string[] { "TopQueryData", "QueryData" }, new string[] { whsql, sql });
                     string rtnJson = "";
                     if (ds.Tables[1].Rows.Count > 0)
                     {
@@ -291,8 +291,8 @@ namespace AppWebService
                     arrPV.Add(user.IsSys);
                     arrPS.Add("@ProjectID");
                     arrPV.Add("");
-                    IRDataAccess dacess = Comm.Common.GetDataAccess(server_ip);
-                    DataSet ds = dacess.LoadDS(user.HostName, rpData.ProcName, arrPS, arrPV);
+                    IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
+                    DataSet ds = dataAccess.LoadDS(user.HostName, rpData.ProcName, arrPS, arrPV);
                     string rtnJson = "";
                     if (ds != null && ds.Tables[0].Rows.Count > 0)
                     {
@@ -330,13 +330,13 @@ namespace AppWebService
                 {
                     Comm.Utils.WriteLog(bodyStr, "SaveSheet单据保存");
                     Sheet sdata = JsonConvert.DeserializeObject<Sheet>(bodyStr);
-                    IRDataAccess dacess = Comm.Common.GetDataAccess(server_ip);
+                    IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
                     SelectModules selectModules = SelectModules.GetSelectModulesInfo((SelectPopupType)Enum.Parse(typeof(SelectPopupType), sdata.ModuleType), user);
                     PropertyInfo[] props = sdata.SheetData.GetType().GetProperties(BindingFlags.Instance | BindingFlags.Public);
                     Dictionary<string, object> column = new Dictionary<string, object>();
 
                     if (sdata.SheetData.SheetID != "0")//编辑
-                        dtSheetDetail = dacess.DataSetLoad(user.HostName, "SheetTable", string.Format("SELECT * FROM {0} WHERE SHEETID='{1}'", selectModules.TableName.Split(',')[0], (sdata.SheetData.SheetID ?? "").Replace("'", "''"))).Tables["SheetTable"];
+                        dtSheetDetail = dataAccess.DataSetLoad(user.HostName, "SheetTable", string.Format("SELECT * FROM {0} WHERE SHEETID='{1}'", selectModules.TableName.Split(',')[0], (sdata.SheetData.SheetID ?? "").Replace("'", "''"))).Tables["SheetTable"];
                     else
                     {
                         sdata.SheetData.MakerID = user.UserID;
@@ -467,11 +467,11 @@ namespace AppWebService
 
                         if (sdata.ModuleType == "PosSheetSave")
                         {
-                            dtgetserial = dacess.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), selectModules.TableName.Split(',')[0], user.PosLoginUser.NowDate, Convert.ToInt32(user.PosLoginUser.PosID)).ToString().Split(',');
+                            dtgetserial = dataAccess.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), selectModules.TableName.Split(',')[0], user.PosLoginUser.NowDate, Convert.ToInt32(user.PosLoginUser.PosID)).ToString().Split(',');
                             dtgetserial[1] = user.PosLoginUser.PosCode + "-" + dtgetserial[1];
                         }
                         else
-                            dtgetserial = dacess.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), selectModules.TableName.Split(',')[0]).ToString().Split(',');
+                            dtgetserial = dataAccess.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), selectModules.TableName.Split(',')[0]).ToString().Split(',');
 
                         sdata.SheetData.SheetID = dtgetserial[0];
                         sdata.SheetData.SheetCode = dtgetserial[1];
@@ -545,7 +545,7 @@ namespace AppWebService
                         }
                     }
                     Comm.Utils.WriteLog(sqlSb.ToString(), "SaveSheet");
-                    if (dacess.ExecuteSQL(user.HostName, sqlSb.ToString()))
+                    if (dataAccess.ExecuteSQL(user.HostName, sqlSb.ToString()))
                     {
                         context.Response.Write("{\"Status\":1, \"Msg\":\"单据保存成功\",\"SheetID\":\"" + sdata.SheetData.SheetID + "\"}");
                     }

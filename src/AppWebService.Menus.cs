@@ -13,12 +13,12 @@ namespace AppWebService
         {
             try
             {
-                String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
-                Comm.Utils.WriteLog("getSRList,xmlData：" + xmlData, "App单据报表列表");
+                String bodyStr = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                Comm.Utils.WriteLog("getSRList,xmlData：" + bodyStr, "App单据报表列表");
 
-                if (!string.IsNullOrEmpty(xmlData))
+                if (!string.IsNullOrEmpty(bodyStr))
                 {
-                    var moduleData = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.GetSelectModule>(xmlData);
+                    var moduleData = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.GetSelectModule>(bodyStr);
                     string query = @"select FuncID,FuncCode,FuncName,ParentID,TYPEID,ShowOrder,Quick_Entry,Common,Enabled,img,TypeCode from App_FuncUser a 
                         left join AppUser b on UserID=id where Moblie = @Moblie and Typeid = '2_12' ";
                     var tempData = Data.DbHelperSQL.Query(query, SqlParam("@Moblie", user.Moblie)).Tables[0];
@@ -70,11 +70,11 @@ namespace AppWebService
         {
             try
             {
-                String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
-                if (!string.IsNullOrEmpty(xmlData))
+                String bodyStr = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+                if (!string.IsNullOrEmpty(bodyStr))
                 {
-                    Comm.Utils.WriteLog(xmlData, "SavePower");
-                    var serverData = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Model.setCommonOrQuick>>(xmlData);
+                    Comm.Utils.WriteLog(bodyStr, "SavePower");
+                    var serverData = Newtonsoft.Json.JsonConvert.DeserializeObject<List<Model.setCommonOrQuick>>(bodyStr);
 
                     string query = @"update a set Common=0,Quick_Entry=0 from App_FuncUser a left join AppUser b on a.userid=b.id where b.Moblie='" + SqlText(user.Moblie) + "';";
                     int num = 0;

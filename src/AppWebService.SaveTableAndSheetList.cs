@@ -22,13 +22,13 @@ namespace AppWebService
         {
             string strret = "";
             DataTable dt;
-            var pareStr = new StreamReader(context.Request.InputStream).ReadToEnd();
-            if (!string.IsNullOrEmpty(pareStr))
+            var bodyStr = new StreamReader(context.Request.InputStream).ReadToEnd();
+            if (!string.IsNullOrEmpty(bodyStr))
             {
                 try
                 {
                     //转换成json对象
-                    Model.SaveTable SaveTableData = JsonConvert.DeserializeObject<Model.SaveTable>(pareStr);
+                    Model.SaveTable SaveTableData = JsonConvert.DeserializeObject<Model.SaveTable>(bodyStr);
                     IRDataAccess Irda = Common.GetDataAccess(server_ip);
                     SelectPopupType providerType = (SelectPopupType)Enum.Parse(typeof(SelectPopupType), SaveTableData.ModuleType);
                     SelectModules sm = SelectModules.GetSelectModulesInfo(providerType, user); 

@@ -39,17 +39,17 @@ namespace AppWebService
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"删除失败\"}");
                             break;
                         case "SaveBarCode"://保存扫描条码
-                            ArrayList list = new ArrayList();
-                            ArrayList list1 = new ArrayList();
-                            list.Add("UserID");
-                            list1.Add(user.UserID);
-                            list.Add("BarCode");
-                            list1.Add(model.BarCode);
-                            DataTable se = dac.LoadSP(user.HostName, "ScanBarCodeInfo", "sp_SaveBarCode", list, list1);
-                            if (se.Rows.Count > 0)
+                            ArrayList parNames = new ArrayList();
+                            ArrayList parValues = new ArrayList();
+                            parNames.Add("UserID");
+                            parValues.Add(user.UserID);
+                            parNames.Add("BarCode");
+                            parValues.Add(model.BarCode);
+                            DataTable saved = dac.LoadSP(user.HostName, "ScanBarCodeInfo", "sp_SaveBarCode", parNames, parValues);
+                            if (saved.Rows.Count > 0)
                             {
-                                DataRow sr = se.Rows[0];
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"条码保存成功\", \"GoodsGroupName\":\"" + sr["GoodsGroupName"].ToString() + "\", \"BarCode\":\"" + sr["BarCode"].ToString() + "\", \"Num\":\"" + sr["Num"].ToString() + "\", \"ColorName\":\"" + sr["ColorName"].ToString() + "\", \"SizeName\":\"" + sr["SizeName"].ToString() + "\", \"ID\":\"" + sr["ID"].ToString() + "\"}");
+                                DataRow savedRow = saved.Rows[0];
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"条码保存成功\", \"GoodsGroupName\":\"" + savedRow["GoodsGroupName"].ToString() + "\", \"BarCode\":\"" + savedRow["BarCode"].ToString() + "\", \"Num\":\"" + savedRow["Num"].ToString() + "\", \"ColorName\":\"" + savedRow["ColorName"].ToString() + "\", \"SizeName\":\"" + savedRow["SizeName"].ToString() + "\", \"ID\":\"" + savedRow["ID"].ToString() + "\"}");
                             }
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"条码保存失败\"}");
@@ -76,30 +76,30 @@ namespace AppWebService
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"提交失败\"}");
                             break;
                         case "GetSheetAndSto"://获取单据类型和库区类型
-                            DataSet sds1 = dac.DataSetLoad(user.HostName, new string[] { "SheetType", "StoInfo" }, new string[]{ string.Format(@"select distinct * from (select ID,Name,ismultSto from BD_SheetType a inner join FOR_RoleFunction b on '11'+convert(varchar(20), ID) = b.FuncID
+                            DataSet sheetAndSto = dac.DataSetLoad(user.HostName, new string[] { "SheetType", "StoInfo" }, new string[]{ string.Format(@"select distinct * from (select ID,Name,ismultSto from BD_SheetType a inner join FOR_RoleFunction b on '11'+convert(varchar(20), ID) = b.FuncID
                                     inner join FOR_UserRole c on c.RoleID=b.RoleID where appusing=1 and (c.UserID='{0}') union all select ID,Name,ismultSto from 
                                     BD_SheetType a inner join FOR_UserFunction b on '11'+convert(varchar(20), ID) = b.FuncID where appusing=1 and (b.UserID='{0}'))a", user.UserID),
                                 string.Format("select StoID,StoCode+'—'+StoName AS StoName from FOT_Storage where StoID in (select StoID from FOR_UserStorage where UserID='{1}') and StoID in (select StoID from FOR_LocationStorage where LocID ='{0}')", user.LocationID, user.UserID)});
-                            string ssd = "";
-                            string ssd1 = "";
-                            if (sds1.Tables[0].Rows.Count > 0)
+                            string sheetList = "";
+                            string stoList = "";
+                            if (sheetAndSto.Tables[0].Rows.Count > 0)
                             {
-                                foreach (DataRow dr1 in sds1.Tables[0].Rows)
+                                foreach (DataRow dr1 in sheetAndSto.Tables[0].Rows)
                                 {
-                                    ssd = ssd + (ssd.Length > 0 ? "," : "") + "{\"name\":\"" + dr1["Name"].ToString() + "\",\"value\":\"" + dr1["ID"].ToString() + "\",\"ismultSto\":\"" + dr1["ismultSto"].ToString()+ "\"}";
+                                    sheetList = sheetList + (sheetList.Length > 0 ? "," : "") + "{\"name\":\"" + dr1["Name"].ToString() + "\",\"value\":\"" + dr1["ID"].ToString() + "\",\"ismultSto\":\"" + dr1["ismultSto"].ToString()+ "\"}";
                                 }
                             }
-                            if (sds1.Tables[1].Rows.Count > 0)
+                            if (sheetAndSto.Tables[1].Rows.Count > 0)
                             {
-                                foreach (DataRow dr1 in sds1.Tables[1].Rows)
+                                foreach (DataRow dr1 in sheetAndSto.Tables[1].Rows)
                                 {
-                                    ssd1 = ssd1 + (ssd1.Length > 0 ? "," : "") + "{\"name\":\"" + dr1["StoName"].ToString() + "\",\"value\":\"" + dr1["StoID"].ToString() + "\",\"isselect\":0}";
+                                    stoList = stoList + (stoList.Length > 0 ? "," : "") + "{\"name\":\"" + dr1["StoName"].ToString() + "\",\"value\":\"" + dr1["StoID"].ToString() + "\",\"isselect\":0}";
                                 }
                             }
-                            ssd = "[" + ssd + "]";
-                            ssd1 = "[" + ssd1 + "]";
+                            sheetList = "[" + sheetList + "]";
+                            stoList = "[" + stoList + "]";
                             if (sql == "" || dac.ExecuteSQL(user.HostName, sql))
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"SheetList\":" + ssd + ",\"StoList\":" + ssd1 + "}");
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"SheetList\":" + sheetList + ",\"StoList\":" + stoList + "}");
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"信息获取失败\"}");
                             break;
@@ -113,26 +113,26 @@ namespace AppWebService
                             SELECT count(1) a FROM V_SearchBST_InventoryAdjustSheet WHERE SheetDate between '{0}' and '{1}' AND StoID IN (SELECT StoID FROM FOR_UserStorage WHERE UserID={4})", EscapeSql(dates[0]), EscapeSql(dates[1]),
                             model.PageIndex, model.PageSize, user.UserID);
                             DataSet ds = dac.DataSetLoad(user.HostName, "ScanContext", sql1);
-                            string sd = "";
-                            foreach (DataRow xsc in ds.Tables[0].Rows)
+                            string sheets = "";
+                            foreach (DataRow sheet in ds.Tables[0].Rows)
                             {
-                                string ss = xsc["StatusName"].ToString();
-                                string ss1 = xsc["StatusID"].ToString();
-                                if (ss == "活动")
+                                string statusName = sheet["StatusName"].ToString();
+                                string statusID = sheet["StatusID"].ToString();
+                                if (statusName == "活动")
                                 {
-                                    foreach(DataRow xsc1 in ds.Tables[1].Rows)
+                                    foreach(DataRow scanned in ds.Tables[1].Rows)
                                     {
-                                        if (xsc1["StatusID"].ToString() == "1" && xsc["SheetID"].ToString() == xsc1["SheetID"].ToString())
+                                        if (scanned["StatusID"].ToString() == "1" && sheet["SheetID"].ToString() == scanned["SheetID"].ToString())
                                         {
-                                            ss = "已提交";
-                                            ss1 = "8";
+                                            statusName = "已提交";
+                                            statusID = "8";
                                         }
                                     }
                                 }
-                                sd = sd + (sd.Length > 0 ? "," : "") + "{\"SheetID\":\"" + xsc["SheetID"].ToString() + "\",\"MakerName\":\"" + xsc["MakerName"].ToString() + "\",\"SheetCode\":\"" + xsc["SheetCode"].ToString() + "\",\"RT1\":\"" + xsc["RT1"].ToString() + "\",\"RT2\":\"" + xsc["RT2"].ToString() + "\",\"RangeType\":\"" + xsc["RangeType"].ToString() + "\",\"LockDate\":\"" + xsc["LockDate"].ToString() + "\",\"StoID\":\"" + xsc["StoID"].ToString() + "\",\"StoName\":\"" + xsc["StoName"].ToString() + "\",\"SheetDate\":\"" + xsc["SheetDate"].ToString() + "\",\"StatusName\":\"" + ss + "\",\"StatusID\":\"" + ss1 + "\",\"AppType\":\"" + (xsc["AppType"].ToString() == "" ? "0" : xsc["AppType"].ToString()) + "\"}";
+                                sheets = sheets + (sheets.Length > 0 ? "," : "") + "{\"SheetID\":\"" + sheet["SheetID"].ToString() + "\",\"MakerName\":\"" + sheet["MakerName"].ToString() + "\",\"SheetCode\":\"" + sheet["SheetCode"].ToString() + "\",\"RT1\":\"" + sheet["RT1"].ToString() + "\",\"RT2\":\"" + sheet["RT2"].ToString() + "\",\"RangeType\":\"" + sheet["RangeType"].ToString() + "\",\"LockDate\":\"" + sheet["LockDate"].ToString() + "\",\"StoID\":\"" + sheet["StoID"].ToString() + "\",\"StoName\":\"" + sheet["StoName"].ToString() + "\",\"SheetDate\":\"" + sheet["SheetDate"].ToString() + "\",\"StatusName\":\"" + statusName + "\",\"StatusID\":\"" + statusID + "\",\"AppType\":\"" + (sheet["AppType"].ToString() == "" ? "0" : sheet["AppType"].ToString()) + "\"}";
                             }
                             if (ds.Tables[0].Rows.Count > 0)
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Data\":[" + sd + "],\"total\":" + ds.Tables[2].Rows[0][0] + "}");
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Data\":[" + sheets + "],\"total\":" + ds.Tables[2].Rows[0][0] + "}");
                             else
                                 context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Data\":[],\"total\":0}");
                             break;
@@ -189,17 +189,17 @@ namespace AppWebService
                                 int Count = (int)dac.GetFieldValue(user.HostName, string.Format("select count(1) from (" + range + ")a"));
                                 range = "SELECT * FROM (Select ROW_NUMBER() OVER(ORDER BY ID) AS RowNum,* from (" + range + ")a) AS t WHERE RowNum BETWEEN(" + model.PageSize + " * (" + model.PageIndex + " - 1)) + 1 AND " + model.PageSize + " *" + model.PageIndex;
                                 DataSet ds2 = dac.DataSetLoad(user.HostName, "StoInfo", range);
-                                string ss = "";
+                                string rangeList = "";
                                 if (ds2.Tables[0].Rows.Count > 0)
                                 {
                                     foreach (DataRow dr1 in ds2.Tables[0].Rows)
                                     {
-                                        ss = ss + (ss.Length > 0 ? "," : "") + "{\"name\":\"" + dr1["Name"].ToString() + "\",\"value\":\"" + dr1["ID"].ToString() + "\",\"isselected\":0}";
+                                        rangeList = rangeList + (rangeList.Length > 0 ? "," : "") + "{\"name\":\"" + dr1["Name"].ToString() + "\",\"value\":\"" + dr1["ID"].ToString() + "\",\"isselected\":0}";
                                     }
                                 }
-                                ss = "[" + ss + "]";
+                                rangeList = "[" + rangeList + "]";
                                 if (sql == "" || dac.ExecuteSQL(user.HostName, sql))
-                                    context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Data\":" + ss + ",\"total\":" + Count + "}");
+                                    context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Data\":" + rangeList + ",\"total\":" + Count + "}");
                                 else
                                     context.Response.Write("{\"Status\":0, \"Msg\":\"信息获取失败\"}");
                             }
@@ -224,24 +224,24 @@ namespace AppWebService
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"查询盘点调整单失败\",\"SheetID\":0,\"existsed\":0}");
                             break;
                         case "SaveInventory":
-                            var sq = dac.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), "BST_InventoryAdjustSheet").ToString();
-                            string[] ids = sq.Split(',');
+                            var serial = dac.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), "BST_InventoryAdjustSheet").ToString();
+                            string[] ids = serial.Split(',');
                             string sheetId = ids[0], sheetCode = ids[1];
-                            DataTable dats = dac.DataSetLoad(user.HostName, "LockInfo", "select CONVERT(varchar(100), MAX(LockDate), 120) LockDate,MAX(SheetID) SheetID from FOT_LockSheet where StoID=" + SqlNumber(model.StoID)).Tables["LockInfo"];
-                            if (dats.Rows.Count > 0 && dats.Rows[0]["SheetID"] != DBNull.Value)
+                            DataTable lockInfo = dac.DataSetLoad(user.HostName, "LockInfo", "select CONVERT(varchar(100), MAX(LockDate), 120) LockDate,MAX(SheetID) SheetID from FOT_LockSheet where StoID=" + SqlNumber(model.StoID)).Tables["LockInfo"];
+                            if (lockInfo.Rows.Count > 0 && lockInfo.Rows[0]["SheetID"] != DBNull.Value)
                             {
                                 DateTime sheetDate = DateTime.Now;
                                 sql = string.Format(@"insert into BST_InventoryAdjustSheet(SheetID, SheetCode, SheetDate, MakerID, SheetLocID, DefaultStoID, StatusID, RangeType,LockSheetID,AppType)
-                                values({0},'{1}','{2}' ,{3},{4},{5},0 ,'{6},0',{7},1)", sheetId, sheetCode, sheetDate.ToString("yyyy-MM-dd"), user.UserID, user.LocationID, SqlNumber(model.StoID), SqlNumber(model.RangeID), dats.Rows[0]["SheetID"].ToString());
-                                string deatils = "";
+                                values({0},'{1}','{2}' ,{3},{4},{5},0 ,'{6},0',{7},1)", sheetId, sheetCode, sheetDate.ToString("yyyy-MM-dd"), user.UserID, user.LocationID, SqlNumber(model.StoID), SqlNumber(model.RangeID), lockInfo.Rows[0]["SheetID"].ToString());
+                                string details = "";
                                 foreach (RangeInfo rang in model.RangeData)
                                 {
-                                    deatils = deatils + (deatils == "" ? ";insert into BST_InventoryAdjustRange1(SheetID,TypeID)values" : ",") + "(" + sheetId + "," + SqlNumber(rang.TypeID) + ")";
+                                    details = details + (details == "" ? ";insert into BST_InventoryAdjustRange1(SheetID,TypeID)values" : ",") + "(" + sheetId + "," + SqlNumber(rang.TypeID) + ")";
                                 }
-                                deatils += string.Format(";exec BST_InventoryAdjustDetailAuto '{0}','{1}','{2}'", sheetId, SqlNumber(model.StoID) ,user.UserID);
+                                details += string.Format(";exec BST_InventoryAdjustDetailAuto '{0}','{1}','{2}'", sheetId, SqlNumber(model.StoID) ,user.UserID);
 
-                                if (dac.ExecuteSQL(user.HostName, sql + deatils))
-                                    context.Response.Write("{\"Status\":1, \"Msg\":\"新增盘点调整单成功\",\"SheetID\":\"" + sheetId + "\",\"SheetCode\":\"" + sheetCode + "\",\"SheetDate\":\"" + sheetDate.ToString("yyyy-MM-dd") + "\",\"LockInfo\":\"" + dats.Rows[0]["LockDate"].ToString() + "\"}");
+                                if (dac.ExecuteSQL(user.HostName, sql + details))
+                                    context.Response.Write("{\"Status\":1, \"Msg\":\"新增盘点调整单成功\",\"SheetID\":\"" + sheetId + "\",\"SheetCode\":\"" + sheetCode + "\",\"SheetDate\":\"" + sheetDate.ToString("yyyy-MM-dd") + "\",\"LockInfo\":\"" + lockInfo.Rows[0]["LockDate"].ToString() + "\"}");
                                 else
                                     context.Response.Write("{\"Status\":0, \"Msg\":\"新增盘点调整单失败\"}");
                             }
@@ -249,7 +249,7 @@ namespace AppWebService
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"请先盘点抄库\"}");
                             break;
                         case "getInventoryDetail":
-                            string[] ss2 = new string[] {
+                            string[] detailSqls = new string[] {
                                 string.Format(@"IF NOT EXISTS(select 1 from ScanContext a left join View_GoodsCode b on A.GCodeID=b.GCodeID where TZSheetID={0}) 
                                     BEGIN 
                                         INSERT INTO ScanContext(TZSheetID, GCodeID, Quantity, DiffQuantity, makerID) 
@@ -263,21 +263,21 @@ namespace AppWebService
                                 string.Format("select SUM(Quantity) TotalNum,Count(1) Count from ScanContext where TZSheetID={0} and MakerID={1}", SqlNumber(model.RangeID), user.UserID)
                             };
                             string[] tables = new string[] { "InventoryDetail", "InventoryNum" };
-                            DataSet inventoryData = dac.DataSetLoad(user.HostName, tables, ss2);
+                            DataSet inventoryData = dac.DataSetLoad(user.HostName, tables, detailSqls);
                             if (inventoryData.Tables["InventoryDetail"].Rows.Count > 0)
                             {
-                                string ss7 = "";
+                                string detailJson = "";
                                 foreach (DataRow r in inventoryData.Tables["InventoryDetail"].Rows)
                                 {
-                                    ss7 = ss7 + (ss7 == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\"}"; 
+                                    detailJson = detailJson + (detailJson == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\"}"; 
                                 }
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"Count\":" + inventoryData.Tables["InventoryNum"].Rows[0]["Count"] + ",\"TotalNum\":" + inventoryData.Tables["InventoryNum"].Rows[0]["TotalNum"] + ",\"Data\":[" + ss7 + "]}");
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"Count\":" + inventoryData.Tables["InventoryNum"].Rows[0]["Count"] + ",\"TotalNum\":" + inventoryData.Tables["InventoryNum"].Rows[0]["TotalNum"] + ",\"Data\":[" + detailJson + "]}");
                             }
                             else
                                 context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"Count\":0,\"Data\":[]}");
                             break;
                         case "getInventoryData": 
-                            string[] ss9 = new string[] {
+                            string[] dataSqls = new string[] {
                                 model.SheetType == "1"? string.Format("exec GetInventoryAdjustData  {0},{1}", SqlNumber(model.RangeID), user.UserID):
                                 string.Format(@"select 0 CKNUM,0 LPNUM,0 SPNUM,0 GRNUM,0 PYNUM,0 PKNUM,0 FWWNUM,SUM(DiffQuantity) PYKNUM from BST_InventoryAdjustDetail where SheetID={0}", SqlNumber(model.RangeID)),
                                 model.SheetType == "1"? string.Format(@"declare @countNum int SELECT @countNum=COUNT(1) FROM ScanContext A LEFT JOIN View_GoodsCode B ON A.GCodeID = B.GCodeID 
@@ -306,17 +306,17 @@ namespace AppWebService
                                 SELECT FOT_Function.FuncID from FOR_UserFunction INNER JOIN FOT_Function ON FOR_UserFunction.FuncID = FOT_Function.FuncID Where FuncGrade<>1 and 
                                 FOR_UserFunction.UserID = {0} and FOT_Function.FuncID={1})a", user.UserID,"20020022")
                             };
-                            Utils.WriteLog(ss9[1], "ScanSaveSearch");
+                            Utils.WriteLog(dataSqls[1], "ScanSaveSearch");
                             string[] tables1 = new string[] { "InventoryNum" ,"InventoryDetail", "Num", "ExistsStatus", "UserFunction" };
-                            DataSet inventoryData1 = dac.DataSetLoad(user.HostName, tables1, ss9);
+                            DataSet inventoryData1 = dac.DataSetLoad(user.HostName, tables1, dataSqls);
                             if (inventoryData1.Tables["InventoryNum"].Rows.Count > 0)
                             {
-                                string r1 = "";
+                                string detailJson = "";
                                 foreach (DataRow r in inventoryData1.Tables["InventoryDetail"].Rows)
                                 {
-                                    r1 = r1 + (r1 == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\",\"LockQuantity\":" + r["LockQuantity"].ToString() + ",\"IsChange\":0,\"BeforeChange\":" + r["NewQuantity"].ToString()+"}"; 
+                                    detailJson = detailJson + (detailJson == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\",\"LockQuantity\":" + r["LockQuantity"].ToString() + ",\"IsChange\":0,\"BeforeChange\":" + r["NewQuantity"].ToString()+"}"; 
                                 }
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"CKNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["CKNUM"] + ",\"LPNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["LPNUM"] + ",\"SPNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["SPNUM"] + ",\"GRNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["GRNUM"] + ",\"PYNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["PYNUM"] + ",\"PKNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["PKNUM"] + ",\"FWWNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["FWWNUM"] + ",\"PYKNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["PYKNUM"] + ",\"Data\":[" +r1+ "],\"Count\":" + inventoryData1.Tables["Num"].Rows[0][0] + ",\"ExistsStatus\":\""+ (inventoryData1.Tables["ExistsStatus"].Rows.Count > 0).ToString() + "\",\"UserFunction\":\""+(inventoryData1.Tables["UserFunction"].Rows.Count>0 ? "1":"0")+"\"}");
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"CKNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["CKNUM"] + ",\"LPNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["LPNUM"] + ",\"SPNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["SPNUM"] + ",\"GRNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["GRNUM"] + ",\"PYNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["PYNUM"] + ",\"PKNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["PKNUM"] + ",\"FWWNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["FWWNUM"] + ",\"PYKNUM\":" + inventoryData1.Tables["InventoryNum"].Rows[0]["PYKNUM"] + ",\"Data\":[" +detailJson+ "],\"Count\":" + inventoryData1.Tables["Num"].Rows[0][0] + ",\"ExistsStatus\":\""+ (inventoryData1.Tables["ExistsStatus"].Rows.Count > 0).ToString() + "\",\"UserFunction\":\""+(inventoryData1.Tables["UserFunction"].Rows.Count>0 ? "1":"0")+"\"}");
                             }
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"查询盘点调整单明细\",\"CKNUM\":0,\"LPNUM\":0,\"SPNUM\":0,\"GRNUM\":0,\"PYNUM\":0,\"PKNUM\":0,\"FWWNUM\":0,\"PYKNUM\":0,\"Data\":[],\"Count\":0}");
@@ -342,12 +342,12 @@ namespace AppWebService
                             DataSet inventoryData2 = dac.DataSetLoad(user.HostName, "InventoryDetail", getInventoryDetail);
                             if (inventoryData2.Tables["InventoryDetail"].Rows.Count > 0)
                             {
-                                string r2 = "";
+                                string detailJson = "";
                                 foreach (DataRow r in inventoryData2.Tables["InventoryDetail"].Rows)
                                 {
-                                    r2 =r2+(r2 == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\",\"LockQuantity\":" + r["LockQuantity"].ToString() + ",\"IsChange\":0,\"BeforeChange\":" + r["NewQuantity"].ToString() +"}";
+                                    detailJson =detailJson+(detailJson == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\",\"LockQuantity\":" + r["LockQuantity"].ToString() + ",\"IsChange\":0,\"BeforeChange\":" + r["NewQuantity"].ToString() +"}";
                                 }
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"Data\":[" + r2 + "]}");
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"查询盘点调整单明细\",\"Data\":[" + detailJson + "]}");
                             }
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"查询盘点调整单明细\",\"Data\":[]}");
@@ -385,12 +385,12 @@ namespace AppWebService
                             DataTable inventoryData4 = dac.DataSetLoad(user.HostName, "InventoryDetail", insertGoodsCode).Tables["InventoryDetail"];
                             if (inventoryData4.Rows.Count > 0)
                             {
-                                string ss6 = "";
+                                string detailJson = "";
                                 foreach (DataRow r in inventoryData4.Rows)
                                 {
-                                    ss6 = ss6 + (ss6 == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\"}"; 
+                                    detailJson = detailJson + (detailJson == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"BarCode\":\"" + r["BarCode"].ToString() + "\",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\"}"; 
                                 }
-                                context.Response.Write("{\"Status\":1, \"Msg\":\"新增条码信息成功！\",\"Data\":[" + ss6 + "]}");
+                                context.Response.Write("{\"Status\":1, \"Msg\":\"新增条码信息成功！\",\"Data\":[" + detailJson + "]}");
                             }
                             else
                                 context.Response.Write("{\"Status\":0, \"Msg\":\"新增条码信息失败！\"}");
@@ -440,15 +440,15 @@ namespace AppWebService
                         case "getInventoryData2":
                             string invents = "exec GetInventoryAdjustDetail '" + EscapeSql(model.RangeID) + "','" + EscapeSql(model.SheetType) + "','" + model.PageIndex + "','" + model.PageSize + "'";
                             DataSet inventoryData3 = dac.DataSetLoad(user.HostName, "Invent", invents);
-                            string ss8 = "";
+                            string adjustJson = "";
                             if (inventoryData3.Tables[0].Rows.Count > 0)
                             {
                                 foreach (DataRow r in inventoryData3.Tables[1].Rows)
                                 {
-                                    ss8 = ss8 + (ss8 == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"LockQuantity\":" + r["LockQuantity"].ToString() + ",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\"}"; 
+                                    adjustJson = adjustJson + (adjustJson == "" ? "" : ",") + "{\"SheetID\":" + r["SheetID"].ToString() + ",\"GCodeID\":" + r["GCodeID"].ToString() + ",\"LockQuantity\":" + r["LockQuantity"].ToString() + ",\"NewQuantity\":" + r["NewQuantity"].ToString() + ",\"DiffQuantity\":" + r["DiffQuantity"].ToString() + ",\"GoodsGroupID\":" + r["GoodsGroupID"].ToString() + ",\"GoodsGroupName\":\"" + r["GoodsGroupName"].ToString() + "\",\"ColorID\":" + r["ColorID"].ToString() + ",\"Color\":\"" + r["Color"].ToString() + "\",\"SizeID\":" + r["GSizeID"].ToString() + ",\"SizeName\":\"" + r["GSName"].ToString() + "\"}"; 
                                 }
                             }
-                            context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Count\":" + inventoryData3.Tables[0].Rows[0][0] + ",\"Data\":[" + ss8 + "]}");
+                            context.Response.Write("{\"Status\":1, \"Msg\":\"信息获取成功\",\"Count\":" + inventoryData3.Tables[0].Rows[0][0] + ",\"Data\":[" + adjustJson + "]}");
                             break;
                         case "ClearSheet":
                             string submitInventory1 = string.Format(@"UPDATE BST_InventoryAdjustSheet SET StatusID=2,AccDate=GETDATE(),AuditorID={1} WHERE SheetID={0}; 

@@ -10,13 +10,13 @@ namespace AppWebService
         /// <param name="context"></param>
         public void GetSelectModulesExData(System.Web.HttpContext context)
         {
-            String xmlData = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
-            if (!string.IsNullOrEmpty(xmlData))
+            String bodyStr = new System.IO.StreamReader(context.Request.InputStream).ReadToEnd();
+            if (!string.IsNullOrEmpty(bodyStr))
             {
-                Comm.Utils.WriteLog(xmlData, "GetSelectModulesExData");
+                Comm.Utils.WriteLog(bodyStr, "GetSelectModulesExData");
                 try
                 {
-                    var moduleData = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.GetSelectModule>(xmlData);
+                    var moduleData = Newtonsoft.Json.JsonConvert.DeserializeObject<Model.GetSelectModule>(bodyStr);
                     moduleData = Comm.Common.GetModule(moduleData);
                     if (moduleData.pageIndex == 0)
                         moduleData.pageIndex = 1;
@@ -45,11 +45,11 @@ namespace AppWebService
                         context.Response.Write("{\"Status\":0, \"Msg\":\"缺少参数！\"}");
                         return;
                     }
-                    var excData = dataAccess.DataSetLoad(user.HostName, moduleData.ModuleType ?? "", sql).Tables[moduleData.ModuleType];
-                    string excData2 = "";
-                    if (excData.Rows.Count > 0)
-                        excData2 = Comm.Common.DataTableToJson(excData);
-                    context.Response.Write(("{\"Status\":1, \"Msg\":\"查询内容获取成功\", \"Data\":[") + excData2 + "]}");
+                    var table = dataAccess.DataSetLoad(user.HostName, moduleData.ModuleType ?? "", sql).Tables[moduleData.ModuleType];
+                    string json = "";
+                    if (table.Rows.Count > 0)
+                        json = Comm.Common.DataTableToJson(table);
+                    context.Response.Write(("{\"Status\":1, \"Msg\":\"查询内容获取成功\", \"Data\":[") + json + "]}");
                 }
                 catch (Exception e)
                 {

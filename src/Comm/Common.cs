@@ -18,19 +18,19 @@ namespace AppWebService.Comm
         public static IDictionary<string, Model.userInfo> dic = new System.Collections.Concurrent.ConcurrentDictionary<string, Model.userInfo>();
         public static IRDataAccess GetDataAccess(string ServerIP)
         {
-            IRDataAccess iT = null;
+            IRDataAccess dataAccess = null;
             try
             {
                 IRemotingFactory factory = GetRemotingFactory(ServerIP);
                 ClientSys.User.RemotingFactory = factory;
-                iT = factory.CreatePDataAccess();
+                dataAccess = factory.CreatePDataAccess();
             }
             catch (Exception ex)
             {
                 Utils.WriteLog(ex.Message, "Common.GetDataAccess");
                 return null;
             }
-            return iT;
+            return dataAccess;
         }
 
         /// <summary>
@@ -282,14 +282,14 @@ namespace AppWebService.Comm
             DataSet dataSet = new DataSet();
             try
             {
-                string[] array = Directory.GetFiles(filepath);
-                for (int i = 0; i < array.Length; i++)
+                string[] files = Directory.GetFiles(filepath);
+                for (int i = 0; i < files.Length; i++)
                 {
-                    string b = array[i];
-                    string text = Path.GetExtension(b).ToLower();
-                    if (text == ".xml")
+                    string file = files[i];
+                    string extension = Path.GetExtension(file).ToLower();
+                    if (extension == ".xml")
                     {
-                        using (FileStream fileStream = new FileStream(b, FileMode.Open))
+                        using (FileStream fileStream = new FileStream(file, FileMode.Open))
                         {
                             using (StreamReader streamReader = new StreamReader(fileStream))
                             {
@@ -389,23 +389,23 @@ namespace AppWebService.Comm
 
         public static void SetData(string name, string typeid, Model.ResAppModel data, DataRow[] rows, Type type)
         {
-            var modle2 = new List<Model.Resdata>();
+            var items = new List<Model.Resdata>();
             foreach (var dr in rows)
             {
-                var moles = Activator.CreateInstance(type);
+                var item = Activator.CreateInstance(type);
                 for (int i = 0; i < dr.Table.Columns.Count; i++)
                 {
-                    System.Reflection.PropertyInfo pi = moles.GetType().GetProperty(dr.Table.Columns[i].ColumnName);
+                    System.Reflection.PropertyInfo pi = item.GetType().GetProperty(dr.Table.Columns[i].ColumnName);
                     if (pi == null || dr[i] == DBNull.Value)
                     {
 
                         continue;
                     }
-                    pi.SetValue(moles, dr[i].ToString(), null);
+                    pi.SetValue(item, dr[i].ToString(), null);
                 }
-                modle2.Add((Model.Resdata)moles);
+                items.Add((Model.Resdata)item);
             }
-            data.Data = modle2.ToArray();
+            data.Data = items.ToArray();
             data.Name = name;
             data.TypeID = typeid;
         }
@@ -414,36 +414,36 @@ namespace AppWebService.Comm
         {
             try
             {
-                string docss = "[";
-                DataRow[] re = dt.Select("TypeCode<>''");
-                foreach (DataRow o in re)
+                string funcJson = "[";
+                DataRow[] rows = dt.Select("TypeCode<>''");
+                foreach (DataRow o in rows)
                 {
                     if (o["FuncName"].ToString() == "开单" || o["FuncName"].ToString() == "报表") { continue; }
-                    DataRow[] reTmp1 = FuncDt.Select("(FuncGrade = 2 and FuncID = '" + o["TypeCode"].ToString() + "') or(FuncGrade = 3 and ParentID = '100025' and FuncID = '" + o["TypeCode"].ToString() + "')");
-                    for (int ij = 0; ij < reTmp1.Length; ij++)
+                    DataRow[] funcs = FuncDt.Select("(FuncGrade = 2 and FuncID = '" + o["TypeCode"].ToString() + "') or(FuncGrade = 3 and ParentID = '100025' and FuncID = '" + o["TypeCode"].ToString() + "')");
+                    for (int ij = 0; ij < funcs.Length; ij++)
                     {
-                        docss = docss + "{\"FuncID\":\"" + reTmp1[ij]["FuncID"].ToString() + "\",";
-                        docss = docss + "\"FuncName\":" + JsonConvert.ToString(reTmp1[ij]["FuncName"].ToString()) + ",\"Children\":[";
-                        DataRow[] reTmp = FuncDt.Select("ParentId=" + reTmp1[ij]["FuncID"].ToString());
+                        funcJson = funcJson + "{\"FuncID\":\"" + funcs[ij]["FuncID"].ToString() + "\",";
+                        funcJson = funcJson + "\"FuncName\":" + JsonConvert.ToString(funcs[ij]["FuncName"].ToString()) + ",\"Children\":[";
+                        DataRow[] children = FuncDt.Select("ParentId=" + funcs[ij]["FuncID"].ToString());
                         string tmpJson = "";
-                        for (int ik = 0; ik < reTmp.Length; ik++)
+                        for (int ik = 0; ik < children.Length; ik++)
                         {
-                            string FuncID = reTmp[ik]["FuncID"].ToString();
+                            string FuncID = children[ik]["FuncID"].ToString();
                             tmpJson = tmpJson + "{\"FuncID\":\"" + FuncID + "\",";
-                            tmpJson = tmpJson + "\"FuncName\":" + JsonConvert.ToString(reTmp[ik]["FuncName"].ToString()) + "},";
+                            tmpJson = tmpJson + "\"FuncName\":" + JsonConvert.ToString(children[ik]["FuncName"].ToString()) + "},";
                         }
                         if (tmpJson == "")
                         {
-                            docss = docss + "]},";
+                            funcJson = funcJson + "]},";
                         }
                         else
                         {
-                            docss = docss + tmpJson.Substring(0, tmpJson.Length - 1) + "]},";
+                            funcJson = funcJson + tmpJson.Substring(0, tmpJson.Length - 1) + "]},";
                         }
                     }
                 }
-                docss = docss.TrimEnd(',') + "]";
-                return docss;
+                funcJson = funcJson.TrimEnd(',') + "]";
+                return funcJson;
             }
             catch (Exception ex) { Utils.WriteLog(ex.Message, "Common.GetFuncJson"); return ""; }
         }
@@ -456,8 +456,8 @@ namespace AppWebService.Comm
             foreach (DataRow o in dt.Select("ParentID=0"))
             {
                 var MD = new Model.TopFuncList();
-                var moles = MD.GetType().GetProperties();
-                foreach (var pro in moles)
+                var props = MD.GetType().GetProperties();
+                foreach (var pro in props)
                 {
                     String name = pro.Name; //获取属性名称
                     if (dt.Columns.Contains(name))
@@ -477,8 +477,8 @@ namespace AppWebService.Comm
             {
                 //上级  Model.Resdata[]
                 var MD = new Model.FuncDetail();
-                var moles = MD.GetType().GetProperties();
-                foreach (var pro in moles)
+                var props = MD.GetType().GetProperties();
+                foreach (var pro in props)
                 {
                     String name = pro.Name; //获取属性名称
                     if (dt.Columns.Contains(name))
@@ -495,14 +495,14 @@ namespace AppWebService.Comm
                 foreach (var o2 in dt.Select("ParentID =" + o["FuncID"]))
                 {
                     var data = new Model.FuncInfo();
-                    var moles1 = data.GetType().GetProperties();//下级  Model.Resdata[] resdatas
+                    var props1 = data.GetType().GetProperties();//下级  Model.Resdata[] resdatas
                     if (o2["ParentID"].ToString() == "7")
                     {
                         foreach (var o3 in dt.Select("ParentID =" + o2["FuncID"]))
                         {
                             var data1 = new Model.FuncInfo();
-                            var moles2 = data.GetType().GetProperties();
-                            foreach (var pro in moles2)
+                            var props2 = data.GetType().GetProperties();
+                            foreach (var pro in props2)
                             {
                                 String name = pro.Name; //获取属性名称
                                 if (dt.Columns.Contains(name))
@@ -519,7 +519,7 @@ namespace AppWebService.Comm
                     }
                     else
                     {
-                        foreach (var pro in moles1)
+                        foreach (var pro in props1)
                         {
                             String name = pro.Name; //获取属性名称
                             if (dt.Columns.Contains(name))
@@ -546,24 +546,24 @@ namespace AppWebService.Comm
         public static string getsheet(DataTable dt, string stype, DataTable dt1, bool issys)
         {
             var ret = new Model.ResSheetList();
-            DataRow[] red;
+            DataRow[] rows;
             if (stype == "sheet")
-                red = dt.Select("FuncID in (1,2,3,4,5,6)");
+                rows = dt.Select("FuncID in (1,2,3,4,5,6)");
             else
-                red = dt.Select(" ParentID=7");
-            List<string> fdc = new List<string>();
+                rows = dt.Select(" ParentID=7");
+            List<string> funcIDs = new List<string>();
             if (!issys)
             {
                 foreach (DataRow drow in dt1.Rows)
-                    if (!fdc.Contains(drow["FuncID"].ToString()))
-                        fdc.Add(drow["FuncID"].ToString());
+                    if (!funcIDs.Contains(drow["FuncID"].ToString()))
+                        funcIDs.Add(drow["FuncID"].ToString());
             }
             var module = new List<Model.ResSheet>();
-            foreach (var o in red)
+            foreach (var o in rows)
             {
                 var md = new Model.ResSheet();
-                var moles = md.GetType().GetProperties();
-                foreach (var pro in moles)
+                var props = md.GetType().GetProperties();
+                foreach (var pro in props)
                 {
                     String name = pro.Name; //获取属性名称
                     if (dt.Columns.Contains(name))
@@ -578,8 +578,8 @@ namespace AppWebService.Comm
                 foreach (var o1 in dt.Select("ParentID =" + o["FuncID"]))
                 {
                     var md1 = new Model.SRData();
-                    var moles1 = md1.GetType().GetProperties();
-                    foreach (var pro in moles1)
+                    var props1 = md1.GetType().GetProperties();
+                    foreach (var pro in props1)
                     {
                         String name = pro.Name; //获取属性名称
                         if (dt.Columns.Contains(name))
@@ -590,7 +590,7 @@ namespace AppWebService.Comm
                                 pro.SetValue(md1, value, null);
 
                             if (!issys)
-                                if (name == "TypeCode" && !fdc.Contains(value.ToString()))
+                                if (name == "TypeCode" && !funcIDs.Contains(value.ToString()))
                                     pro.SetValue(md1, "", null);
 
                         }

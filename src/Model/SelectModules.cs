@@ -121,19 +121,19 @@ namespace AppWebService.Model
         /// <param name="TableName">查询表名</param>
         /// <param name="Sql">全部Sql语句</param>
         /// <param name="WhereSql">查询项</param>
-        /// <param name="showFileds">显示列表</param>
-        /// <param name="retFileds">返回列表</param>
+        /// <param name="showFields">显示列表</param>
+        /// <param name="retFields">返回列表</param>
         /// <param name="changedSql">更新Sql语句</param>
         /// <param name="changedWhereSql">更新查询项</param>
         /// <param name="changedRetFields">更新返回项</param>
-        public SelectModules(string Caption, string TableName, string Sql, string WhereSql, string[] showFileds, string[] retFileds, string changedSql, string changedWhereSql, string[] changedRetFields)
+        public SelectModules(string Caption, string TableName, string Sql, string WhereSql, string[] showFields, string[] retFields, string changedSql, string changedWhereSql, string[] changedRetFields)
         {
             this.Caption = Caption;
             this.TableName = TableName;
             this.Sql = Sql;
             this.WhereSql = WhereSql;
-            this.ShowFields = showFileds;
-            this.RetFields = retFileds;
+            this.ShowFields = showFields;
+            this.RetFields = retFields;
             this.ChangedSql = changedSql;
             this.ChangedWhereSql = changedWhereSql;
             this.ChangeRetFields = changedRetFields;
@@ -155,11 +155,11 @@ namespace AppWebService.Model
         /// <param name="field">该字段的所有信息</param>
         /// <param name="pos">第pos个信息（‘:’为分割符）</param>
         /// <returns></returns>
-        public string SpiltField(string field, int pos)
+        public string SplitField(string field, int pos)
         {
-            string[] Strs = field.Split(':');
-            if (Strs.Length > pos)
-                return Strs[pos];
+            string[] parts = field.Split(':');
+            if (parts.Length > pos)
+                return parts[pos];
             else
                 return "";
         }
