@@ -182,7 +182,7 @@ namespace AppWebService
                         RemotingUtility.IRDataAccess dataAccess = Comm.Common.GetDataAccess(server_ip);
                         if (res == 1)
                         {
-                            dataAccess.ExecuteSQL(this.user.HostName, "update FOT_User set Password='" + SqlText(model.password) + "' where UserID='" + (SqlText(user.userData.UserID) + "'"));
+                            dataAccess.ExecuteSQL(this.user.HostName, "update FOT_User set Password='" + SqlText(model.password) + "' where UserID='" + SqlText(user.userData.UserID) + "'");
                             Comm.Common.dic.Remove(token);
                             context.Response.Write("{\"Status\":1, \"Msg\":\",密码修改成功,请重新登录\"}");
                         }

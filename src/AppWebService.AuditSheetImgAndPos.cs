@@ -404,7 +404,7 @@ namespace AppWebService
             StringBuilder sql = new StringBuilder();
             if (dr.Length == 0)
             {
-                string[] nextNo = (da.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), "BRT_CashAccSheet")).ToString().Split(',');
+                string[] nextNo = da.GetSerialNumber(user.HostName, Convert.ToInt32(user.LocationID), "BRT_CashAccSheet").ToString().Split(',');
                 sql.Append("insert into BRT_CashAccSheet(ShowOrder,SheetID,SheetCode,SheetDate,MakerID,TeamID,BeginAmount,OKAmount,AccAmount,DiffAmount,Remark,IsAcc,IsSaveAmount)" +
                     "values('" + GetMaxID(ds.Tables["BRT_CashAccSheet"]) + "','" + nextNo[0] + "','" + nextNo[1] + "','" + SqlText(list.BeginDate) + "','" + user.UserID + "','" + SqlText(list.TeamID) + "','0','0','0','0','',0,'false');");
                 for (int i = 0; i < ds.Tables["PosPayment"].Rows.Count; i++)

@@ -44,7 +44,7 @@ namespace AppWebService
                 dynamic verifyPrepareResultObj = Comm.Common.ParseJson<dynamic>(verifyPrepareResult);
                 // The prepare response carries error_code as a string here, while the
                 // per-certificate status response is compared against the number 0.
-                if ((verifyPrepareResultObj.data).error_code != "0")
+                if (verifyPrepareResultObj.data.error_code != "0")
                 {
                     context.Response.Write("{\"Status\":-1,\"Msg\":\"验券准备失败!\",\"CouponStatusResult\":\"\"}");
                     return;
@@ -87,13 +87,13 @@ namespace AppWebService
 
                     // Each key is added on the first certificate and accumulated after, e.g. list
                     // amounts 1000 and 2500 give 3500.
-                    if (dicSum.ContainsKey("list_market_amount")) dicSum["list_market_amount"] = (dicSum.ContainsKey("list_market_amount") ? dicSum["list_market_amount"] : 0) + list_market_amount;
+                    if (dicSum.ContainsKey("list_market_amount")) dicSum["list_market_amount"] += list_market_amount;
                     else dicSum.Add("list_market_amount", list_market_amount);
 
-                    if (dicSum.ContainsKey("merchant_ticket_amount")) dicSum["merchant_ticket_amount"] = (dicSum.ContainsKey("merchant_ticket_amount") ? dicSum["merchant_ticket_amount"] : 0) + merchant_ticket_amount;
+                    if (dicSum.ContainsKey("merchant_ticket_amount")) dicSum["merchant_ticket_amount"] += merchant_ticket_amount;
                     else dicSum.Add("merchant_ticket_amount", merchant_ticket_amount);
 
-                    if (dicSum.ContainsKey("original_amount")) dicSum["original_amount"] = (dicSum.ContainsKey("original_amount") ? dicSum["original_amount"] : 0) + original_amount;
+                    if (dicSum.ContainsKey("original_amount")) dicSum["original_amount"] += original_amount;
                     else dicSum.Add("original_amount", original_amount);
 
                     CouponsNum++;

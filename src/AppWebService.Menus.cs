@@ -56,7 +56,7 @@ namespace AppWebService
                 var tempData = Data.DbHelperSQL.Query(query, SqlParam("@Moblie", user.Moblie)).Tables[0];
 
                 string MoreFunc = Comm.Common.GetMoreFunc(tempData);
-                context.Response.Write(("{\"Status\":1, \"Msg\":\"首页更多信息获取成功\",\"MoreFunc\":") + MoreFunc + "}");
+                context.Response.Write("{\"Status\":1, \"Msg\":\"首页更多信息获取成功\",\"MoreFunc\":" + MoreFunc + "}");
             }
             catch (Exception e)
             {

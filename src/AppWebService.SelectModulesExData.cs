@@ -49,7 +49,7 @@ namespace AppWebService
                     string json = "";
                     if (table.Rows.Count > 0)
                         json = Comm.Common.DataTableToJson(table);
-                    context.Response.Write(("{\"Status\":1, \"Msg\":\"查询内容获取成功\", \"Data\":[") + json + "]}");
+                    context.Response.Write("{\"Status\":1, \"Msg\":\"查询内容获取成功\", \"Data\":[" + json + "]}");
                 }
                 catch (Exception e)
                 {

@@ -18,7 +18,7 @@ namespace AppWebService.Comm
         public static IDictionary<string, Model.userInfo> dic = new System.Collections.Concurrent.ConcurrentDictionary<string, Model.userInfo>();
         public static IRDataAccess GetDataAccess(string ServerIP)
         {
-            IRDataAccess dataAccess = null;
+            IRDataAccess dataAccess;
             try
             {
                 IRemotingFactory factory = GetRemotingFactory(ServerIP);
