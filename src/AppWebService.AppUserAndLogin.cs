@@ -16,7 +16,7 @@ namespace AppWebService
         /// 条形码生成
         /// </summary>
         /// <param name="context"></param>
-        public void txm(HttpContext context)
+        public void tiaoxingma(HttpContext context)
         {
             var data = context.Request.QueryString["data"];
             var bytes = QRCodeGenerator.GenerateCode128Bytes(data, 300, 90);

@@ -18,7 +18,7 @@ namespace AppWebService
             try
             {
                 DouyinService service = new DouyinService();
-                string token = service.GetTokenAsync();
+                string token = service.GetToken();
                 if (token == null)
                 {
                     context.Response.Write("{\"Status\":-1,\"Msg\":\"获取失败！\",\"VerifyResult\":\"\"}");
@@ -70,7 +70,7 @@ namespace AppWebService
             try
             {
                 DouyinService service = new DouyinService();
-                string token = service.GetTokenAsync();
+                string token = service.GetToken();
                 if (token == null)
                 {
                     context.Response.Write("{\"Status\":\"-1\",\"Msg\":\"抖音券撤销核销失败，token获取失败\"}");
@@ -172,7 +172,7 @@ namespace AppWebService
             return JsonConvert.ToString(Convert.ToString(value));
         }
 
-        public void ewm(HttpContext context)
+        public void erweima(HttpContext context)
         {
             string str = context.Request.QueryString["data"];
             byte[] bytes = QRCodeGenerator.GenerateQRBytes(str, 150, 150);

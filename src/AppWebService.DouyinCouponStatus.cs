@@ -26,7 +26,7 @@ namespace AppWebService
                 DouyinParam douyinParam = JsonConvert.DeserializeObject<DouyinParam>(streamString);
                 DouyinService douyinService = new DouyinService();
                 //1、先获取access_token
-                string access_token = douyinService.GetTokenAsync();
+                string access_token = douyinService.GetToken();
                 if (access_token == null)
                 {
                     context.Response.Write("{\"Status\":-1,\"Msg\":\"获取Token失败！\",\"CouponStatusResult\":\"\"}");

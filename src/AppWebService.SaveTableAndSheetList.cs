@@ -295,7 +295,7 @@ namespace AppWebService
                                 DataTable bPJXC = Irda.DataSetLoad(user.HostName, "BP_JXC_New", bpjxcSql).Tables["BP_JXC_New"];
                                 checkedGroup = checkedGroup + "," + dsDetail.Rows[i]["GoodsGroupID"].ToString() + ",";
                                 DataRow[] checkedRows = dsDetail.Select("GoodsGroupID="+ groupID);
-                                DataTable checkedTB = Common.RToT(checkedRows);
+                                DataTable checkedTB = Common.RowsToTable(checkedRows);
                                 resultDetail += "{\"GoodsGroupID\":\"" + groupID + "\",\"GoodsGroupName\":\"" + dsDetail.Rows[i]["GoodsGroupName"] + "\",\"SizeGroupID\":\""+dsDetail.Rows[i]["SizeGroupID"]+"\",\"MsgName1\":\"" + dsDetail.Rows[i]["MsgName1"] + "\",\"MsgName2\":\"" + dsDetail.Rows[i]["MsgName2"] + "\",\"MsgName3\":\"" + dsDetail.Rows[i]["MsgName3"] + "\",\"MsgName4\":\"" + dsDetail.Rows[i]["MsgName4"] + "\",\"MsgName5\":\"" + dsDetail.Rows[i]["MsgName5"] + "\"";
                                 resultDetail = resultDetail + ",\"ColorData\":[";
                                 string checkedcolor = "";

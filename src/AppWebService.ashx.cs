@@ -75,13 +75,13 @@ namespace AppWebService
                     douyinShortLink(context);
                     break;
                 case "erweima"://生成二维码
-                    ewm(context);
+                    erweima(context);
                     break;
                 case "MaImg"://生成二维码
                     MaImg(context);
                     break;
                 case "tiaoxingma"://生成条形码
-                    txm(context);
+                    tiaoxingma(context);
                     break;
                 case "PhoneLink":
                     PhoneLink(context);
@@ -253,7 +253,7 @@ namespace AppWebService
             {
                 DouyinService douyinService = new DouyinService();
 
-                string token = douyinService.GetTokenAsync();
+                string token = douyinService.GetToken();
 
                 if (token == null)
                 {

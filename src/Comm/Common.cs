@@ -1071,7 +1071,7 @@ namespace AppWebService.Comm
 
 
 
-        public static DataTable RToT(DataRow[] dr)
+        public static DataTable RowsToTable(DataRow[] dr)
         {
             if (dr == null || dr.Length == 0) return null;
             DataTable tmp = dr[0].Table.Clone();	// 复制DataRow的表结构

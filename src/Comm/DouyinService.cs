@@ -16,7 +16,7 @@ namespace AppWebService.Comm
         /// <summary>
         /// 取 client_token；失败返回 null
         /// </summary>
-        public string GetTokenAsync()
+        public string GetToken()
         {
             try
             {
@@ -32,7 +32,7 @@ namespace AppWebService.Comm
             }
             catch (Exception ex)
             {
-                Utils.WriteLog(ex.Message, "DouyinService.GetTokenAsync");
+                Utils.WriteLog(ex.Message, "DouyinService.GetToken");
                 return null;
             }
         }
