@@ -33,7 +33,6 @@ namespace AppWebService
                 funName != "getUpdateVersion" &&
                 funName != "erweima" &&
                 funName != "tiaoxingma" &&
-                funName != "AppUser_Add" &&
                     funName != "PhoneLink" &&
                 funName != "AppUser_PwdEdit" &&
                 funName != "getNotice" &&
